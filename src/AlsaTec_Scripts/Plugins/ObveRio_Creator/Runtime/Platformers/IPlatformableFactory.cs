@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ObveRio.Creator {
+    public enum PlatformTypes {
+        Once = 0,
+        Loop,
+        PingPong
+    }
+}

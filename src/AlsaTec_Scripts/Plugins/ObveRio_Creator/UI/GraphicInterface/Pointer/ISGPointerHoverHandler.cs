@@ -1,0 +1,5 @@
+namespace ObveRio.Creator.GraphicInterface {
+    public interface ISGPointerHoverHandler {
+        void OnPointerHover();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObveRio.LinkedMask.Test
+{
+    public enum TestElectricGearTextures
+    {
+        Idle,
+        Fade,
+        Dark
+    }
+}

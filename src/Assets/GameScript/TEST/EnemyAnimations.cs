@@ -1,0 +1,20 @@
+namespace ObveRio.LinkedMask.Test
+{
+    public enum EnemyAnimations
+    {
+        None,
+        Idle,
+        Walk,
+        Hitted,
+        HittedInAir,
+
+        PreJump,
+        Jump,
+        Falling,
+        Running,
+        WakeUp,
+        Deactivated,
+        Attack,
+        Fly
+    }
+}

@@ -1,0 +1,6 @@
+namespace ObveRio.LinkedMask.Test
+{
+    class GameScreenScene
+    {
+    }
+}

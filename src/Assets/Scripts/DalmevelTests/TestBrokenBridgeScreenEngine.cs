@@ -1,0 +1,41 @@
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+namespace ObveRio.LinkedMask.Test
+{
+    public class TestBrokenBridgeScreenEngine : Creator.Screens.SceneScreen
+    {
+        [SerializeField]
+        private Player player;
+        
+        public override void AnimateIn(float progress)
+        {
+            
+        }
+        
+        public override void AnimateOut(float progress)
+        {
+            
+        }
+
+        public override void ScreenAfterShows()
+        {
+            Initialize();
+        }
+        
+        public override void ScreenBeforeHides()
+        {
+            
+        }
+
+        public override void ScreenBeforeShows()
+        {
+            
+        }
+        
+        private void Initialize()
+        {
+            player.Initialize();
+        }
+    }
+}

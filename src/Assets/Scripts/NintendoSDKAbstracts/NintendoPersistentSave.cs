@@ -1,0 +1,6 @@
+namespace ObveRio.LinkedMask
+{
+    public class NintendoPersistentSave
+    {
+    }
+}

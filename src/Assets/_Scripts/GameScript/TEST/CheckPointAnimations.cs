@@ -1,0 +1,9 @@
+namespace ObveRio.LinkedMask.Test
+{
+    public enum CheckPointAnimation
+    {
+        Idle,
+        IdleToSave,
+        Save
+    }
+}

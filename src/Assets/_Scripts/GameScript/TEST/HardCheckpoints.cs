@@ -1,0 +1,12 @@
+namespace ObveRio.LinkedMask.Test
+{
+    public enum HardCheckpoints
+    {
+        Entrance,
+        Puzzle,
+        Kaizo,
+        HandRoom,
+        LastCorridor,
+        Back
+    }
+}

@@ -1,0 +1,44 @@
+using ObveRio.Creator.Screens;
+using UnityEngine;
+
+namespace ObveRio.LinkedMask.Test
+{
+    public class TestSpinBallScreenEngine : SceneScreen
+    {
+        #region Inspector configuration
+
+        [SerializeField] private Player player;
+
+        #endregion
+
+        public override void AnimateIn(float progress)
+        {
+        }
+
+        public override void AnimateOut(float progress)
+        {
+        }
+        
+        public override void ScreenAfterShows()
+        {
+            Initialize();
+        }
+
+        public override void ScreenBeforeHides()
+        {
+        }
+
+        public override void ScreenBeforeShows()
+        {
+        }
+        
+        #region Private methods
+
+        private void Initialize()
+        {
+            player.Initialize();
+        }
+        
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using ObveRio.Creator;
+
+namespace ObveRio.LinkedMask.Test
+{
+    public class TestUpdateAllSpikes : SGMonoBehaviour
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObveRio.LinkedMask {
+    public enum TestCharacterHitState {
+        Hit = 0,
+        Block,
+        Dead,
+        Immune,
+        Prop
+    }
+}

@@ -1,0 +1,5 @@
+namespace ObveRio.LinkedMask.AudioConfiguration {
+    public enum BackgroundSound {
+        TitleScreenWind = 0
+    }
+}

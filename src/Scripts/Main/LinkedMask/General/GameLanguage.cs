@@ -1,0 +1,5 @@
+namespace ObveRio.LinkedMask {
+    public enum GameLanguage {
+        English = 0,
+    }
+}
