@@ -48,11 +48,11 @@ namespace ObveRio.LinkedMask.Test
 
                 keyTrigger.Collider2D.enabled = false;
 
-                animator.ShowFrameFromStart("Open");
+                animator.ShowFrameFromStart("Open", 0);
             }
             else
             {
-                animator.ShowFrameFromStart("Close");
+                animator.ShowFrameFromStart("Close", 0);
 
                 if (player.PlayerStatus.KeyObject != null)
                 {
@@ -187,7 +187,7 @@ namespace ObveRio.LinkedMask.Test
 
             animator.PlayOnce("Opening", () =>
             {
-                animator.ShowFrameFromStart("Open");
+                animator.ShowFrameFromStart("Open", 0);
             });
 
             promptTrigger.OnTriggerEnter += ShowPrompt;

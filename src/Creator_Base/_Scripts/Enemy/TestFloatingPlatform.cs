@@ -174,7 +174,7 @@ namespace ObveRio.LinkedMask.Test
 
         private float CheckForWalls(PixelPerfectRaycast2D raycast, PixelPerfectBoxCollider2D collider, float distance)
         {
-            RaycastHit2D[] raycastHits = raycast.RaycastWithDistance(this.detectAsWallLayerMask, 0, distance);
+            RaycastHit2D[] raycastHits = raycast.RaycastWithDistance(this.detectAsWallLayerMask, 0, distance, 4);
             List<RaycastHit2D> hits = raycastHits.Where(hit => (bool)hit == true).ToList();
             
             if (hits.Count == 0) return distance;

@@ -1,4 +1,5 @@
 using System;
+using Gamelogic.Extensions;
 using ObveRio.Creator.Extensions;
 using UnityEngine;
 

@@ -11,7 +11,7 @@ namespace ObveRio.Creator
 	public class PixelPerfectRaycast2D : SGMonoBehaviour {
 		[SerializeField][Positive] int numberOfPixels;
 		[SerializeField][Positive] int rayDistance;
-		[SerializeField] Vector2Directions direction;
+		[SerializeField] Extensions.VectorExtensions.Vector2Directions direction;
 
 		Vector3 rayDirection;
 		Vector3 lineDirection;

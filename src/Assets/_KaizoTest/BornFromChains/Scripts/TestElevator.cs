@@ -105,8 +105,8 @@ namespace ObveRio.LinkedMask.Test
 
             CheckChainPositions();
 
-            animator.Play(stateName: "Stopped");
-            buttonSpriteAnimator.PlayOnce(stateName: "Idle", onPlayEnd: null);
+            animator.Play(clipName: "Stopped");
+            buttonSpriteAnimator.PlayOnce(clipName: "Idle", onComplete: null);
             buttonCollider.Disable();
             movingPlatform.IsMoving = false;
 
@@ -150,7 +150,7 @@ namespace ObveRio.LinkedMask.Test
         {
             if (movingPlatform.IsMoving || !isActive) return;
 
-            buttonSpriteAnimator.PlayOnce(stateName: "Pressed", onPlayEnd: null);
+            buttonSpriteAnimator.PlayOnce(clipName: "Pressed", onComplete: null);
             GameMaster.Instance.AudioManager.PlayButtonUseSound(buttonAudioPoint);
 
             if (isAlreadyUsed) return;
@@ -163,7 +163,7 @@ namespace ObveRio.LinkedMask.Test
             
             movingPlatform.SetNewMovementPointWithSpeed(targetPosition, platformSpeed);
             movingPlatform.AddMovementEndListener(TargetReachedHandler);
-            animator.Play(stateName: "Moving");
+            animator.Play(clipName: "Moving");
             GameMaster.Instance.AudioManager.PlayElevatorChainMovementSound(fixtureAudioPoint);
 
             if (targetPosition.y < elevatorTransform.position.y) deathPitDownCollider.enabled = true;
@@ -175,7 +175,7 @@ namespace ObveRio.LinkedMask.Test
 
         private void ButtonLeaveHandler()
         {
-            buttonSpriteAnimator.PlayOnce(stateName: "Idle", onPlayEnd: null);
+            buttonSpriteAnimator.PlayOnce(clipName: "Idle", onComplete: null);
             GameMaster.Instance.AudioManager.PlayButtonUseSound(buttonAudioPoint);
         }
 
@@ -186,9 +186,9 @@ namespace ObveRio.LinkedMask.Test
             deathPitDownCollider.enabled = true;
             deathPitUpCollider.enabled = true;
             
-            animator.Play(stateName: "Stopped");
+            animator.Play(clipName: "Stopped");
 
-            TweenFactory.Tween(key: null, startValue: 0, endValue: 1f, duration: stopAnimationDuration, TweenScaleFunctions.Linear,
+            TweenFactory.Tween(key: null, start: 0, end: 1f, duration: stopAnimationDuration, TweenScaleFunctions.Linear,
                 (ITween<float> progress) =>
                 {
                     var evaluationOffset = stopAnimationCurve.Evaluate(progress.CurrentValue);

@@ -565,7 +565,7 @@ namespace ObveRio.LinkedMask
             instantiationPosition = instantiationPosition.WithIncX(xRange).WithIncY(yRange);
 
             var particle = Instantiate(fireParticlePrefab, transform.position + instantiationPosition, Quaternion.identity);
-            particle.Initialize(-LookingDirection, "Mask1Particle" + index);
+            particle.Initialize(-LookingDirection, "Mask1Particle" + index, true);
             fireParticleTimer = Time.time + fireParticleTime;
         }
 

@@ -4,6 +4,6 @@ namespace ObveRio.LinkedMask {
         Block,
         Dead,
         Immune,
-        Prop
+        Prop, NotKilled, Killed, BlockedByAdversary, KilledAdversary
     }
 }

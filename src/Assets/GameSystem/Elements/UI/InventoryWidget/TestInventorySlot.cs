@@ -1,6 +1,5 @@
 using ObveRio.Creator;
 using ObveRio.Creator.GraphicInterface;
-using ObveRio.Creator.Time;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using DigitalRuby.Tween;
 using ObveRio.Creator;
 using ObveRio.Creator.Extensions;
 using ObveRio.Creator.GraphicInterface;
-using ObveRio.Creator.Time;
 using UnityEngine;
 using UnityEngine.UI;
 

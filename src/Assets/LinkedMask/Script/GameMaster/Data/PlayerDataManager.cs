@@ -171,7 +171,7 @@ namespace ObveRio.LinkedMask
             playerStatusData.Coins = new List<Coin>();
             playerStatusData.EquippedWeapon = playerStatusData.Weapons.Contains(PlayerWeapon.Orb)
                 ? PlayerWeapon.Orb
-                : PlayerWeapon.Sword;
+                : PlayerWeapon.None;
             playerStatusData.EquippedMask = TowerMask.None;
 
             this.currentStage = stage;

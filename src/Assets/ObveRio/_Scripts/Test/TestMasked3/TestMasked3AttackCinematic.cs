@@ -184,7 +184,7 @@ namespace ObveRio.LinkedMask.Test
 
         private void InstantiateMaskFall()
         {
-            if (player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask == MaskForms.NoMask)
+            if (player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask == TowerMask.None)
             {
                 return;
             }

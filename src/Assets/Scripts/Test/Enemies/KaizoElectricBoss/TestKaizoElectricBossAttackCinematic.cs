@@ -237,7 +237,7 @@ namespace ObveRio.LinkedMask.Test
 
         private void InstantiateMaskFall()
         {
-            if (player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask == Creator.EPlayerMask.NoMask)
+            if (player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask == TowerMask.None)
             {
                 return;
             }

@@ -1,4 +1,5 @@
 using System;
+using Gamelogic.Extensions;
 using UnityEngine;
 
 namespace ObveRio.LinkedMask.Test

@@ -161,7 +161,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 position, Quaternion.identity);
 
-            instance.Initialize(attackDamage);
+            instance.Initialize(attackDamage, false);
 
             attackEffects.Add(instance.gameObject);
 
@@ -192,7 +192,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 boss.transform.position + jumpLocalEffectPosition, Quaternion.identity);
 
-            instance.Initialize(attackDamage);
+            instance.Initialize(attackDamage, false);
             instance.PlayDust6();
 
             if (boss.Forward == Vector2.right) instance.Flip();
@@ -207,7 +207,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 boss.transform.position + position, Quaternion.identity);
 
-            instance.Initialize(attackDamage);
+            instance.Initialize(attackDamage, false);
             instance.PlayDust4Once();
             
             if (isLeft) instance.Flip();

@@ -34,6 +34,8 @@ namespace ObveRio.LinkedMask.Test
 
         #region HittableImplementation
 
+        public CharacterTypes GetCharacterType() => CharacterTypes.Prop;
+        public Vector3 GetCharacterPosition() => transform.position;
         public GameObject GetGameObject()
         {
             return gameObject;

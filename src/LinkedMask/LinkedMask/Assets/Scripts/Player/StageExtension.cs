@@ -88,7 +88,7 @@ namespace ObveRio.LinkedMask.Test
             }
         }
 
-        public static Stage ParseTowerIndex(int towerIndex)
+        public static Stage ParseTowerIndex(this int towerIndex)
         {
             switch (towerIndex)
             {

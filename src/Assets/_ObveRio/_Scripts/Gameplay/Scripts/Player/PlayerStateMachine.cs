@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ObveRio.Creator;
 using UnityEngine;
 
 namespace ObveRio.LinkedMask

@@ -65,7 +65,7 @@ namespace ObveRio.LinkedMask.Test
         {
             IsCharging = true;
             Show();
-            animator.PlayOnceFromIndex(chargingAnimationName, 0, action: () =>
+            animator.PlayOnceFromIndex(chargingAnimationName, 0, onComplete: () =>
             {
                 IsCharging = false;
                 animator.Play(chargedAnimationName);
@@ -98,7 +98,7 @@ namespace ObveRio.LinkedMask.Test
             isDecharging = true;
             IsCharging = false;
 
-            animator.PlayFromIndex(chargingAnimationName, animator.SpriteIndex, action: () =>
+            animator.PlayFromIndex(chargingAnimationName, animator.SpriteIndex, onComplete: () =>
             {
                 isDecharging = false;
                 HideAll();
@@ -111,7 +111,7 @@ namespace ObveRio.LinkedMask.Test
             {
                 int flameIndex = i;
                 flames[i].VisualSpriteAnimatorImplementation.Show();
-                flames[i].PlayOnce(flameCreateAnimationName, action: () =>
+                flames[i].PlayOnce(flameCreateAnimationName, onComplete: () =>
                 {
                     flames[flameIndex].Play(flameIdleAnimationName);
                     mask4Coroutines.Add(Invoke(() => HideFlame(flames[flameIndex]), flameDisapearTime * (flameIndex + 1)));

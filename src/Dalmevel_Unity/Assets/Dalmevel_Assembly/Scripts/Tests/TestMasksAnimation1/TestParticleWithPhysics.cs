@@ -23,7 +23,7 @@ namespace ObveRio.LinkedMask.Test
 
         public void Initialize(Vector2 direction, string animationName, bool destroyOnAnimationEnd)
         {
-            animator.PlayOnce(animationName, action: () =>
+            animator.PlayOnce(animationName, onComplete: () =>
             {
                 if (destroyOnAnimationEnd)
                 {

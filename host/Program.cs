@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace ObveRio.LinkedMask.Host
+{
+    /// <summary>
+    /// The program's start: loads the game's first scene and runs the frame loop, printing the game's log
+    /// and each scene shown, until the frame budget is spent or the game quits.
+    /// Usage: LinkedMask.Host [frames]   (60 frames a second; default 1800)
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frames = args.Length > 0 ? int.Parse(args[0]) : 1800;
+
+            SceneManager.sceneLoaded += (scene, mode) =>
+                Console.WriteLine($"== Scene '{scene.name}' shown at {Time.time:0.00}s");
+            GameHost.Start();
+
+            for (int frame = 0; frame < frames && !EngineLoop.QuitRequested; frame++)
+            {
+                EngineLoop.Step();
+            }
+            Console.WriteLine($"== Stopped after {Time.frameCount} frames ({Time.time:0.00}s)");
+            return 0;
+        }
+    }
+}

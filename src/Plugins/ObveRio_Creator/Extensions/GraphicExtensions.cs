@@ -1,0 +1,14 @@
+using UnityEngine.UI;
+
+namespace ObveRio.Creator.Extensions
+{
+    public static class GraphicExtensions
+    {
+        public static void SetAlpha(this Graphic graphic, float alpha)
+        {
+            var color = graphic.color;
+            color.a = alpha;
+            graphic.color = color;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+// Stand-in only (no Rewired counterpart): the action values the host and the tests set for Rewired's players to read.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rewired
+{
+    public static class InputState
+    {
+        // The live values, the values at the start of this frame, and those at the start of the previous frame.
+        private static readonly Dictionary<int, float> axes = new Dictionary<int, float>();
+        private static Dictionary<int, float> frameAxes = new Dictionary<int, float>();
+        private static Dictionary<int, float> previousFrameAxes = new Dictionary<int, float>();
+
+        static InputState()
+        {
+            EngineLoop.FrameStarting += RollOver;
+            EngineLoop.Resetting += Clear;
+        }
+
+        internal static ControllerType ControllerType { get; private set; } = ControllerType.Keyboard;
+
+        // A held button reads as axis 1, a released one as 0.
+        public static void SetButton(int actionId, bool pressed)
+        {
+            axes[actionId] = pressed ? 1f : 0f;
+        }
+
+        public static void SetAxis(int actionId, float value)
+        {
+            axes[actionId] = value;
+        }
+
+        public static void SetControllerType(ControllerType type)
+        {
+            ControllerType = type;
+        }
+
+        public static void ReleaseAll()
+        {
+            axes.Clear();
+        }
+
+        internal static float GetAxis(int actionId)
+        {
+            return axes.TryGetValue(actionId, out float value) ? value : 0f;
+        }
+
+        // The value the previous frame saw.
+        internal static float GetPreviousAxis(int actionId)
+        {
+            return previousFrameAxes.TryGetValue(actionId, out float value) ? value : 0f;
+        }
+
+        private static void RollOver()
+        {
+            previousFrameAxes = frameAxes;
+            frameAxes = new Dictionary<int, float>(axes);
+        }
+
+        private static void Clear()
+        {
+            axes.Clear();
+            frameAxes.Clear();
+            previousFrameAxes.Clear();
+            ControllerType = ControllerType.Keyboard;
+        }
+    }
+}

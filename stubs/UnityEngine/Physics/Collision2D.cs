@@ -1,0 +1,58 @@
+// Stand-in for UnityEngine.Collision2D (Unity engine): what OnCollisionEnter2D/Stay2D/Exit2D receive.
+namespace UnityEngine
+{
+    public class Collision2D
+    {
+        private readonly ContactPoint2D[] contactPoints;
+
+        // collider: the other object's collider; otherCollider: the receiver's own.
+        internal Collision2D(Collider2D collider, Collider2D otherCollider, ContactPoint2D[] contactPoints)
+        {
+            this.collider = collider;
+            this.otherCollider = otherCollider;
+            this.contactPoints = contactPoints;
+        }
+
+        public Collider2D collider { get; }
+
+        public Collider2D otherCollider { get; }
+
+        public Rigidbody2D rigidbody
+        {
+            get { return collider != null ? collider.attachedRigidbody : null; }
+        }
+
+        public Rigidbody2D otherRigidbody
+        {
+            get { return otherCollider != null ? otherCollider.attachedRigidbody : null; }
+        }
+
+        public GameObject gameObject
+        {
+            get { return collider != null ? collider.gameObject : null; }
+        }
+
+        public Transform transform
+        {
+            get { return collider != null ? collider.transform : null; }
+        }
+
+        public int contactCount
+        {
+            get { return contactPoints.Length; }
+        }
+
+        public ContactPoint2D[] contacts
+        {
+            get { return (ContactPoint2D[])contactPoints.Clone(); }
+        }
+
+        // Copies as many contacts as fit and returns how many were copied.
+        public int GetContacts(ContactPoint2D[] contacts)
+        {
+            int count = System.Math.Min(contacts.Length, contactPoints.Length);
+            System.Array.Copy(contactPoints, contacts, count);
+            return count;
+        }
+    }
+}

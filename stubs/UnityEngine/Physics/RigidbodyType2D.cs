@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.RigidbodyType2D (Unity engine): how a Rigidbody2D moves.
+namespace UnityEngine
+{
+    public enum RigidbodyType2D
+    {
+        Dynamic = 0,
+        Kinematic = 1,
+        Static = 2
+    }
+}
