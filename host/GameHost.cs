@@ -80,7 +80,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "transitionInTime", 0.5f);
             EngineLoop.SetSerializedField(engine, "transitionOutTime", 0.5f);
             EngineLoop.SetSerializedField(engine, "waitTimeToChangeScene", 2f);
-            EngineLoop.SetSerializedField(engine, "saveDataIconWidget", SaveDataIcon(engine.gameObject, 0.5f));
+            EngineLoop.SetSerializedField(engine, "saveDataIconWidget", SaveDataIcon(engine.gameObject, "WarningSaveDataIcon", 0.5f));
         }
 
         //**************************************************
@@ -219,14 +219,14 @@ namespace ObveRio.LinkedMask.Host
 
             var saveDataManager = new MultiPlatformSaveDataManager();
             EngineLoop.SetSerializedField(saveDataManager, "threadMillisecondsCheck", 10);
-            EngineLoop.SetSerializedField(saveDataManager, "saveDataIconWidget", SaveDataIcon(canvas, 1f));
+            EngineLoop.SetSerializedField(saveDataManager, "saveDataIconWidget", SaveDataIcon(canvas, "SaveDataIcon", 1f));
             EngineLoop.SetSerializedField(saveDataManager, "defaultPlayerSaveData", defaultSave);
             EngineLoop.SetSerializedField(playerDataManager, "saveDataManager", saveDataManager);
         }
 
-        private static SaveDataIconWidget SaveDataIcon(GameObject parent, float minimumShowTime)
+        private static SaveDataIconWidget SaveDataIcon(GameObject parent, string name, float minimumShowTime)
         {
-            GameObject icon = Child(parent, "SaveDataIcon");
+            GameObject icon = Child(parent, name);
             AddSpriteAnimator(icon, true, "Show", "Idle", "Hide");
             var widget = icon.AddComponent<SaveDataIconWidget>();
             EngineLoop.SetSerializedField(widget, "minimumShowTimeInSeconds", minimumShowTime);
