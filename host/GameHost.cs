@@ -24,7 +24,7 @@ namespace ObveRio.LinkedMask.Host
     /// Plays Unity's part: holds what the game's scenes and data assets hold in the editor, registers the
     /// content of each scene the game's flow reaches, and loads the first scene.
     /// </summary>
-    public static class GameHost
+    public static partial class GameHost
     {
         public const string StartUpScene = "StartUpScreen";
         public const string SplashScene = "SplashScreen";
@@ -44,8 +44,24 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.RegisterScene(StartUpScene, BuildStartUpScene);
             EngineLoop.RegisterScene(SplashScene, BuildSplashScene);
             EngineLoop.RegisterScene(AutoSaveWarningScene, BuildAutoSaveWarningScene);
+            RegisterMenuScenes();
+            RegisterStageSelectScenes();
+            RegisterStageScenes();
             SceneManager.LoadScene(StartUpScene);
         }
+
+        // Each group of scenes is built in its own file (GameHost.*.cs).
+        static partial void RegisterMenuScenes();
+
+        static partial void RegisterStageSelectScenes();
+
+        static partial void RegisterStageScenes();
+
+        static partial void AddMenuDialogs(GameDialogsData dialogs);
+
+        static partial void AddStageSelectDialogs(GameDialogsData dialogs);
+
+        static partial void AddStageDialogs(GameDialogsData dialogs);
 
         //**************************************************
         // SCENES
@@ -118,7 +134,11 @@ namespace ObveRio.LinkedMask.Host
             GameObject root = Child(canvas, "Dialogs");
             root.AddComponent<RectTransform>();
             EngineLoop.SetSerializedField(dialogsManager, "dialogsRoot", root.transform);
-            EngineLoop.SetSerializedField(dialogsManager, "gameDialogsData", ScriptableObject.CreateInstance<GameDialogsData>());
+            var dialogs = ScriptableObject.CreateInstance<GameDialogsData>();
+            AddMenuDialogs(dialogs);
+            AddStageSelectDialogs(dialogs);
+            AddStageDialogs(dialogs);
+            EngineLoop.SetSerializedField(dialogsManager, "gameDialogsData", dialogs);
             return dialogsManager;
         }
 
@@ -181,7 +201,12 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(audioManager, "backgroundSoundChannel1", Child<AudioSource>(audioManager.gameObject, "BackgroundSound"));
             EngineLoop.SetSerializedField(audioManager, "soundChannels", Enumerable.Range(1, 4)
                 .Select(channel => Child<AudioSource>(audioManager.gameObject, "Sound" + channel)).ToList());
-            EngineLoop.SetSerializedField(audioManager, "gameSoundData", ScriptableObject.CreateInstance<GameSoundData>());
+            var sounds = ScriptableObject.CreateInstance<GameSoundData>();
+            EngineLoop.SetSerializedField(sounds, "soundAudioPairs", Enum.GetValues(typeof(Sound)).Cast<Sound>()
+                .Select(sound => new PairSoundAudioClip(sound, Clip(sound.ToString(), 0.5f))).ToList());
+            EngineLoop.SetSerializedField(sounds, "backgroundSoundAudioPairs", Enum.GetValues(typeof(BackgroundSound)).Cast<BackgroundSound>()
+                .Select(sound => new PairBackgroundSoundAudioClip(sound, Clip(sound.ToString(), 4f))).ToList());
+            EngineLoop.SetSerializedField(audioManager, "gameSoundData", sounds);
             return audioManager;
         }
 
