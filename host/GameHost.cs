@@ -63,6 +63,8 @@ namespace ObveRio.LinkedMask.Host
 
         static partial void AddStageDialogs(GameDialogsData dialogs);
 
+        static partial void AddStageVisualEffects(TestVisualEffectsController visualEffectsController);
+
         //**************************************************
         // SCENES
         //**************************************************
@@ -122,7 +124,9 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(gameMaster, "sceneScreensManager", BuildSceneScreensManager(managers));
             EngineLoop.SetSerializedField(gameMaster, "audioManager", BuildAudioManager(managers));
             EngineLoop.SetSerializedField(gameMaster, "inputController", Child<RewiredInputController>(managers, "InputController"));
-            EngineLoop.SetSerializedField(gameMaster, "visualEffectController", Child<TestVisualEffectsController>(managers, "VisualEffectsController"));
+            var visualEffectsController = Child<TestVisualEffectsController>(managers, "VisualEffectsController");
+            AddStageVisualEffects(visualEffectsController);
+            EngineLoop.SetSerializedField(gameMaster, "visualEffectController", visualEffectsController);
             EngineLoop.SetSerializedField(gameMaster, "gameModeInputConfigurationData", InputConfiguration());
 
             BuildPlayerData(playerDataManager, canvas);

@@ -305,7 +305,8 @@ namespace UnityEngine
             }
         }
 
-        // One piece of a collider in world space: an axis-aligned box, or a circle (with its bounding box in min/max).
+        // One piece of a collider in world space: an axis-aligned box, a circle or a polygon (with its bounding box in min/max).
+        // Rays see a polygon's edges; box casts and contacts see its bounding box.
         internal struct Shape
         {
             public Vector2 min;
@@ -313,6 +314,7 @@ namespace UnityEngine
             public bool isCircle;
             public Vector2 center;
             public float radius;
+            public Vector2[] corners;
 
             public static Shape Box(Bounds bounds)
             {
@@ -325,9 +327,25 @@ namespace UnityEngine
                 return new Shape { min = center - reach, max = center + reach, isCircle = true, center = center, radius = radius };
             }
 
+            public static Shape Polygon(Vector2[] corners)
+            {
+                Vector2 low = corners[0];
+                Vector2 high = corners[0];
+                foreach (Vector2 corner in corners)
+                {
+                    low = new Vector2(Math.Min(low.x, corner.x), Math.Min(low.y, corner.y));
+                    high = new Vector2(Math.Max(high.x, corner.x), Math.Max(high.y, corner.y));
+                }
+                return new Shape { min = low, max = high, center = (low + high) / 2f, corners = corners };
+            }
+
             // Edges included.
             public bool Contains(Vector2 point)
             {
+                if (corners != null)
+                {
+                    return PolygonContains(point);
+                }
                 if (isCircle)
                 {
                     return (point - center).sqrMagnitude <= radius * radius;
@@ -399,6 +417,10 @@ namespace UnityEngine
                 {
                     return CastCircle(origin, direction, maxDistance, out distance, out normal);
                 }
+                if (corners != null && halfSize == Vector2.zero)
+                {
+                    return CastPolygon(origin, direction, maxDistance, out distance, out normal);
+                }
 
                 Vector2 low = min - halfSize;
                 Vector2 high = max + halfSize;
@@ -448,6 +470,64 @@ namespace UnityEngine
                     ? (direction.y > 0f ? Vector2.down : Vector2.up)
                     : (direction.x > 0f ? Vector2.left : Vector2.right);
                 return true;
+            }
+
+            // Nearest edge the ray crosses; the normal is the edge's, facing the ray.
+            private bool CastPolygon(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)
+            {
+                distance = float.PositiveInfinity;
+                normal = Vector2.zero;
+                for (int index = 0; index < corners.Length; index++)
+                {
+                    Vector2 start = corners[index];
+                    Vector2 edge = corners[(index + 1) % corners.Length] - start;
+                    float denominator = Cross(direction, edge);
+                    if (Math.Abs(denominator) < 1e-9f)
+                    {
+                        continue;
+                    }
+                    Vector2 toStart = start - origin;
+                    float along = Cross(toStart, edge) / denominator;
+                    float onEdge = Cross(toStart, direction) / denominator;
+                    if (along < 0f || along > maxDistance || onEdge < 0f || onEdge > 1f || along >= distance)
+                    {
+                        continue;
+                    }
+                    distance = along;
+                    normal = new Vector2(edge.y, 0f - edge.x).normalized;
+                    if (Vector2.Dot(normal, direction) > 0f)
+                    {
+                        normal = Opposite(normal);
+                    }
+                }
+                return normal != Vector2.zero;
+            }
+
+            // Even-odd rule; a point on an edge is inside.
+            private bool PolygonContains(Vector2 point)
+            {
+                bool inside = false;
+                for (int index = 0, previous = corners.Length - 1; index < corners.Length; previous = index++)
+                {
+                    Vector2 a = corners[previous];
+                    Vector2 b = corners[index];
+                    Vector2 edge = b - a;
+                    Vector2 toPoint = point - a;
+                    if (Math.Abs(Cross(edge, toPoint)) < 1e-6f && Vector2.Dot(toPoint, edge) >= 0f && Vector2.Dot(toPoint, edge) <= edge.sqrMagnitude)
+                    {
+                        return true;
+                    }
+                    if ((a.y > point.y) != (b.y > point.y) && point.x < a.x + (point.y - a.y) * edge.x / edge.y)
+                    {
+                        inside = !inside;
+                    }
+                }
+                return inside;
+            }
+
+            private static float Cross(Vector2 a, Vector2 b)
+            {
+                return a.x * b.y - a.y * b.x;
             }
 
             private bool CastCircle(Vector2 origin, Vector2 direction, float maxDistance, out float distance, out Vector2 normal)

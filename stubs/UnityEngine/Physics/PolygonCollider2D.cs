@@ -1,4 +1,7 @@
-// Stand-in for UnityEngine.PolygonCollider2D (Unity engine): its points are kept; the physics sees their bounding box.
+// Stand-in for UnityEngine.PolygonCollider2D (Unity engine): its points are kept; rays see its edges, box casts and contacts its bounding box.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
     public class PolygonCollider2D : Collider2D
@@ -32,6 +35,20 @@ namespace UnityEngine
                 GetPointRange(out Vector2 min, out Vector2 max);
                 return max - min;
             }
+        }
+
+        internal override void AddShapes(List<Physics2D.Shape> shapes)
+        {
+            if (pointsValue.Length < 3)
+            {
+                base.AddShapes(shapes);
+                return;
+            }
+            Vector3 position = transform.position;
+            Vector3 scale = transform.lossyScale;
+            shapes.Add(Physics2D.Shape.Polygon(pointsValue
+                .Select(point => new Vector2(position.x + (offset.x + point.x) * scale.x, position.y + (offset.y + point.y) * scale.y))
+                .ToArray()));
         }
 
         private void GetPointRange(out Vector2 min, out Vector2 max)
