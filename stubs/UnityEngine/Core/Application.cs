@@ -25,11 +25,6 @@ namespace UnityEngine
             get { return "1.0.0"; }
         }
 
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
         public static void OpenURL(string url)
         {
             Console.WriteLine("OpenURL " + url);
@@ -50,19 +45,9 @@ namespace UnityEngine
             Console.WriteLine(message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Console.WriteLine(format, args);
-        }
-
         public static void LogWarning(object message)
         {
             Console.WriteLine("Warning: " + message);
-        }
-
-        public static void LogError(object message)
-        {
-            Console.Error.WriteLine("Error: " + message);
         }
 
         public static void LogException(Exception exception)
@@ -70,27 +55,7 @@ namespace UnityEngine
             Console.Error.WriteLine("Exception: " + exception);
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 direction)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 direction, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 direction, Color color, float duration)
         {
         }
     }
@@ -124,30 +89,15 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow
+        R = 114
     }
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key)
-        {
-            return EngineLoop.KeyHeld(key, false);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return EngineLoop.KeyHeld(key, false) && !EngineLoop.KeyHeld(key, true);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return !EngineLoop.KeyHeld(key, false) && EngineLoop.KeyHeld(key, true);
-        }
     }
 }

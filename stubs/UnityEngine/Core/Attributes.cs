@@ -42,50 +42,8 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : PropertyAttribute
-    {
-        public readonly string tooltip;
-
-        public TooltipAttribute(string tooltip)
-        {
-            this.tooltip = tooltip;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public SpaceAttribute()
-        {
-        }
-
-        public SpaceAttribute(float height)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public class TextAreaAttribute : PropertyAttribute
     {
-        public TextAreaAttribute()
-        {
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class MultilineAttribute : PropertyAttribute
-    {
-        public MultilineAttribute()
-        {
-        }
-
-        public MultilineAttribute(int lines)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -98,10 +56,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2)
         {
         }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -110,47 +64,5 @@ namespace UnityEngine
         public string menuName { get; set; }
 
         public string fileName { get; set; }
-
-        public int order { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class SelectionBaseAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName)
-        {
-        }
-
-        public AddComponentMenu(string menuName, int order)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName)
-        {
-        }
     }
 }

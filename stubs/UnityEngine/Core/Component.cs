@@ -55,16 +55,6 @@ namespace UnityEngine
             return gameObjectValue.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return gameObjectValue.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return gameObjectValue.GetComponents<T>();
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return gameObjectValue.GetComponentInChildren<T>(includeInactive);
@@ -128,16 +118,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopAllCoroutines(this);
-        }
-
         public void Invoke(string methodName, float time)
         {
             EngineLoop.AddInvoke(this, methodName, time, -1f);
@@ -148,19 +128,5 @@ namespace UnityEngine
             EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         }
 
-        public void CancelInvoke()
-        {
-            EngineLoop.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
     }
 }

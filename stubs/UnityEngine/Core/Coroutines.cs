@@ -13,17 +13,14 @@ namespace UnityEngine
     {
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator routine;
         internal object waitingOn;
         internal int yieldFrame;
         internal double resumeTime;
         internal bool finished;
-        internal readonly List<Coroutine> waiters = new List<Coroutine>();
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
             stack.Push(routine);
         }
     }
@@ -95,18 +92,4 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
-        }
-    }
 }

@@ -134,11 +134,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.isDestroyed);
-        }
-
         public T[] GetComponents<T>()
         {
             return components.Where(c => !c.isDestroyed).OfType<T>().ToArray();

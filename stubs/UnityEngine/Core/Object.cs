@@ -92,14 +92,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (!IsNull(obj))
-            {
-                EngineLoop.DestroyNow(obj);
-            }
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -147,11 +139,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Clone(original, parent, false, position, rotation);
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            return Clone(original, null, false, null, null);
         }
 
         private static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)

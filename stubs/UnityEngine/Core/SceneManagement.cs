@@ -27,16 +27,6 @@ namespace UnityEngine.SceneManagement
             get { return sceneName; }
         }
 
-        public int buildIndex
-        {
-            get { return EngineLoop.BuildIndexOf(sceneName); }
-        }
-
-        public bool isLoaded
-        {
-            get { return handle != 0 && (handle == DontDestroyOnLoadHandle || handle == EngineLoop.CurrentSceneHandle); }
-        }
-
         public bool IsValid()
         {
             return handle != 0;
@@ -72,8 +62,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event Action<Scene> sceneUnloaded;
-
         public static void LoadScene(string sceneName)
         {
             EngineLoop.RequestSceneLoad(sceneName);
@@ -89,15 +77,9 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
         }
 
-        internal static void RaiseUnloaded(Scene scene)
-        {
-            sceneUnloaded?.Invoke(scene);
-        }
-
         internal static void ClearListeners()
         {
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }

@@ -25,11 +25,6 @@ namespace UnityEngine
             get { return FrameSeconds; }
         }
 
-        public static float fixedUnscaledDeltaTime
-        {
-            get { return fixedDeltaTime; }
-        }
-
         public static float time
         {
             get { return (float)(inFixedStep ? fixedTimeValue : timeValue); }
@@ -41,11 +36,6 @@ namespace UnityEngine
         }
 
         public static float unscaledTime
-        {
-            get { return (float)unscaledTimeValue; }
-        }
-
-        public static float realtimeSinceStartup
         {
             get { return (float)unscaledTimeValue; }
         }
