@@ -81,14 +81,16 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(visualEffectsController, "explosionEffectPrefab", VisualEffectPrefab<VisualEffect>("ExplosionEffect", "Explosion"));
             EngineLoop.SetSerializedField(visualEffectsController, "smallExplosionEffectPrefab", VisualEffectPrefab<VisualEffect>("SmallExplosionEffect", "Explosion"));
             EngineLoop.SetSerializedField(visualEffectsController, "mask4ParticleEffectPrefab", VisualEffectPrefab<VisualEffect>("Mask4ParticleEffect", "Particle"));
+            AddParticleVisualEffects(visualEffectsController);
         }
 
         //**************************************************
         // TOWER 1: START
         //**************************************************
 
-        // Room A: a floor with a step and a gap over a death pit, checkpoints before and after the gap, a door on the
-        // right that swaps to room B (far to the right, with its own camera area).
+        // Room A: a floor with a step and a gap over a death pit, checkpoints before and after the gap, the tower's sword
+        // and a training target before the step, a door on the right that swaps to room B (far to the right, with its own
+        // camera area).
         private static void BuildTower1StartScene()
         {
             var roomArea = new Rect(-16, -96, 1120, 296);
@@ -102,6 +104,7 @@ namespace ObveRio.LinkedMask.Host
             AddDeathPit(roomA, new Rect(480, -128, 48, 32));
             AddCheckpoint(scene, "Checkpoint1", new Rect(-16, 0, 112, 64), new Vector2Int(48, 0), 0, scene.StartingCameraBoundaries);
             AddCheckpoint(scene, "Checkpoint2", new Rect(560, 0, 80, 64), new Vector2Int(600, 0), 1, scene.StartingCameraBoundaries);
+            AddTowerSwordAndTarget(scene, roomA, new Vector2Int(72, 0), new Vector2Int(120, 0), new Vector2Int(144, 0));
 
             GameObject roomB = Child(scene.GameArea, "RoomB");
             AddTerrain(roomB, "LeftWall", new Rect(1952, -64, 32, 360));
@@ -367,6 +370,8 @@ namespace ObveRio.LinkedMask.Host
             body.AddComponent<BoxCollider2D>();
             body.AddComponent<PixelPerfectTransform>();
             var collider = body.AddComponent<PixelPerfectBoxCollider2D>();
+            // Its box is a pixel short of the body, so a box cast of its size (the Mask2 blink) does not meet the ground it stands on.
+            EngineLoop.SetSerializedField(collider, "usePixelSizeOffset", true);
             collider.PixelSize = new Vector2Int(12, 24);
 
             EngineLoop.SetSerializedField(physics, "gravity", -0.6f);
@@ -404,7 +409,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(movement, "climbingMovementSpeedScale", 0.6f);
             EngineLoop.SetSerializedField(movement, "pipesMovementSpeedScale", 1.5f);
 
-            var weapons = ScriptableObject.CreateInstance<WeaponsData>();
+            WeaponsData weapons = BuildWeaponsData();
             EngineLoop.SetSerializedField(status, "staminaGainRate", 0.5f);
             EngineLoop.SetSerializedField(status, "weaponsData", weapons);
             EngineLoop.SetSerializedField(status, "TankPercentagePerHealthPoint", 1f / 12f);
@@ -461,6 +466,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(player, "effectsPoolsRoot", Child(root, "EffectsPools"));
             EngineLoop.SetSerializedField(player, "radialMenu", BuildRadialMenu(root));
             EngineLoop.SetSerializedField(player, "controllerDeadZone", 0.25f);
+            AddWeaponAndMaskParts(player);
             return player;
         }
 

@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public bool usedByComposite { get; set; }
 
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+
         // The Rigidbody2D on this object or the nearest parent.
         public Rigidbody2D attachedRigidbody
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics2D (Unity engine): ray and box casts over enabled colliders as axis-aligned boxes (rotation and cast angle ignored), and the trigger/collision messages of each fixed step.
+// Stand-in for UnityEngine.Physics2D (Unity engine): ray and box casts over enabled colliders as axis-aligned boxes (rotation and cast angle ignored), and the trigger/collision messages of each fixed step (the layer collision matrix applies; bouncy collisions reflect dynamic bodies).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,7 @@ namespace UnityEngine
         private static readonly Vector2 DefaultGravity = new Vector2(0f, -9.81f);
 
         private static readonly HashSet<long> ignoredPairs = new HashSet<long>();
+        private static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
         private static Dictionary<long, Contact> contacts = new Dictionary<long, Contact>();
 
         public static Vector2 gravity { get; set; } = DefaultGravity;
@@ -62,6 +63,25 @@ namespace UnityEngine
             return ignoredPairs.Contains(PairKey(collider1, collider2));
         }
 
+        // The layer collision matrix (Unity's project settings): colliders on an ignored pair of layers never touch.
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int key = LayerPairKey(layer1, layer2);
+            if (ignore)
+            {
+                ignoredLayerPairs.Add(key);
+            }
+            else
+            {
+                ignoredLayerPairs.Remove(key);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return ignoredLayerPairs.Contains(LayerPairKey(layer1, layer2));
+        }
+
         // One fixed step (EngineLoop, after FixedUpdate): move the bodies, then send the contact messages.
         internal static void Simulate(float step)
         {
@@ -77,6 +97,7 @@ namespace UnityEngine
         {
             contacts = new Dictionary<long, Contact>();
             ignoredPairs.Clear();
+            ignoredLayerPairs.Clear();
             gravity = DefaultGravity;
             queriesHitTriggers = true;
             queriesStartInColliders = true;
@@ -176,12 +197,18 @@ namespace UnityEngine
                         continue;
                     }
                     long key = PairKey(colliders[i], colliders[j]);
-                    if (ignoredPairs.Contains(key) || !Overlap(shapes[i], shapes[j], out Vector2 point, out Vector2 normalToFirst))
+                    if (ignoredPairs.Contains(key) || GetIgnoreLayerCollision(colliders[i].gameObject.layer, colliders[j].gameObject.layer)
+                        || !Overlap(shapes[i], shapes[j], out Vector2 point, out Vector2 normalToFirst))
                     {
                         continue;
                     }
                     current[key] = new Contact(colliders[i], colliders[j], colliders[i].isTrigger || colliders[j].isTrigger, point, normalToFirst);
                 }
+            }
+
+            foreach (Contact contact in current.Values.Where(contact => !contact.isTrigger))
+            {
+                Bounce(contact);
             }
 
             Dictionary<long, Contact> previous = contacts;
@@ -207,6 +234,37 @@ namespace UnityEngine
                 {
                     Send(pair.Value, "Stay");
                 }
+            }
+        }
+
+        // The only response to a collision: a dynamic body moving into a bouncy collider (the greater bounciness of the
+        // two materials) has its velocity along the contact normal reflected and scaled by that bounciness.
+        private static void Bounce(Contact contact)
+        {
+            float bounciness = Mathf.Max(Bounciness(contact.first), Bounciness(contact.second));
+            if (bounciness <= 0f)
+            {
+                return;
+            }
+            BounceBody(contact.first.attachedRigidbody, contact.normalToFirst, bounciness);
+            BounceBody(contact.second.attachedRigidbody, Opposite(contact.normalToFirst), bounciness);
+        }
+
+        private static float Bounciness(Collider2D collider)
+        {
+            return collider.sharedMaterial != null ? collider.sharedMaterial.bounciness : 0f;
+        }
+
+        private static void BounceBody(Rigidbody2D body, Vector2 normal, float bounciness)
+        {
+            if (body == null || body.bodyType != RigidbodyType2D.Dynamic)
+            {
+                return;
+            }
+            float intoNormal = Vector2.Dot(body.velocity, normal);
+            if (intoNormal < 0f)
+            {
+                body.velocity -= (1f + bounciness) * intoNormal * normal;
             }
         }
 
@@ -276,6 +334,11 @@ namespace UnityEngine
         private static Vector2 Opposite(Vector2 vector)
         {
             return new Vector2(0f - vector.x, 0f - vector.y);
+        }
+
+        private static int LayerPairKey(int layer1, int layer2)
+        {
+            return Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
         }
 
         private static long PairKey(Collider2D a, Collider2D b)

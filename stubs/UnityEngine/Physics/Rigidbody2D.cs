@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody2D (Unity engine): velocity, gravity and forces integrated each fixed step; no collision solver.
+// Stand-in for UnityEngine.Rigidbody2D (Unity engine): velocity, gravity and forces integrated each fixed step; no collision solver beyond reflecting off bouncy colliders.
 namespace UnityEngine
 {
     public class Rigidbody2D : Component

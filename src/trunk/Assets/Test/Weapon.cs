@@ -144,6 +144,7 @@ namespace ObveRio.LinkedMask.Test
         {
             weaponAnimator.Flip();
             forward = Vector2.left;
+            PlaceAttackTriggerForward();
             OnFlip?.Invoke();
         }
 
@@ -151,7 +152,16 @@ namespace ObveRio.LinkedMask.Test
         {
             weaponAnimator.UnFlip();
             forward = Vector2.right;
+            PlaceAttackTriggerForward();
             OnUnFlip?.Invoke();
+        }
+
+        // The hitbox is mirrored with the sprite, so the attack always reaches in front of the player.
+        private void PlaceAttackTriggerForward()
+        {
+            Vector3 triggerPosition = attackTrigger.transform.localPosition;
+            triggerPosition.x = Mathf.Abs(triggerPosition.x) * forward.x;
+            attackTrigger.transform.localPosition = triggerPosition;
         }
 
         private void EndAttack()
