@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObveRio.Creator;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
-using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,8 +15,6 @@ namespace ObveRio.LinkedMask.Tests
     public class MaskTests : TestGame
     {
         private const string RoomScene = "MaskTestRoom";
-        private const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
-        private const int Jump = RewiredConsts.Action.GamePlay.JUMP;
         private const int Blink = RewiredConsts.Action.GamePlay.BLINK;
         private const int NextMask = RewiredConsts.Action.GamePlay.NEXTMASK;
         private const int PreviousMask = RewiredConsts.Action.GamePlay.PREVIOUSMASK;
@@ -27,54 +23,9 @@ namespace ObveRio.LinkedMask.Tests
         private const int RightStickHorizontal = RewiredConsts.Action.GamePlay.RIGHTSTICKHORIZONTAL;
         private const int RightStickVertical = RewiredConsts.Action.GamePlay.RIGHTSTICKVERTICAL;
 
-        private static PlayerDataManager Data
-        {
-            get { return PlayerDataManager.Instance; }
-        }
-
-        private static Player Player
-        {
-            get { return Object.FindObjectOfType<Player>(); }
-        }
-
         private static TowerMask EquippedMask
         {
             get { return Player.PlayerMovement.EquippedMask; }
-        }
-
-        private static Vector2 PlayerPixels
-        {
-            get { return Player.transform.position * GameHost.PixelsPerUnit; }
-        }
-
-        private static void Hold(int action, float axis = 1f)
-        {
-            InputState.SetAxis(action, axis);
-        }
-
-        private static void Release(int action)
-        {
-            InputState.SetAxis(action, 0f);
-        }
-
-        private static void Press(int action, float axis = 1f)
-        {
-            Hold(action, axis);
-            EngineLoop.Step();
-            Release(action);
-            EngineLoop.Step();
-        }
-
-        /// <summary>Runs the frames and returns the player's highest feet height in pixels.</summary>
-        private static float HighestDuring(int frames)
-        {
-            float highest = float.MinValue;
-            for (int frame = 0; frame < frames; frame++)
-            {
-                EngineLoop.Step();
-                highest = Mathf.Max(highest, PlayerPixels.y);
-            }
-            return highest;
         }
 
         /// <summary>
@@ -83,9 +34,7 @@ namespace ObveRio.LinkedMask.Tests
         /// </summary>
         private void EnterRoom(Action<GameHost.StageSectionScene> addLevel, params TowerMask[] masks)
         {
-            StartGameUntil(GameHost.TitleScene);
-            EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: TitleScreen"), 60);
-            Data.CreateSlot(1);
+            ShowTitle();
             Data.UpdateSwordUnlocked(new PlayerStatusData
             {
                 Weapons = new List<PlayerWeapon> { PlayerWeapon.Orb, PlayerWeapon.Weapon2 }, Masks = masks.ToList()

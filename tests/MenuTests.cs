@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -9,10 +8,8 @@ using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Screens;
 using ObveRio.LinkedMask.Test;
-using Rewired;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
@@ -20,26 +17,12 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class MenuTests : TestGame
     {
-        private const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
-        private const int MoveVertical = RewiredConsts.Action.Shared.MOVE_VERTICAL;
-        private const int Select = RewiredConsts.Action.SharedGUI.SELECT;
-        private const int Jump = RewiredConsts.Action.GamePlay.JUMP;
-
         private const string StageSelectScene = nameof(GameSceneScreen.StageSelectScreen);
         private const string TwitterAddress = "https://twitter.com/example_studio";
 
         //**************************************************
         // HELPERS
         //**************************************************
-
-        /// <summary>Holds the action for one frame, then releases it for one frame.</summary>
-        private static void Press(int actionId, float value = 1f)
-        {
-            InputState.SetAxis(actionId, value);
-            EngineLoop.Step();
-            InputState.SetAxis(actionId, 0f);
-            EngineLoop.Step();
-        }
 
         private static void Down(int times = 1)
         {
@@ -97,14 +80,6 @@ namespace ObveRio.LinkedMask.Tests
         private static AudioSource MusicChannel(int channel)
         {
             return GameObject.Find("Music" + channel).GetComponent<AudioSource>();
-        }
-
-        private static float MixerVolume(string parameter)
-        {
-            var group = (AudioMixerGroup)typeof(AudioManager)
-                .GetField("masterMixerGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameMaster.Instance.AudioManager);
-            group.audioMixer.GetFloat(parameter, out float volume);
-            return volume;
         }
 
         private static int SavedConfigurationValue(string key)

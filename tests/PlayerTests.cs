@@ -5,7 +5,6 @@ using ObveRio.Creator;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
-using Rewired;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -18,18 +17,6 @@ namespace ObveRio.LinkedMask.Tests
     public class PlayerTests : TestGame
     {
         private const string RoomScene = "PlayerTestRoom";
-        private const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
-        private const int Jump = RewiredConsts.Action.GamePlay.JUMP;
-
-        private static PlayerDataManager Data
-        {
-            get { return PlayerDataManager.Instance; }
-        }
-
-        private static Player Player
-        {
-            get { return Object.FindObjectOfType<Player>(); }
-        }
 
         private static PixelPerfectPhysics2D Physics
         {
@@ -41,21 +28,9 @@ namespace ObveRio.LinkedMask.Tests
             return new Vector2(transform.position.x * GameHost.PixelsPerUnit, transform.position.y * GameHost.PixelsPerUnit);
         }
 
-        private static Vector2 PlayerPixels
-        {
-            get { return Pixels(Player.transform); }
-        }
-
         private static string PlayerClip
         {
             get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
-        }
-
-        private void ShowTitle()
-        {
-            StartGameUntil(GameHost.TitleScene);
-            EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: TitleScreen"), 60);
-            Data.CreateSlot(1);
         }
 
         /// <summary>
@@ -85,28 +60,6 @@ namespace ObveRio.LinkedMask.Tests
         private static void Floor(GameHost.StageSectionScene scene, int fromX, int toX)
         {
             GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(fromX, -32, toX - fromX, 32));
-        }
-
-        private static void Hold(int action, float axis = 1f)
-        {
-            InputState.SetAxis(action, axis);
-        }
-
-        private static void Release(int action)
-        {
-            InputState.SetAxis(action, 0f);
-        }
-
-        /// <summary>Runs the frames and returns the player's highest feet height in pixels.</summary>
-        private static float HighestDuring(int frames)
-        {
-            float highest = float.MinValue;
-            for (int frame = 0; frame < frames; frame++)
-            {
-                EngineLoop.Step();
-                highest = Mathf.Max(highest, PlayerPixels.y);
-            }
-            return highest;
         }
 
         //**************************************************

@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 namespace ObveRio.LinkedMask.Tests
 {
     public class SaveDataTests : TestGame
     {
-        private static PlayerDataManager Data
-        {
-            get { return PlayerDataManager.Instance; }
-        }
-
         private static SteamPersistentSave ReadFile(string fileName, int version)
         {
             var save = new SteamPersistentSave(fileName, version);
@@ -38,14 +31,6 @@ namespace ObveRio.LinkedMask.Tests
                 save.SetValue(value.Key, value.Value.ToString());
             }
             save.Save();
-        }
-
-        private static float MixerVolume(string parameter)
-        {
-            var group = (AudioMixerGroup)typeof(AudioConfiguration.AudioManager)
-                .GetField("masterMixerGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameMaster.Instance.AudioManager);
-            group.audioMixer.GetFloat(parameter, out float volume);
-            return volume;
         }
 
         [Fact]

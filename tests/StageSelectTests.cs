@@ -4,9 +4,7 @@ using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.GraphicInterface;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
-using ObveRio.LinkedMask.Screens;
 using ObveRio.LinkedMask.Test;
-using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -16,24 +14,6 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class StageSelectTests : TestGame
     {
-        private const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
-        private const int MoveVertical = RewiredConsts.Action.Shared.MOVE_VERTICAL;
-        private const int Select = RewiredConsts.Action.SharedGUI.SELECT;
-
-        private static PlayerDataManager Data
-        {
-            get { return PlayerDataManager.Instance; }
-        }
-
-        /// <summary>Holds the action (a button, or an axis side) for one frame, then lets it go for one frame.</summary>
-        private static void Press(int actionId, float axis = 1f)
-        {
-            InputState.SetAxis(actionId, axis);
-            EngineLoop.Step();
-            InputState.SetAxis(actionId, 0f);
-            EngineLoop.Step();
-        }
-
         private static Image FindImage(string name)
         {
             return GameObject.Find(name).GetComponent<Image>();
@@ -42,11 +22,6 @@ namespace ObveRio.LinkedMask.Tests
         private static string SpriteOf(string name)
         {
             return FindImage(name).sprite.name;
-        }
-
-        private static bool IsSoundPlaying(Sound sound)
-        {
-            return Object.FindObjectsOfType<AudioSource>().Any(source => source.isPlaying && source.clip != null && source.clip.name == sound.ToString());
         }
 
         /// <summary>The title shown with its options ready (its input lock closed), slot 1 created and loaded.</summary>

@@ -1,8 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.Host;
+using ObveRio.LinkedMask.InputConfiguration;
+using Rewired;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
 namespace ObveRio.LinkedMask.Tests
 {
@@ -11,6 +18,11 @@ namespace ObveRio.LinkedMask.Tests
     /// </summary>
     public abstract class TestGame : IDisposable
     {
+        protected const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
+        protected const int MoveVertical = RewiredConsts.Action.Shared.MOVE_VERTICAL;
+        protected const int Select = RewiredConsts.Action.SharedGUI.SELECT;
+        protected const int Jump = RewiredConsts.Action.GamePlay.JUMP;
+
         protected readonly string DataFolder;
         protected readonly StringWriter Log = new StringWriter();
         private readonly TextWriter console = Console.Out;
@@ -28,6 +40,21 @@ namespace ObveRio.LinkedMask.Tests
             get { return SceneManager.GetActiveScene().name; }
         }
 
+        protected static PlayerDataManager Data
+        {
+            get { return PlayerDataManager.Instance; }
+        }
+
+        protected static Player Player
+        {
+            get { return Object.FindObjectOfType<Player>(); }
+        }
+
+        protected static Vector2 PlayerPixels
+        {
+            get { return Player.transform.position * GameHost.PixelsPerUnit; }
+        }
+
         /// <summary>Starts the game as the program does and runs until the given scene is shown.</summary>
         protected static void StartGameUntil(string scene, int maxFrames = 1200)
         {
@@ -41,6 +68,58 @@ namespace ObveRio.LinkedMask.Tests
             {
                 throw new TimeoutException("Scene '" + scene + "' not reached; at '" + ActiveScene + "'");
             }
+        }
+
+        /// <summary>Starts the game, runs until the title screen is initialized, and creates slot 1.</summary>
+        protected void ShowTitle()
+        {
+            StartGameUntil(GameHost.TitleScene);
+            EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: TitleScreen"), 60);
+            Data.CreateSlot(1);
+        }
+
+        protected static void Hold(int action, float axis = 1f)
+        {
+            InputState.SetAxis(action, axis);
+        }
+
+        protected static void Release(int action)
+        {
+            InputState.SetAxis(action, 0f);
+        }
+
+        /// <summary>Holds the action (a button, or an axis side) for one frame, then lets it go for one frame.</summary>
+        protected static void Press(int action, float axis = 1f)
+        {
+            Hold(action, axis);
+            EngineLoop.Step();
+            Release(action);
+            EngineLoop.Step();
+        }
+
+        /// <summary>Runs the frames and returns the player's highest feet height in pixels.</summary>
+        protected static float HighestDuring(int frames)
+        {
+            float highest = float.MinValue;
+            for (int frame = 0; frame < frames; frame++)
+            {
+                EngineLoop.Step();
+                highest = Mathf.Max(highest, PlayerPixels.y);
+            }
+            return highest;
+        }
+
+        protected static bool IsSoundPlaying(Sound sound)
+        {
+            return Object.FindObjectsOfType<AudioSource>().Any(source => source.isPlaying && source.clip != null && source.clip.name == sound.ToString());
+        }
+
+        protected static float MixerVolume(string parameter)
+        {
+            var group = (AudioMixerGroup)typeof(AudioManager)
+                .GetField("masterMixerGroup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameMaster.Instance.AudioManager);
+            group.audioMixer.GetFloat(parameter, out float volume);
+            return volume;
         }
 
         public void Dispose()

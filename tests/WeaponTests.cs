@@ -85,28 +85,11 @@ namespace ObveRio.LinkedMask.Tests
     public class WeaponTests : TestGame
     {
         private const string RoomScene = "WeaponTestRoom";
-        private const int MoveHorizontal = RewiredConsts.Action.Shared.MOVE_HORIZONTAL;
-        private const int Select = RewiredConsts.Action.SharedGUI.SELECT;
         private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
-
-        private static PlayerDataManager Data
-        {
-            get { return PlayerDataManager.Instance; }
-        }
-
-        private static Player Player
-        {
-            get { return Object.FindObjectOfType<Player>(); }
-        }
 
         private static PlayerStatus Status
         {
             get { return Player.PlayerStatus; }
-        }
-
-        private static Vector2 PlayerPixels
-        {
-            get { return Player.transform.position * GameHost.PixelsPerUnit; }
         }
 
         private static Weapon EquippedWeapon
@@ -117,26 +100,6 @@ namespace ObveRio.LinkedMask.Tests
         private static SpriteAnimator WeaponGraphics
         {
             get { return EquippedWeapon.transform.Find("Graphics").GetComponent<SpriteAnimator>(); }
-        }
-
-        private static void Press(int action, float axis = 1f)
-        {
-            InputState.SetAxis(action, axis);
-            EngineLoop.Step();
-            InputState.SetAxis(action, 0f);
-            EngineLoop.Step();
-        }
-
-        private static bool IsSoundPlaying(Sound sound)
-        {
-            return Object.FindObjectsOfType<AudioSource>().Any(source => source.isPlaying && source.clip != null && source.clip.name == sound.ToString());
-        }
-
-        private void ShowTitle()
-        {
-            StartGameUntil(GameHost.TitleScene);
-            EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: TitleScreen"), 60);
-            Data.CreateSlot(1);
         }
 
         /// <summary>

@@ -10,7 +10,5 @@ namespace DigitalRuby.Tween
         T CurrentValue { get; }
 
         float CurrentProgress { get; }
-
-        TweenState State { get; }
     }
 }

@@ -6,19 +6,12 @@ namespace Gamelogic.Extensions
 {
     public interface IStateToken<TStateData>
     {
-        TStateData StateData { get; }
     }
 
     public class StateTracker<TStateData>
     {
         private sealed class StateToken : IStateToken<TStateData>
         {
-            public StateToken(TStateData stateData)
-            {
-                StateData = stateData;
-            }
-
-            public TStateData StateData { get; }
         }
 
         private readonly List<IStateToken<TStateData>> activeTokens = new List<IStateToken<TStateData>>();
@@ -28,7 +21,7 @@ namespace Gamelogic.Extensions
 
         public IStateToken<TStateData> StartState(TStateData stateData)
         {
-            var token = new StateToken(stateData);
+            var token = new StateToken();
             activeTokens.Add(token);
             return token;
         }

@@ -19,25 +19,9 @@ namespace Rewired
 
         internal static ControllerType ControllerType { get; private set; } = ControllerType.Keyboard;
 
-        // A held button reads as axis 1, a released one as 0.
-        public static void SetButton(int actionId, bool pressed)
-        {
-            axes[actionId] = pressed ? 1f : 0f;
-        }
-
         public static void SetAxis(int actionId, float value)
         {
             axes[actionId] = value;
-        }
-
-        public static void SetControllerType(ControllerType type)
-        {
-            ControllerType = type;
-        }
-
-        public static void ReleaseAll()
-        {
-            axes.Clear();
         }
 
         internal static float GetAxis(int actionId)

@@ -6,10 +6,7 @@ namespace Rewired
 {
     public enum ControllerType
     {
-        Keyboard,
-        Mouse,
-        Joystick,
-        Custom
+        Keyboard
     }
 
     public static class ReInput

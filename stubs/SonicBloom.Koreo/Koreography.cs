@@ -15,12 +15,6 @@ namespace SonicBloom.Koreo
             set { sourceClip = value; }
         }
 
-        // Samples per second of the song.
-        public int SampleRate
-        {
-            get { return sourceClip != null ? sourceClip.frequency : 0; }
-        }
-
         internal List<KoreographyTrack> Tracks
         {
             get { return tracks; }

@@ -161,13 +161,13 @@ namespace ObveRio.LinkedMask.Test
         {
             foreach (TestMasked3AttacksAnimator obj in rocksFirstAttackLeft)
             {
-                obj.Initialize(rocksDamage, false);
+                obj.Initialize(rocksDamage);
                 obj.Hide();
             }
 
             foreach (TestMasked3AttacksAnimator obj in rocksFirstAttackRight)
             {
-                obj.Initialize(rocksDamage, false);
+                obj.Initialize(rocksDamage);
                 obj.Hide();
             }
 
@@ -251,7 +251,7 @@ namespace ObveRio.LinkedMask.Test
                 .WithX(boss.Forward == Vector2.left ? breakAnimationLocalPosition.x : -breakAnimationLocalPosition.x);
             TestMasked3AttacksAnimator dust4 = SGMonoBehaviour.Instantiate(attackAnimatorPrefab, boss.gameObject,
                 dustLocalPosition, Quaternion.identity);
-            dust4.Initialize(0, false);
+            dust4.Initialize(0);
             dust4.PlayDust4();
             attackEffects.Add(dust4.gameObject);
             if (boss.Forward == Vector2.right)
@@ -269,7 +269,7 @@ namespace ObveRio.LinkedMask.Test
                     Vector3 position = boss.transform.position + dustLocalPosition;
                     TestMasked3AttacksAnimator dust5 =
                         Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-                    dust5.Initialize(0, false);
+                    dust5.Initialize(0);
                     dust5.PlayDust5();
                     attackEffects.Add(dust5.gameObject);
                     if (boss.Forward == Vector2.right)
@@ -288,7 +288,7 @@ namespace ObveRio.LinkedMask.Test
             Vector3 position = boss.transform.position + runDustAnimationLocalPosition
                 .WithX(boss.Forward == Vector2.left ? runDustAnimationLocalPosition.x : -runDustAnimationLocalPosition.x);
             TestMasked3AttacksAnimator dust5 = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-            dust5.Initialize(0, false);
+            dust5.Initialize(0);
             dust5.PlayDust5();
             attackEffects.Add(dust5.gameObject);
             if (boss.Forward == Vector2.right)
@@ -426,7 +426,7 @@ namespace ObveRio.LinkedMask.Test
         void Dust2OnPosition(Vector3 position)
         {
             TestMasked3AttacksAnimator dust2 = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-            dust2.Initialize(rocksDamage, false);
+            dust2.Initialize(rocksDamage);
             dust2.PlayDust2();
 
             attackEffects.Add(dust2.gameObject);
@@ -437,7 +437,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator dust4 = SGMonoBehaviour.Instantiate(attackAnimatorPrefab, boss.GetGameObject(),
                 isLeft ? position : position.WithX(-position.x),
                 Quaternion.identity);
-            dust4.Initialize(0, false);
+            dust4.Initialize(0);
             dust4.PlayDust4(isLeft ? chargeDustVelocity : -chargeDustVelocity);
             if (!isLeft)
                 dust4.Flip();
@@ -589,7 +589,7 @@ namespace ObveRio.LinkedMask.Test
             Vector3 position = boss.transform.position + dust4LocalPosition.WithX(
                 currentDirection == Vector3.right ? dust4LocalPosition.x : -dust4LocalPosition.x);
             TestMasked3AttacksAnimator dust4 = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-            dust4.Initialize(effectDamage, false);
+            dust4.Initialize(effectDamage);
             dust4.PlayDust4Once();
             attackEffects.Add(dust4.gameObject);
             if (currentDirection == Vector3.left)
@@ -601,7 +601,7 @@ namespace ObveRio.LinkedMask.Test
             Vector3 position = boss.transform.position + dust3LocalPosition.WithX(
                 currentDirection == Vector3.left ? dust3LocalPosition.x : -dust3LocalPosition.x);
             TestMasked3AttacksAnimator dust3 = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-            dust3.Initialize(effectDamage, false);
+            dust3.Initialize(effectDamage);
             dust3.PlayDust3();
             attackEffects.Add(dust3.gameObject);
             if (currentDirection == Vector3.left)
@@ -681,7 +681,7 @@ namespace ObveRio.LinkedMask.Test
         {
             TestMasked3AttacksAnimator rock0 =
                 Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-            rock0.Initialize(rocksDamage, false);
+            rock0.Initialize(rocksDamage);
             attackEffects.Add(rock0.gameObject);
             if (particleDirection > 0)
                 rock0.Flip();
@@ -827,7 +827,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator dust3 = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + dust2LocalPosition,
                 Quaternion.identity);
-            dust3.Initialize(effectDamage, false);
+            dust3.Initialize(effectDamage);
             dust3.PlayDust3();
             if (boss.Forward == Vector2.left)
                 dust3.Flip();
@@ -841,7 +841,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator dust4 = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + dust4Position,
                 Quaternion.identity);
-            dust4.Initialize(effectDamage, false);
+            dust4.Initialize(effectDamage);
             dust4.PlayDust4Once();
             if (boss.Forward == Vector2.left)
                 dust4.Flip();
@@ -947,7 +947,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator dust3 = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + dust2LocalPosition,
                 Quaternion.identity);
-            dust3.Initialize(effectDamage, false);
+            dust3.Initialize(effectDamage);
             dust3.PlayDust3();
             if (boss.Forward == Vector2.left)
                 dust3.Flip();
@@ -962,7 +962,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator jumpEffect = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + jumpLocalPosition,
                 Quaternion.identity);
-            jumpEffect.Initialize(rocksDamage, false);
+            jumpEffect.Initialize(rocksDamage);
             jumpEffect.PlayDust6();
             if (boss.Forward == Vector2.right)
                 jumpEffect.Flip();
@@ -976,7 +976,7 @@ namespace ObveRio.LinkedMask.Test
             TestMasked3AttacksAnimator fallEffect = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + position,
                 Quaternion.identity);
-            fallEffect.Initialize(effectDamage, false);
+            fallEffect.Initialize(effectDamage);
             fallEffect.PlayDust4Once();
             if (isLeft)
                 fallEffect.Flip();

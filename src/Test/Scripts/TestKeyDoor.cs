@@ -48,11 +48,11 @@ namespace ObveRio.LinkedMask.Test
 
                 keyTrigger.Collider2D.enabled = false;
 
-                animator.ShowFrameFromStart("Open", 0);
+                animator.ShowFrameFromStart("Open");
             }
             else
             {
-                animator.ShowFrameFromStart("Close", 0);
+                animator.ShowFrameFromStart("Close");
 
                 if (player.PlayerStatus.KeyObject != null)
                 {
@@ -187,7 +187,7 @@ namespace ObveRio.LinkedMask.Test
 
             animator.PlayOnce("Opening", () =>
             {
-                animator.ShowFrameFromStart("Open", 0);
+                animator.ShowFrameFromStart("Open");
             });
 
             promptTrigger.OnTriggerEnter += ShowPrompt;

@@ -4,7 +4,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         private int samplesValue;
-        private int channelsValue;
         private int frequencyValue;
 
         private AudioClip()
@@ -21,11 +20,6 @@ namespace UnityEngine
             get { return samplesValue; }
         }
 
-        public int channels
-        {
-            get { return channelsValue; }
-        }
-
         public int frequency
         {
             get { return frequencyValue; }
@@ -37,7 +31,6 @@ namespace UnityEngine
             {
                 name = name,
                 samplesValue = lengthSamples,
-                channelsValue = channels,
                 frequencyValue = frequency
             };
         }

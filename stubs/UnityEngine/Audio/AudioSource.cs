@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.AudioSource (Unity engine): keeps the playback state and plays each clip for its length in unscaled game time; no sound.
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Audio;
 
 namespace UnityEngine
 {
@@ -17,15 +15,8 @@ namespace UnityEngine
         private double scheduledStartTime;
         private double playbackPosition;
         private int lastStartFrame = -1;
-        private List<OneShot> oneShots = new List<OneShot>();
         private bool hadClipBeforeAwake;
         private bool seenLive;
-
-        private struct OneShot
-        {
-            public double Remaining;
-            public int StartFrame;
-        }
 
         static AudioSource()
         {
@@ -69,12 +60,10 @@ namespace UnityEngine
 
         public bool playOnAwake { get; set; } = true;
 
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-
         // True from Play()/PlayScheduled() (even before the scheduled start) until the clip ends or Stop(); false while paused.
         public bool isPlaying
         {
-            get { return !paused && (playing || oneShots.Count > 0); }
+            get { return !paused && playing; }
         }
 
         public float time
@@ -121,22 +110,12 @@ namespace UnityEngine
             scheduledStartTime = time;
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            oneShots.Add(new OneShot { Remaining = clip.length, StartFrame = Time.frameCount });
-        }
-
         public void Stop()
         {
             playing = false;
             paused = false;
             scheduled = false;
             playbackPosition = 0;
-            oneShots.Clear();
         }
 
         public void Pause()
@@ -155,7 +134,6 @@ namespace UnityEngine
             paused = false;
             scheduled = false;
             playbackPosition = 0;
-            oneShots = new List<OneShot>();
             hadClipBeforeAwake = clipValue != null;
             seenLive = false;
         }
@@ -187,24 +165,6 @@ namespace UnityEngine
             // Sound started during this frame has not played yet.
             int frame = Time.frameCount;
             double played = deltaTime * pitchValue;
-
-            for (int i = oneShots.Count - 1; i >= 0; i--)
-            {
-                OneShot oneShot = oneShots[i];
-                if (oneShot.StartFrame == frame)
-                {
-                    continue;
-                }
-                oneShot.Remaining -= played;
-                if (oneShot.Remaining <= 0)
-                {
-                    oneShots.RemoveAt(i);
-                }
-                else
-                {
-                    oneShots[i] = oneShot;
-                }
-            }
 
             if (!playing || clipValue == null)
             {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -19,14 +18,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, typeof(Transform), true)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform), true)
-        {
-            foreach (Type type in components.Where(t => !typeof(Transform).IsAssignableFrom(t)))
-            {
-                AddComponent(type);
-            }
         }
 
         internal GameObject(string name, Type transformType, bool register)
@@ -69,11 +60,6 @@ namespace UnityEngine
         public int layer { get; set; }
 
         public string tag { get; set; } = "Untagged";
-
-        public Scene scene
-        {
-            get { return EngineLoop.SceneOf(transform.root.gameObject.sceneHandle); }
-        }
 
         internal bool IsInert
         {

@@ -26,11 +26,6 @@ namespace UnityEngine.Events
             runtimeCalls = Delegate.Combine(runtimeCalls, call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            runtimeCalls = Delegate.RemoveAll(runtimeCalls, call);
-        }
-
         public void Invoke()
         {
             ((UnityAction)runtimeCalls)?.Invoke();

@@ -8,11 +8,6 @@ namespace UnityEngine
     {
         private Keyframe[] sortedKeys;
 
-        public AnimationCurve()
-        {
-            sortedKeys = new Keyframe[0];
-        }
-
         public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys;
@@ -25,11 +20,6 @@ namespace UnityEngine
             set { sortedKeys = (value ?? new Keyframe[0]).OrderBy(key => key.time).ToArray(); }
         }
 
-        public int length
-        {
-            get { return sortedKeys.Length; }
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd)
@@ -38,15 +28,6 @@ namespace UnityEngine
             }
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         // Before the first key and after the last one the curve holds the end values (Unity's default clamp wrap mode).

@@ -62,14 +62,6 @@ namespace UnityEngine
                 new Vector3(Math.Max(currentMax.x, otherMax.x), Math.Max(currentMax.y, otherMax.y), Math.Max(currentMax.z, otherMax.z)));
         }
 
-        // Faces included.
-        public bool Contains(Vector3 point)
-        {
-            Vector3 boxMin = min;
-            Vector3 boxMax = max;
-            return point.x >= boxMin.x && point.x <= boxMax.x && point.y >= boxMin.y && point.y <= boxMax.y && point.z >= boxMin.z && point.z <= boxMax.z;
-        }
-
         // Touching faces count as intersecting, as in Unity.
         public bool Intersects(Bounds bounds)
         {
@@ -91,16 +83,6 @@ namespace UnityEngine
                 Mathf.Clamp(point.x, boxMin.x, boxMax.x),
                 Mathf.Clamp(point.y, boxMin.y, boxMax.y),
                 Mathf.Clamp(point.z, boxMin.z, boxMax.z));
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs.center == rhs.center && lhs.extents == rhs.extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Bounds other)

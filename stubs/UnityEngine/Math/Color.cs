@@ -19,14 +19,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            a = 1f;
-        }
-
         public static Color black
         {
             get { return new Color(0f, 0f, 0f, 1f); }
@@ -45,11 +37,6 @@ namespace UnityEngine
         public static Color cyan
         {
             get { return new Color(0f, 1f, 1f, 1f); }
-        }
-
-        public static Color clear
-        {
-            get { return new Color(0f, 0f, 0f, 0f); }
         }
 
         public bool Equals(Color other)

@@ -22,16 +22,6 @@ namespace UnityEngine
         {
         }
 
-        public Vector2 position
-        {
-            get { return new Vector2(x, y); }
-            set
-            {
-                x = value.x;
-                y = value.y;
-            }
-        }
-
         public Vector2 size
         {
             get { return new Vector2(width, height); }
@@ -45,16 +35,6 @@ namespace UnityEngine
         public Vector2 center
         {
             get { return new Vector2(x + width / 2f, y + height / 2f); }
-        }
-
-        public Vector2 min
-        {
-            get { return new Vector2(xMin, yMin); }
-        }
-
-        public Vector2 max
-        {
-            get { return new Vector2(xMax, yMax); }
         }
 
         public float xMin
@@ -75,12 +55,6 @@ namespace UnityEngine
         public float yMax
         {
             get { return y + height; }
-        }
-
-        // Min edges included, max edges excluded, as in Unity.
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
         public override string ToString()

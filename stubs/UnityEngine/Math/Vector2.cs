@@ -98,12 +98,6 @@ namespace UnityEngine
             return current + toTarget / distance * maxDistanceDelta;
         }
 
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b)
         {
             return new Vector2(a.x + b.x, a.y + b.y);
@@ -119,11 +113,6 @@ namespace UnityEngine
             return new Vector2(-a.x, -a.y);
         }
 
-        public static Vector2 operator *(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
         public static Vector2 operator *(Vector2 a, float d)
         {
             return new Vector2(a.x * d, a.y * d);
@@ -132,11 +121,6 @@ namespace UnityEngine
         public static Vector2 operator *(float d, Vector2 a)
         {
             return new Vector2(a.x * d, a.y * d);
-        }
-
-        public static Vector2 operator /(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x / b.x, a.y / b.y);
         }
 
         public static Vector2 operator /(Vector2 a, float d)

@@ -27,11 +27,6 @@ namespace UnityEngine
             set { yValue = value; }
         }
 
-        public static Vector2Int zero
-        {
-            get { return new Vector2Int(0, 0); }
-        }
-
         public static implicit operator Vector2(Vector2Int v)
         {
             return new Vector2(v.x, v.y);

@@ -61,11 +61,6 @@ namespace UnityEngine
             get { return new Vector3(0f, 0f, 1f); }
         }
 
-        public static Vector3 back
-        {
-            get { return new Vector3(0f, 0f, -1f); }
-        }
-
         public float magnitude
         {
             get { return (float)Math.Sqrt(x * x + y * y + z * z); }
@@ -83,11 +78,6 @@ namespace UnityEngine
                 float length = magnitude;
                 return length > kEpsilon ? this / length : zero;
             }
-        }
-
-        public static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z;
         }
 
         public static Vector3 Cross(Vector3 a, Vector3 b)

@@ -35,18 +35,6 @@ namespace UnityEngine
             get { return isActiveAndEnabled ? WorldBounds() : new Bounds(Vector3.zero, Vector3.zero); }
         }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            foreach (Physics2D.Shape shape in Shapes())
-            {
-                if (shape.Contains(point))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         // Measured between the two colliders' world boxes; negative when they overlap.
         public ColliderDistance2D Distance(Collider2D collider)
         {

@@ -6,11 +6,6 @@ namespace UnityEngine
         // Negative when the colliders overlap (then it is the depth along the axis of least overlap).
         public float distance { get; set; }
 
-        public bool isOverlapped
-        {
-            get { return distance < 0f; }
-        }
-
         public bool isValid { get; set; }
 
         public Vector2 pointA { get; set; }

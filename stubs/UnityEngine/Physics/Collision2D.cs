@@ -17,36 +17,6 @@ namespace UnityEngine
 
         public Collider2D otherCollider { get; }
 
-        public Rigidbody2D rigidbody
-        {
-            get { return collider != null ? collider.attachedRigidbody : null; }
-        }
-
-        public Rigidbody2D otherRigidbody
-        {
-            get { return otherCollider != null ? otherCollider.attachedRigidbody : null; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
-
-        public int contactCount
-        {
-            get { return contactPoints.Length; }
-        }
-
-        public ContactPoint2D[] contacts
-        {
-            get { return (ContactPoint2D[])contactPoints.Clone(); }
-        }
-
         // Copies as many contacts as fit and returns how many were copied.
         public int GetContacts(ContactPoint2D[] contacts)
         {

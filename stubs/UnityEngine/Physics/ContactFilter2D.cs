@@ -7,12 +7,6 @@ namespace UnityEngine
         public bool useLayerMask;
         public LayerMask layerMask;
 
-        public void SetLayerMask(LayerMask layerMask)
-        {
-            this.layerMask = layerMask;
-            useLayerMask = true;
-        }
-
         // Every layer when useLayerMask is off.
         internal int LayerMaskOrAll
         {

@@ -58,11 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
-        {
-            return ignoredPairs.Contains(PairKey(collider1, collider2));
-        }
-
         // The layer collision matrix (Unity's project settings): colliders on an ignored pair of layers never touch.
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -278,9 +273,9 @@ namespace UnityEngine
             }
             bool touching = phase != "Exit";
             SendTo(contact.first, "OnCollision" + phase + "2D", new Collision2D(contact.second, contact.first,
-                touching ? new[] { new ContactPoint2D(contact.point, contact.normalToFirst, contact.second, contact.first) } : new ContactPoint2D[0]));
+                touching ? new[] { new ContactPoint2D(contact.point) } : new ContactPoint2D[0]));
             SendTo(contact.second, "OnCollision" + phase + "2D", new Collision2D(contact.first, contact.second,
-                touching ? new[] { new ContactPoint2D(contact.point, Opposite(contact.normalToFirst), contact.first, contact.second) } : new ContactPoint2D[0]));
+                touching ? new[] { new ContactPoint2D(contact.point) } : new ContactPoint2D[0]));
         }
 
         private static void SendTo(Collider2D receiver, string method, object argument)

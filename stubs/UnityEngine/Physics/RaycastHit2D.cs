@@ -36,11 +36,6 @@ namespace UnityEngine
             get { return colliderValue != null ? colliderValue.transform : null; }
         }
 
-        public Rigidbody2D rigidbody
-        {
-            get { return colliderValue != null ? colliderValue.attachedRigidbody : null; }
-        }
-
         public static implicit operator bool(RaycastHit2D hit)
         {
             return hit.colliderValue != null;

@@ -31,12 +31,6 @@ namespace UnityEngine
 
         public float gravityScale { get; set; } = 1f;
 
-        public float mass
-        {
-            get { return massValue; }
-            set { massValue = Mathf.Max(value, 0.0001f); }
-        }
-
         public RigidbodyType2D bodyType
         {
             get { return bodyTypeValue; }
@@ -49,12 +43,6 @@ namespace UnityEngine
                     pendingForce = Vector2.zero;
                 }
             }
-        }
-
-        public bool isKinematic
-        {
-            get { return bodyTypeValue == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         }
 
         // Off: the body does not move and its colliders vanish from queries and contacts.

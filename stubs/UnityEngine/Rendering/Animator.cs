@@ -1,16 +1,11 @@
-// Stand-in for UnityEngine.Animator (Unity engine): the played state and the float parameters, kept by hash; animates nothing.
-using System.Collections.Generic;
-
+// Stand-in for UnityEngine.Animator (Unity engine): the played state, kept by hash; float parameters are not kept (nothing reads them back); animates nothing.
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        private Dictionary<int, float> floatParameters = new Dictionary<int, float>();
         private int playedStateHash;
         private int playedLayer;
         private float playedNormalizedTime;
-
-        public float speed { get; set; } = 1f;
 
         public static int StringToHash(string name)
         {
@@ -44,23 +39,12 @@ namespace UnityEngine
 
         public void SetFloat(int id, float value)
         {
-            floatParameters[id] = value;
+            // Nothing is animated here, and no caller reads a parameter back.
         }
 
-        public float GetFloat(string name)
-        {
-            return GetFloat(StringToHash(name));
-        }
-
-        public float GetFloat(int id)
-        {
-            return floatParameters.TryGetValue(id, out float value) ? value : 0f;
-        }
-
-        // Parameter values and the played state are runtime state: a clone starts from the controller's defaults.
+        // The played state is runtime state: a clone starts from the controller's defaults.
         internal override void OnCloned(Component source)
         {
-            floatParameters = new Dictionary<int, float>();
             playedStateHash = 0;
             playedLayer = 0;
             playedNormalizedTime = 0f;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera (Unity engine): the main camera lookup and projection settings; renders nothing.
+// Stand-in for UnityEngine.Camera (Unity engine): the main camera lookup; renders nothing.
 using System.Linq;
 
 namespace UnityEngine
@@ -9,11 +9,5 @@ namespace UnityEngine
         {
             get { return EngineLoop.LiveComponents<Camera>().FirstOrDefault(camera => camera.CompareTag("MainCamera")); }
         }
-
-        public bool orthographic { get; set; }
-
-        public float orthographicSize { get; set; } = 5f;
-
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
     }
 }

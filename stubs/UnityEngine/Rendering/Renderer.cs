@@ -40,8 +40,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
 
         public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public sealed class Sprite : Object
     {
-        private Texture2D textureValue;
         private Rect rectValue;
         private Vector2 normalizedPivot;
         private float pixelsPerUnitValue;
@@ -12,19 +11,9 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D texture
-        {
-            get { return textureValue; }
-        }
-
         public Rect rect
         {
             get { return rectValue; }
-        }
-
-        public float pixelsPerUnit
-        {
-            get { return pixelsPerUnitValue; }
         }
 
         // Centre relative to the pivot; Unity gives sprites a depth of 0.2.
@@ -42,7 +31,6 @@ namespace UnityEngine
         {
             return new Sprite
             {
-                textureValue = texture,
                 rectValue = rect,
                 normalizedPivot = pivot,
                 pixelsPerUnitValue = pixelsPerUnit

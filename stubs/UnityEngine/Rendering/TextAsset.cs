@@ -1,29 +1,7 @@
-// Stand-in for UnityEngine.TextAsset (Unity engine): a text file's contents.
-using System.Text;
-
+// Stand-in for UnityEngine.TextAsset (Unity engine): a text file asset; nothing reads its text, so none is kept.
 namespace UnityEngine
 {
     public class TextAsset : Object
     {
-        private readonly string textValue;
-
-        public TextAsset() : this(string.Empty)
-        {
-        }
-
-        public TextAsset(string text)
-        {
-            textValue = text;
-        }
-
-        public string text
-        {
-            get { return textValue; }
-        }
-
-        public byte[] bytes
-        {
-            get { return Encoding.UTF8.GetBytes(textValue); }
-        }
     }
 }

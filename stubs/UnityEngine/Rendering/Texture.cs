@@ -1,23 +1,10 @@
-// Stand-in for UnityEngine.Texture and Texture2D (Unity engine): a texture's size; it holds no pixels.
+// Stand-in for UnityEngine.Texture and Texture2D (Unity engine): a texture handle; it holds no pixels.
 namespace UnityEngine
 {
     public class Texture : Object
     {
-        internal int widthValue;
-        internal int heightValue;
-
         protected Texture()
         {
-        }
-
-        public int width
-        {
-            get { return widthValue; }
-        }
-
-        public int height
-        {
-            get { return heightValue; }
         }
     }
 
@@ -25,8 +12,6 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height)
         {
-            widthValue = width;
-            heightValue = height;
         }
     }
 }

@@ -45,8 +45,6 @@ namespace UnityEngine.UI
             get { return transform as RectTransform; }
         }
 
-        public bool raycastTarget { get; set; } = true;
-
         internal override void OnCloned(Component source)
         {
             defaultMaterial = null;

@@ -100,7 +100,7 @@ namespace ObveRio.LinkedMask.Test
             }
             
             float xSpeed = this.horizontalInput * this.movementSpeed;
-            this.physics2D.PixelPerfectFixedUpdate(xSpeed, 0);
+            this.physics2D.PixelPerfectFixedUpdate(xSpeed);
         }
 
         private void FollowPlayer()

@@ -127,7 +127,7 @@ namespace ObveRio.LinkedMask
         public void ResetState()
         {
             moveInSinPattern.Reset();
-            animator.ShowFrameFromStart("PostCinematic", 0);
+            animator.ShowFrameFromStart("PostCinematic");
             Show();
             UnFlip();
 

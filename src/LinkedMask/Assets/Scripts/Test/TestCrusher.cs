@@ -149,7 +149,7 @@ namespace ObveRio.LinkedMask.Test
             transform.position = startingPosition;
 
             physics2D.ResetPhysics();
-            physics2D.PixelPerfectFixedUpdate(0, 0);
+            physics2D.PixelPerfectFixedUpdate(0);
 
             animator.Play(direction.ToString());
 
@@ -385,7 +385,7 @@ namespace ObveRio.LinkedMask.Test
                 yield return new WaitForFixedUpdate();
             }
 
-            physics2D.PixelPerfectFixedUpdate(0, 0);
+            physics2D.PixelPerfectFixedUpdate(0);
 
             isChargingAttack = false;
 

@@ -175,7 +175,7 @@ namespace ObveRio.Creator
             return spriteAnimationCollection.GetAnimationClip(clipName).GetTotalDuration();
         }
 
-        public void ShowFrameFromStart(string clipName, int frameIndex)
+        public void ShowFrameFromStart(string clipName, int frameIndex = 0)
         {
             IsPlaying = false;
             currentAnimation = spriteAnimationCollection.GetAnimationClip(clipName);

@@ -195,7 +195,7 @@ namespace ObveRio.Creator
             DetachFromPlatform();
         }
 
-        public void PixelPerfectFixedUpdate(float horizontalInputVelocity, float verticalInputVelocity)
+        public void PixelPerfectFixedUpdate(float horizontalInputVelocity, float verticalInputVelocity = 0)
         {
             platformTest = false;
             singlePhysicCallTestFlag = true;

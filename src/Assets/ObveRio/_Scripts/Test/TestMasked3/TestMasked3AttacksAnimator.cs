@@ -20,7 +20,7 @@ namespace ObveRio.LinkedMask.Test
         private int attackDamage;
         private bool destroyOnHit;
 
-        public void Initialize(int damage, bool destroyOnHit)
+        public void Initialize(int damage, bool destroyOnHit = false)
         {
             animator.SetEffectsData(attackEffects,
                 attackCollider.SetSizeAndOffset);

@@ -51,7 +51,7 @@ namespace ObveRio.LinkedMask.Test
 		{
 			Vector3 local = dust3LocalPosition.WithX(boss.Forward == Vector2.right ? -dust3LocalPosition.x : dust3LocalPosition.x);
 			var dust3 = Instantiate(effectsAnimatorPrefab, boss.transform.position + local, Quaternion.identity);
-			dust3.Initialize(effectsDamage, false);
+			dust3.Initialize(effectsDamage);
 			dust3.PlayDust3();
 			if(boss.Forward == Vector2.left)
 			{
@@ -64,7 +64,7 @@ namespace ObveRio.LinkedMask.Test
 		{
 			Vector3 local = dust4LocalPosition.WithX(boss.Forward == Vector2.right ? -dust4LocalPosition.x : dust4LocalPosition.x);
 			var dust4 = Instantiate(effectsAnimatorPrefab, boss.transform.position + local, Quaternion.identity);
-			dust4.Initialize(effectsDamage, false);
+			dust4.Initialize(effectsDamage);
 			dust4.PlayDust4Once();
 			if (boss.Forward == Vector2.left)
 			{

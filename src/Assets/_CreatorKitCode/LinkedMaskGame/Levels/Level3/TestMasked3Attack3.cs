@@ -171,7 +171,7 @@ namespace ObveRio.LinkedMask.Test
 		private void InstantiateAttack(Vector3 position)
 		{
 			var attackAnimation = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
-			attackAnimation.Initialize(attackDamage, false);
+			attackAnimation.Initialize(attackDamage);
 			attackAnimation.PlayDust1();
 			attackEffects.Add(attackAnimation.gameObject);
 			if (horizontalDirection > 0)
@@ -191,7 +191,7 @@ namespace ObveRio.LinkedMask.Test
 		{
 			Vector3 local = jumpAnimationLocalPosition.WithX(boss.Forward == Vector2.right ? -jumpAnimationLocalPosition.x : jumpAnimationLocalPosition.x);
 			var jumpEffect = Instantiate(attackAnimatorPrefab, boss.transform.position + local, Quaternion.identity);
-			jumpEffect.Initialize(attackDamage, false);
+			jumpEffect.Initialize(attackDamage);
 			jumpEffect.PlayDust6();
 			if (boss.Forward == Vector2.right)
 			{
@@ -204,7 +204,7 @@ namespace ObveRio.LinkedMask.Test
 		private void InstantiateFallEffect(Vector3 position, bool isLeft)
 		{
 			var fallEffect = Instantiate(attackAnimatorPrefab, boss.transform.position + position, Quaternion.identity);
-			fallEffect.Initialize(attackDamage, false);
+			fallEffect.Initialize(attackDamage);
 			fallEffect.PlayDust4Once();
 			if (isLeft)
 			{

@@ -306,7 +306,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackAnimatorPrefab,
                 position, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
 
             instance.PlayDust1();
 
@@ -334,7 +334,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + jumpLocalEffectPosition, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
             instance.PlayDust6();
 
             if (boss.Forward == Vector2.right) instance.Flip();
@@ -349,7 +349,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackAnimatorPrefab,
                 boss.transform.position + position, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
             instance.PlayDust4Once();
             
             if (isLeft) instance.Flip();
@@ -369,7 +369,7 @@ namespace ObveRio.LinkedMask.Test
             var dust4 = SGMonoBehaviour.Instantiate(attackAnimatorPrefab, boss.gameObject,
                 dustLocalPosition, Quaternion.identity);
 
-            dust4.Initialize(0, false);
+            dust4.Initialize(0);
             dust4.PlayDust4();
             attackEffects.Add(dust4.gameObject);
 
@@ -395,7 +395,7 @@ namespace ObveRio.LinkedMask.Test
 
                     var instance = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
 
-                    instance.Initialize(0, false);
+                    instance.Initialize(0);
                     instance.PlayDust5();
 
                     attackEffects.Add(instance.gameObject);
@@ -420,7 +420,7 @@ namespace ObveRio.LinkedMask.Test
 
             var dust = Instantiate(attackAnimatorPrefab, position, Quaternion.identity);
 
-            dust.Initialize(0, false);
+            dust.Initialize(0);
             dust.PlayDust5();
 
             attackEffects.Add(dust.gameObject);

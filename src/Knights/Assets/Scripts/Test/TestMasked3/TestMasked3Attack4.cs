@@ -161,7 +161,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 position, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
 
             attackEffects.Add(instance.gameObject);
 
@@ -192,7 +192,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 boss.transform.position + jumpLocalEffectPosition, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
             instance.PlayDust6();
 
             if (boss.Forward == Vector2.right) instance.Flip();
@@ -207,7 +207,7 @@ namespace ObveRio.LinkedMask.Test
             var instance = Instantiate(attackParticlePrefab,
                 boss.transform.position + position, Quaternion.identity);
 
-            instance.Initialize(attackDamage, false);
+            instance.Initialize(attackDamage);
             instance.PlayDust4Once();
             
             if (isLeft) instance.Flip();

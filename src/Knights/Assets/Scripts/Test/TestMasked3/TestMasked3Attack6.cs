@@ -90,7 +90,7 @@ namespace ObveRio.LinkedMask.Test
             var dustLocalPosition = dustEffectLocalPosition.WithX(boss.Forward == Vector2.right ? -dustEffectLocalPosition.x : dustEffectLocalPosition.x);
             
             var instance = Instantiate(effectAnimatorPrefab, boss.transform.position + dustLocalPosition, Quaternion.identity);
-            instance.Initialize(dustDamage, false);
+            instance.Initialize(dustDamage);
             
             //  Flip dust
             instance.PlayDust3();

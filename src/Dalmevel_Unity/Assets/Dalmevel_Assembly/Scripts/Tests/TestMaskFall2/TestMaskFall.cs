@@ -72,7 +72,7 @@ namespace ObveRio.LinkedMask.Test
         {
             looseMaskTrigger.OnTriggerEnter += LoosenMaskHandler;
             maskTrailAnimator.VisualSpriteAnimatorImplementation.Hide();
-            maskAnimator.ShowFrameFromStart("First", 0);
+            maskAnimator.ShowFrameFromStart("First");
             initialDistance = Vector3.Distance(birds.position, birdsMovementTarget.position);
             farPointReached = false;
             curveTime = 0;

@@ -24,7 +24,7 @@ namespace ObveRio.LinkedMask.Test
         public void Initialize(Stage stage)
         {
             stageAnimation = stage;
-            animator.ShowFrameFromStart(stageAnimation.ToString(), 0);
+            animator.ShowFrameFromStart(stageAnimation.ToString());
         }
 
         public void CloseDialog()
