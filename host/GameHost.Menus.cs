@@ -32,7 +32,6 @@ namespace ObveRio.LinkedMask.Host
         public const float TitleIntroSeconds = 2f;
         public const float TitleBodySeconds = 8f;
 
-        private const int TitleMusicFrequency = 44100;
 
         static partial void RegisterMenuScenes()
         {
@@ -85,43 +84,18 @@ namespace ObveRio.LinkedMask.Host
         /// </summary>
         private static GameMusicData TitleMusic()
         {
-            Koreography intro = TitleSong("TitleScreen-Intro", TitleIntroSeconds);
-            TitleBeats(intro.AddTrack(TitleLogoMaskEventID), 0.5f);
-            TitleBeats(intro.AddTrack(TitlePillarsEventID), 0.5f, 1f, 1.5f);
-            TitleBeats(intro.AddTrack(TitleOptionBlinkEventID), Enumerable.Range(0, 8).Select(beat => 0.25f * beat).ToArray());
-            TitleBeats(intro.AddTrack(TitleEndOfIntroEventID), TitleIntroSeconds - 0.05f);
+            Koreography intro = Song("TitleScreen-Intro", TitleIntroSeconds);
+            AddBeats(intro.AddTrack(TitleLogoMaskEventID), 0.5f);
+            AddBeats(intro.AddTrack(TitlePillarsEventID), 0.5f, 1f, 1.5f);
+            AddBeats(intro.AddTrack(TitleOptionBlinkEventID), Enumerable.Range(0, 8).Select(beat => 0.25f * beat).ToArray());
+            AddBeats(intro.AddTrack(TitleEndOfIntroEventID), TitleIntroSeconds - 0.05f);
 
-            Koreography body = TitleSong("TitleScreen-Body", TitleBodySeconds);
-            TitleBeats(body.AddTrack(TitlePillarsEventID), Enumerable.Range(0, 16).Select(beat => 0.5f * beat).ToArray());
-            TitleBeats(body.AddTrack(TitleOptionBlinkEventID), Enumerable.Range(0, 32).Select(beat => 0.25f * beat).ToArray());
-            TitleBeats(body.AddTrack(TitleLetsGoPressedBlinkEventID), Enumerable.Range(0, 96).Select(beat => beat / 12f).ToArray());
+            Koreography body = Song("TitleScreen-Body", TitleBodySeconds);
+            AddBeats(body.AddTrack(TitlePillarsEventID), Enumerable.Range(0, 16).Select(beat => 0.5f * beat).ToArray());
+            AddBeats(body.AddTrack(TitleOptionBlinkEventID), Enumerable.Range(0, 32).Select(beat => 0.25f * beat).ToArray());
+            AddBeats(body.AddTrack(TitleLetsGoPressedBlinkEventID), Enumerable.Range(0, 96).Select(beat => beat / 12f).ToArray());
 
-            var option = new GameMusicData.KoreographerMusicData();
-            EngineLoop.SetSerializedField(option, "songName", "TitleScreen");
-            EngineLoop.SetSerializedField(option, "useIntro", true);
-            EngineLoop.SetSerializedField(option, "endOfIntroEventID", TitleEndOfIntroEventID);
-            EngineLoop.SetSerializedField(option, "loopBody", true);
-            EngineLoop.SetSerializedField(option, "intro", intro);
-            EngineLoop.SetSerializedField(option, "body", body);
-            var music = ScriptableObject.CreateInstance<GameMusicData>();
-            EngineLoop.SetSerializedField(music, "musicalOptions", new List<GameMusicData.KoreographerMusicData> { option });
-            return music;
-        }
-
-        private static Koreography TitleSong(string name, float seconds)
-        {
-            var song = ScriptableObject.CreateInstance<Koreography>();
-            song.SourceClip = AudioClip.Create(name, (int)(seconds * TitleMusicFrequency), 2, TitleMusicFrequency, false);
-            return song;
-        }
-
-        private static void TitleBeats(KoreographyTrack track, params float[] seconds)
-        {
-            foreach (float second in seconds)
-            {
-                int sample = (int)(second * TitleMusicFrequency);
-                track.AddEvent(new KoreographyEvent { StartSample = sample, EndSample = sample });
-            }
+            return Music("TitleScreen", body, true, intro, TitleEndOfIntroEventID);
         }
 
         //**************************************************
@@ -181,10 +155,10 @@ namespace ObveRio.LinkedMask.Host
         /// <summary>An option: a frame that lights up when selected and a label that blinks to the music.</summary>
         private static HighlightNavigationWidget TitleOption(GameObject parent, string name, Vector3 position, out BlinkImageKoreographer koreographer)
         {
-            Image frame = MenuImage(parent, name);
+            Image frame = UiChild<Image>(parent, name);
             frame.transform.localPosition = position;
             frame.sprite = BlankSprite(name + "Normal");
-            Image label = MenuImage(frame.gameObject, name + "Label");
+            Image label = UiChild<Image>(frame.gameObject, name + "Label");
             var widget = frame.gameObject.AddComponent<HighlightNavigationWidget>();
             EngineLoop.SetSerializedField(widget, "targetImage", frame);
             EngineLoop.SetSerializedField(widget, "normalSprite", frame.sprite);
@@ -216,8 +190,8 @@ namespace ObveRio.LinkedMask.Host
                 widgetObject.transform.localPosition = new Vector3(option == "optionA" ? -40f : 40f, -20f, 0f);
                 widgets[option] = widgetObject.AddComponent<SimpleNavigationWidget>();
                 EngineLoop.SetSerializedField(dialog, option + "Widget", widgets[option]);
-                EngineLoop.SetSerializedField(dialog, option + "Highlight", MenuImage(widgetObject, "Highlight"));
-                EngineLoop.SetSerializedField(dialog, option + "TextWidget", MenuText(widgetObject, "Text"));
+                EngineLoop.SetSerializedField(dialog, option + "Highlight", UiChild<Image>(widgetObject, "Highlight"));
+                EngineLoop.SetSerializedField(dialog, option + "TextWidget", UiChild<TextMeshProUGUI>(widgetObject, "Text"));
             }
             widgets["optionA"].RightNavigationWidget = widgets["optionB"];
             widgets["optionB"].LeftNavigationWidget = widgets["optionA"];
@@ -225,7 +199,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(dialog, "inputGameMode", InputGameMode.BinarySelectionDialog);
             EngineLoop.SetSerializedField(dialog, "startingWidget", widgets["optionB"]);
             EngineLoop.SetSerializedField(dialog, "backgroundAnimator", background);
-            EngineLoop.SetSerializedField(dialog, "bodyTextWidget", MenuText(prefab, "Body"));
+            EngineLoop.SetSerializedField(dialog, "bodyTextWidget", UiChild<TextMeshProUGUI>(prefab, "Body"));
             EngineLoop.SetSerializedField(dialog, "selectionTime", 0.5f);
             EngineLoop.SetSerializedField(dialog, "frequencyTime", 0.1f);
             return dialog;
@@ -245,7 +219,7 @@ namespace ObveRio.LinkedMask.Host
 
             EngineLoop.SetSerializedField(dialog, "inputGameMode", InputGameMode.TextBoxDialog);
             EngineLoop.SetSerializedField(dialog, "textBox", textBox.transform);
-            EngineLoop.SetSerializedField(dialog, "bodyTextWidget", MenuText(textBox, "Body"));
+            EngineLoop.SetSerializedField(dialog, "bodyTextWidget", UiChild<TextMeshProUGUI>(textBox, "Body"));
             EngineLoop.SetSerializedField(dialog, "topPosition", topPosition.transform);
             EngineLoop.SetSerializedField(dialog, "bottomPosition", bottomPosition.transform);
             return dialog;
@@ -271,8 +245,8 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(dialog, "waitingTimeForFasterInput", 1f);
             EngineLoop.SetSerializedField(dialog, "maxWaitTimeForMovingButton", 0.05f);
             EngineLoop.SetSerializedField(dialog, "creditsRollSecondsDuration", 10f);
-            EngineLoop.SetSerializedField(dialog, "informationText", MenuText(prefab, "Information"));
-            EngineLoop.SetSerializedField(dialog, "headerText", MenuText(prefab, "Header"));
+            EngineLoop.SetSerializedField(dialog, "informationText", UiChild<TextMeshProUGUI>(prefab, "Information"));
+            EngineLoop.SetSerializedField(dialog, "headerText", UiChild<TextMeshProUGUI>(prefab, "Header"));
 
             GameObject main = OptionsPage(dialog, prefab, "main");
             OptionsColumn(dialog, main, new[] { "gameplayWidget", "controlsWidget", "audioWidget", "videoWidget", "creditsWidget", "closeGameWidget", "exitWidget" });
@@ -297,7 +271,7 @@ namespace ObveRio.LinkedMask.Host
             GameObject credits = OptionsPage(dialog, prefab, "credits");
             GameObject content = Child(credits, "Content");
             content.AddComponent<RectTransform>();
-            MenuText(content, "Names").text = "Linked Mask\nA game by the studio";
+            UiChild<TextMeshProUGUI>(content, "Names").text = "Linked Mask\nA game by the studio";
             GameObject start = Child(credits, "ContentStart");
             start.AddComponent<RectTransform>();
             start.transform.localPosition = new Vector3(0f, -200f, 0f);
@@ -370,11 +344,11 @@ namespace ObveRio.LinkedMask.Host
             widgetObject.AddComponent<RectTransform>();
             widgetObject.transform.localPosition = new Vector3(0f, height, 0f);
             var widget = widgetObject.AddComponent<T>();
-            TextMeshProUGUI optionName = MenuText(widgetObject, "Name");
+            TextMeshProUGUI optionName = UiChild<TextMeshProUGUI>(widgetObject, "Name");
             optionName.text = name.Replace("Widget", string.Empty);
             EngineLoop.SetSerializedField(widget, "optionName", optionName);
-            EngineLoop.SetSerializedField(widget, "underline", MenuImage(widgetObject, "Underline"));
-            EngineLoop.SetSerializedField(widget, "dot", MenuImage(widgetObject, "Dot"));
+            EngineLoop.SetSerializedField(widget, "underline", UiChild<Image>(widgetObject, "Underline"));
+            EngineLoop.SetSerializedField(widget, "dot", UiChild<Image>(widgetObject, "Dot"));
             EngineLoop.SetSerializedField(widget, "deselectedDotSprite", BlankSprite("DotDeselected"));
             EngineLoop.SetSerializedField(widget, "selectedDotSprite", BlankSprite("DotSelected"));
             EngineLoop.SetSerializedField(widget, "disabledTextColor", new Color(0.5f, 0.5f, 0.5f, 1f));
@@ -386,12 +360,12 @@ namespace ObveRio.LinkedMask.Host
         private static OptionsIndicatorWidget OptionsValueWidget(GameObject page, string name, float height)
         {
             var widget = OptionsButtonWidget<OptionsIndicatorWidget>(page, name, height);
-            TextMeshProUGUI left = MenuText(widget.gameObject, "LeftIndicator");
+            TextMeshProUGUI left = UiChild<TextMeshProUGUI>(widget.gameObject, "LeftIndicator");
             left.text = "<";
-            TextMeshProUGUI right = MenuText(widget.gameObject, "RightIndicator");
+            TextMeshProUGUI right = UiChild<TextMeshProUGUI>(widget.gameObject, "RightIndicator");
             right.text = ">";
             EngineLoop.SetSerializedField(widget, "leftIndicator", left);
-            EngineLoop.SetSerializedField(widget, "valueIndicator", MenuText(widget.gameObject, "ValueIndicator"));
+            EngineLoop.SetSerializedField(widget, "valueIndicator", UiChild<TextMeshProUGUI>(widget.gameObject, "ValueIndicator"));
             EngineLoop.SetSerializedField(widget, "rightIndicator", right);
             return widget;
         }
@@ -469,18 +443,5 @@ namespace ObveRio.LinkedMask.Host
         // PARTS
         //**************************************************
 
-        private static Image MenuImage(GameObject parent, string name)
-        {
-            GameObject child = Child(parent, name);
-            child.AddComponent<RectTransform>();
-            return child.AddComponent<Image>();
-        }
-
-        private static TextMeshProUGUI MenuText(GameObject parent, string name)
-        {
-            GameObject child = Child(parent, name);
-            child.AddComponent<RectTransform>();
-            return child.AddComponent<TextMeshProUGUI>();
-        }
     }
 }

@@ -137,7 +137,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "delayTimeToIntroCinematic", 0.5f);
             EngineLoop.SetSerializedField(engine, "currentStage", stage);
             EngineLoop.SetSerializedField(engine, "currentStageSection", section);
-            EngineLoop.SetSerializedField(engine, "gameMusicData", StageMusic(stage));
+            EngineLoop.SetSerializedField(engine, "gameMusicData", Music(stage.ToString(), Song(stage + "Music", 60f), true));
 
             var scene = new StageSectionScene
             {
@@ -176,19 +176,6 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "checkpointController", checkpointController);
             EngineLoop.SetSerializedField(engine.gameObject.AddComponent<PlayerActivityLog>(), "player", scene.Player);
             return scene;
-        }
-
-        private static GameMusicData StageMusic(Stage stage)
-        {
-            var body = ScriptableObject.CreateInstance<Koreography>();
-            body.SourceClip = Clip(stage + "Music", 60f);
-            var music = (GameMusicData.KoreographerMusicData)Activator.CreateInstance(typeof(GameMusicData.KoreographerMusicData), true);
-            EngineLoop.SetSerializedField(music, "songName", stage.ToString());
-            EngineLoop.SetSerializedField(music, "loopBody", true);
-            EngineLoop.SetSerializedField(music, "body", body);
-            var data = ScriptableObject.CreateInstance<GameMusicData>();
-            EngineLoop.SetSerializedField(data, "musicalOptions", new List<GameMusicData.KoreographerMusicData> { music });
-            return data;
         }
 
         private static TestPixelPerfectCamera2D BuildCamera(Player player)

@@ -43,7 +43,6 @@ namespace ObveRio.LinkedMask.Host
         /// <summary>Seconds of the boss presentation's music at which its five final beats fall.</summary>
         private static readonly float[] MaskedFinalBeatTimes = { 2.0f, 2.4f, 2.8f, 3.2f, 3.6f };
 
-        private const int MusicFrequency = 44100;
 
         static partial void RegisterStageSelectScenes()
         {
@@ -85,7 +84,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "blinkTimes", 8);
             EngineLoop.SetSerializedField(engine, "waveBlinkRate", 4);
             EngineLoop.SetSerializedField(engine, "transitionToCheckpointTime", 0.5f);
-            EngineLoop.SetSerializedField(engine, "gameMusicData", KoreographedMusic(Song("StageSelect", 8f), true));
+            EngineLoop.SetSerializedField(engine, "gameMusicData", Music("StageSelect", Song("StageSelect", 8f), true));
             engine.gameObject.AddComponent<StageSelectLog>();
         }
 
@@ -106,7 +105,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "transitionOutTime", 0.5f);
             EngineLoop.SetSerializedField(engine, "creditsController", creditsController);
             EngineLoop.SetSerializedField(engine, "audioPoint", Child(engine.gameObject, "AudioPoint").transform);
-            EngineLoop.SetSerializedField(engine, "gameMusicData", KoreographedMusic(Song("Credits", 10f), false));
+            EngineLoop.SetSerializedField(engine, "gameMusicData", Music("Credits", Song("Credits", 10f), false));
             EngineLoop.SetSerializedField(creditsController, "contents", contents.transform);
             EngineLoop.SetSerializedField(creditsController, "endPosition", endPosition.transform);
             EngineLoop.SetSerializedField(creditsController, "rollDuration", 6f);
@@ -171,7 +170,7 @@ namespace ObveRio.LinkedMask.Host
             var towerCursorPositions = new List<Transform>();
             for (int tower = 1; tower <= 6; tower++)
             {
-                Image face = UiImage(prefab, "Tower" + tower + "Face");
+                Image face = UiChild<Image>(prefab, "Tower" + tower + "Face");
                 face.transform.localPosition = new Vector3(-200f + 80f * (tower - 1), 40f, 0f);
                 var widget = face.gameObject.AddComponent<SimpleNavigationWidget>();
                 if (faceWidgets.Count > 0)
@@ -213,7 +212,7 @@ namespace ObveRio.LinkedMask.Host
             };
             List<TestCheckpointNavigationWidget> widgets = checkpoints.Select((checkpoint, index) =>
             {
-                Image image = UiImage(prefab, checkpoint + "Checkpoint");
+                Image image = UiChild<Image>(prefab, checkpoint + "Checkpoint");
                 image.transform.localPosition = new Vector3(0f, -100f + 40f * index, 0f);
                 var widget = image.gameObject.AddComponent<TestCheckpointNavigationWidget>();
                 EngineLoop.SetSerializedField(widget, "checkpoint", checkpoint);
@@ -258,19 +257,19 @@ namespace ObveRio.LinkedMask.Host
                 start.transform.localPosition = new Vector3(-320f, height, 0f);
                 GameObject target = Child(prefab, backLine + "TargetPosition");
                 target.transform.localPosition = new Vector3(0f, height, 0f);
-                EngineLoop.SetSerializedField(dialog, backLine, UiImage(prefab, backLine));
+                EngineLoop.SetSerializedField(dialog, backLine, UiChild<Image>(prefab, backLine));
                 EngineLoop.SetSerializedField(dialog, backLine + "StartingPosition", start.transform);
                 EngineLoop.SetSerializedField(dialog, backLine + "TargetPosition", target.transform);
             }
 
             EngineLoop.SetSerializedField(dialog, "inputGameMode", InputGameMode.MaskedSelected);
-            EngineLoop.SetSerializedField(dialog, "gameMusicData", KoreographedMusic(MaskedSelectedSong(), false));
+            EngineLoop.SetSerializedField(dialog, "gameMusicData", Music("MaskedSelected", MaskedSelectedSong(), false));
             EngineLoop.SetSerializedField(dialog, "audioPoint", Child(prefab, "AudioPoint").transform);
-            EngineLoop.SetSerializedField(dialog, "tower", UiImage(prefab, "Tower"));
+            EngineLoop.SetSerializedField(dialog, "tower", UiChild<Image>(prefab, "Tower"));
             EngineLoop.SetSerializedField(dialog, "arrow", AddSpriteAnimator(Child(prefab, "Arrow"), true, "Idle"));
-            EngineLoop.SetSerializedField(dialog, "maskedText", UiImage(prefab, "MaskedText"));
-            EngineLoop.SetSerializedField(dialog, "zeroText", UiImage(prefab, "ZeroText"));
-            EngineLoop.SetSerializedField(dialog, "twoText", UiImage(prefab, "TwoText"));
+            EngineLoop.SetSerializedField(dialog, "maskedText", UiChild<Image>(prefab, "MaskedText"));
+            EngineLoop.SetSerializedField(dialog, "zeroText", UiChild<Image>(prefab, "ZeroText"));
+            EngineLoop.SetSerializedField(dialog, "twoText", UiChild<Image>(prefab, "TwoText"));
             EngineLoop.SetSerializedField(dialog, "firstTransition", DialogTransition(prefab, "FirstTransition"));
             EngineLoop.SetSerializedField(dialog, "secondTransition", DialogTransition(prefab, "SecondTransition"));
             EngineLoop.SetSerializedField(dialog, "backgroundKoreographer", background);
@@ -317,16 +316,9 @@ namespace ObveRio.LinkedMask.Host
         // PARTS
         //**************************************************
 
-        private static Image UiImage(GameObject parent, string name)
-        {
-            GameObject child = Child(parent, name);
-            child.AddComponent<RectTransform>();
-            return child.AddComponent<Image>();
-        }
-
         private static MoveToPositionKoreographer MovingImage(GameObject parent, string name, string eventID, Vector3 targetOffset, int steps)
         {
-            Image image = UiImage(parent, name);
+            Image image = UiChild<Image>(parent, name);
             GameObject target = Child(parent, name + "Target");
             target.transform.localPosition = targetOffset;
             var koreographer = image.gameObject.AddComponent<MoveToPositionKoreographer>();
@@ -345,22 +337,6 @@ namespace ObveRio.LinkedMask.Host
             return transition;
         }
 
-        private static Koreography Song(string name, float seconds)
-        {
-            var song = ScriptableObject.CreateInstance<Koreography>();
-            song.SourceClip = AudioClip.Create(name, (int)(seconds * MusicFrequency), 2, MusicFrequency, false);
-            return song;
-        }
-
-        private static void AddBeats(KoreographyTrack track, params float[] seconds)
-        {
-            foreach (float second in seconds)
-            {
-                int sample = (int)(second * MusicFrequency);
-                track.AddEvent(new KoreographyEvent { StartSample = sample, EndSample = sample });
-            }
-        }
-
         private static void AddSpan(KoreographyTrack track, float startSecond, float endSecond, AnimationCurve curve)
         {
             track.AddEvent(new KoreographyEvent
@@ -369,16 +345,6 @@ namespace ObveRio.LinkedMask.Host
             });
         }
 
-        private static GameMusicData KoreographedMusic(Koreography body, bool loop)
-        {
-            var option = new GameMusicData.KoreographerMusicData();
-            EngineLoop.SetSerializedField(option, "songName", body.SourceClip.name);
-            EngineLoop.SetSerializedField(option, "loopBody", loop);
-            EngineLoop.SetSerializedField(option, "body", body);
-            var music = ScriptableObject.CreateInstance<GameMusicData>();
-            EngineLoop.SetSerializedField(music, "musicalOptions", new List<GameMusicData.KoreographerMusicData> { option });
-            return music;
-        }
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using ObveRio.Creator;
+using ObveRio.LinkedMask.AudioConfiguration;
+using SonicBloom.Koreo;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,6 +14,8 @@ namespace ObveRio.LinkedMask.Host
     public static class Placeholders
     {
         public const float FrameDuration = 0.1f;
+
+        public const int MusicFrequency = 44100;
 
         public static Sprite BlankSprite(string name)
         {
@@ -63,9 +67,50 @@ namespace ObveRio.LinkedMask.Host
             return Child(parent, name).AddComponent<T>();
         }
 
+        /// <summary>A child on the canvas: UI objects have a RectTransform.</summary>
+        public static T UiChild<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = Child(parent, name);
+            child.AddComponent<RectTransform>();
+            return child.AddComponent<T>();
+        }
+
         public static AudioClip Clip(string name, float seconds)
         {
-            return AudioClip.Create(name, (int)(seconds * 44100), 2, 44100, false);
+            return AudioClip.Create(name, (int)(seconds * MusicFrequency), 2, MusicFrequency, false);
+        }
+
+        /// <summary>A song with no events yet: silent, of the given length.</summary>
+        public static Koreography Song(string name, float seconds)
+        {
+            var song = ScriptableObject.CreateInstance<Koreography>();
+            song.SourceClip = Clip(name, seconds);
+            return song;
+        }
+
+        /// <summary>One-off events at the given seconds of the song.</summary>
+        public static void AddBeats(KoreographyTrack track, params float[] seconds)
+        {
+            foreach (float second in seconds)
+            {
+                int sample = (int)(second * MusicFrequency);
+                track.AddEvent(new KoreographyEvent { StartSample = sample, EndSample = sample });
+            }
+        }
+
+        /// <summary>The music data of one song: its body, and the intro played before it when one is given.</summary>
+        public static GameMusicData Music(string songName, Koreography body, bool loopBody, Koreography intro = null, string endOfIntroEventID = null)
+        {
+            var option = new GameMusicData.KoreographerMusicData();
+            EngineLoop.SetSerializedField(option, "songName", songName);
+            EngineLoop.SetSerializedField(option, "useIntro", intro != null);
+            EngineLoop.SetSerializedField(option, "endOfIntroEventID", endOfIntroEventID);
+            EngineLoop.SetSerializedField(option, "loopBody", loopBody);
+            EngineLoop.SetSerializedField(option, "intro", intro);
+            EngineLoop.SetSerializedField(option, "body", body);
+            var music = ScriptableObject.CreateInstance<GameMusicData>();
+            EngineLoop.SetSerializedField(music, "musicalOptions", new List<GameMusicData.KoreographerMusicData> { option });
+            return music;
         }
     }
 }

@@ -487,35 +487,10 @@ namespace UnityEngine
                 float enterX = float.NegativeInfinity;
                 float enterY = float.NegativeInfinity;
 
-                if (direction.x == 0f)
+                if (!ClipToSlab(origin.x, direction.x, low.x, high.x, ref enter, ref exit, ref enterX)
+                    || !ClipToSlab(origin.y, direction.y, low.y, high.y, ref enter, ref exit, ref enterY))
                 {
-                    if (origin.x < low.x || origin.x > high.x)
-                    {
-                        return false;
-                    }
-                }
-                else
-                {
-                    float t1 = (low.x - origin.x) / direction.x;
-                    float t2 = (high.x - origin.x) / direction.x;
-                    enterX = Math.Min(t1, t2);
-                    exit = Math.Min(exit, Math.Max(t1, t2));
-                    enter = Math.Max(enter, enterX);
-                }
-                if (direction.y == 0f)
-                {
-                    if (origin.y < low.y || origin.y > high.y)
-                    {
-                        return false;
-                    }
-                }
-                else
-                {
-                    float t1 = (low.y - origin.y) / direction.y;
-                    float t2 = (high.y - origin.y) / direction.y;
-                    enterY = Math.Min(t1, t2);
-                    exit = Math.Min(exit, Math.Max(t1, t2));
-                    enter = Math.Max(enter, enterY);
+                    return false;
                 }
 
                 if (enter > exit || enter < 0f || enter > maxDistance)
@@ -527,6 +502,21 @@ namespace UnityEngine
                 normal = enterY >= enterX
                     ? (direction.y > 0f ? Vector2.down : Vector2.up)
                     : (direction.x > 0f ? Vector2.left : Vector2.right);
+                return true;
+            }
+
+            // One axis of the ray-box test: narrows [enter, exit] to where the ray is between low and high on that axis.
+            private static bool ClipToSlab(float origin, float direction, float low, float high, ref float enter, ref float exit, ref float enterAxis)
+            {
+                if (direction == 0f)
+                {
+                    return origin >= low && origin <= high;
+                }
+                float t1 = (low - origin) / direction;
+                float t2 = (high - origin) / direction;
+                enterAxis = Math.Min(t1, t2);
+                exit = Math.Min(exit, Math.Max(t1, t2));
+                enter = Math.Max(enter, enterAxis);
                 return true;
             }
 
