@@ -5,7 +5,6 @@ using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -14,7 +13,6 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class MaskTests : TestGame
     {
-        private const string RoomScene = "MaskTestRoom";
         private const int Blink = RewiredConsts.Action.GamePlay.BLINK;
         private const int NextMask = RewiredConsts.Action.GamePlay.NEXTMASK;
         private const int PreviousMask = RewiredConsts.Action.GamePlay.PREVIOUSMASK;
@@ -39,17 +37,11 @@ namespace ObveRio.LinkedMask.Tests
             {
                 Weapons = new List<PlayerWeapon> { PlayerWeapon.Orb, PlayerWeapon.Weapon2 }, Masks = masks.ToList()
             });
-            var start = new Vector2Int(16, 0);
-            EngineLoop.RegisterScene(RoomScene, () =>
+            EnterTestRoom(new Vector2Int(16, 0), scene =>
             {
-                GameHost.StageSectionScene scene = GameHost.BuildStageSection(Stage.Tower1, StageSection.Start, start, new Rect(-192, -96, 1344, 320));
-                GameHost.AddCheckpoint(scene, "StartCheckpoint", new Rect(start.x - 16, start.y, 32, 32), start, 0, scene.StartingCameraBoundaries);
-                GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(-192, -32, 768, 32));
+                Floor(scene, -192, 576);
                 addLevel(scene);
             });
-            Data.SetForNewStage(Stage.Tower1, StageSection.Sword);
-            SceneManager.LoadScene(RoomScene);
-            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 300), "play starts");
         }
 
         private void EnterRoom(params TowerMask[] masks)

@@ -7,7 +7,6 @@ using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -16,7 +15,6 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class PlayerTests : TestGame
     {
-        private const string RoomScene = "PlayerTestRoom";
 
         private static PixelPerfectPhysics2D Physics
         {
@@ -33,33 +31,11 @@ namespace ObveRio.LinkedMask.Tests
             get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
         }
 
-        /// <summary>
-        /// Boots the game and enters a small stage section: what every section holds (engine, HUD, camera, checkpoint
-        /// controller, player at start) plus a checkpoint around the start and the level the test adds. It is entered as
-        /// when coming back from the sword room, so play starts without the stage intro.
-        /// </summary>
+        /// <summary>Boots the game and enters a test room (see EnterTestRoom).</summary>
         private void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
         {
             ShowTitle();
-            EnterRoomWithoutBoot(start, addLevel);
-        }
-
-        private void EnterRoomWithoutBoot(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
-        {
-            EngineLoop.RegisterScene(RoomScene, () =>
-            {
-                GameHost.StageSectionScene scene = GameHost.BuildStageSection(Stage.Tower1, StageSection.Start, start, new Rect(-192, -96, 1344, 320));
-                GameHost.AddCheckpoint(scene, "StartCheckpoint", new Rect(start.x - 16, start.y, 32, 32), start, 0, scene.StartingCameraBoundaries);
-                addLevel(scene);
-            });
-            Data.SetForNewStage(Stage.Tower1, StageSection.Sword);
-            SceneManager.LoadScene(RoomScene);
-            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 300), "play starts");
-        }
-
-        private static void Floor(GameHost.StageSectionScene scene, int fromX, int toX)
-        {
-            GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(fromX, -32, toX - fromX, 32));
+            EnterTestRoom(start, addLevel);
         }
 
         //**************************************************
@@ -422,7 +398,7 @@ namespace ObveRio.LinkedMask.Tests
         {
             ShowTitle();
             Data.UpdateCurrentSectionSubTankUpgradeState(new PlayerStatusData { HasSubTankA = true });
-            EnterRoomWithoutBoot(new Vector2Int(16, 0), scene => Floor(scene, -192, 576));
+            EnterTestRoom(new Vector2Int(16, 0), scene => Floor(scene, -192, 576));
             PlayerStatus status = Player.PlayerStatus;
 
             status.LoseHealth(2);

@@ -5,10 +5,12 @@ using System.Reflection;
 using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
+using ObveRio.LinkedMask.Test;
 using Rewired;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using Xunit;
 using Object = UnityEngine.Object;
 
 namespace ObveRio.LinkedMask.Tests
@@ -22,6 +24,8 @@ namespace ObveRio.LinkedMask.Tests
         protected const int MoveVertical = RewiredConsts.Action.Shared.MOVE_VERTICAL;
         protected const int Select = RewiredConsts.Action.SharedGUI.SELECT;
         protected const int Jump = RewiredConsts.Action.GamePlay.JUMP;
+
+        private const string TestRoomScene = "TestRoom";
 
         protected readonly string DataFolder;
         protected readonly StringWriter Log = new StringWriter();
@@ -76,6 +80,30 @@ namespace ObveRio.LinkedMask.Tests
             StartGameUntil(GameHost.TitleScene);
             EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: TitleScreen"), 60);
             Data.CreateSlot(1);
+        }
+
+        /// <summary>
+        /// Enters a small stage section of the test's own: what every section holds (engine, HUD, camera, checkpoint
+        /// controller, player at start) plus a checkpoint around the start and the level the test adds. It is entered
+        /// as when coming back from the sword room, so play starts without the stage intro.
+        /// </summary>
+        protected static void EnterTestRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
+        {
+            EngineLoop.RegisterScene(TestRoomScene, () =>
+            {
+                GameHost.StageSectionScene scene = GameHost.BuildStageSection(Stage.Tower1, StageSection.Start, start, new Rect(-192, -96, 1344, 320));
+                GameHost.AddCheckpoint(scene, "StartCheckpoint", new Rect(start.x - 16, start.y, 32, 32), start, 0, scene.StartingCameraBoundaries);
+                addLevel(scene);
+            });
+            Data.SetForNewStage(Stage.Tower1, StageSection.Sword);
+            SceneManager.LoadScene(TestRoomScene);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 300), "play starts");
+        }
+
+        /// <summary>Ground with its top at y 0 from fromX to toX (pixels).</summary>
+        protected static void Floor(GameHost.StageSectionScene scene, int fromX, int toX)
+        {
+            GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(fromX, -32, toX - fromX, 32));
         }
 
         protected static void Hold(int action, float axis = 1f)

@@ -8,7 +8,6 @@ using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
 using Rewired;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -84,7 +83,6 @@ namespace ObveRio.LinkedMask.Tests
 
     public class WeaponTests : TestGame
     {
-        private const string RoomScene = "WeaponTestRoom";
         private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
 
         private static PlayerStatus Status
@@ -110,17 +108,11 @@ namespace ObveRio.LinkedMask.Tests
         {
             ShowTitle();
             Data.UpdateSwordUnlocked(new PlayerStatusData { Weapons = new List<PlayerWeapon> { PlayerWeapon.Orb } });
-            var start = new Vector2Int(16, 0);
-            EngineLoop.RegisterScene(RoomScene, () =>
+            EnterTestRoom(new Vector2Int(16, 0), scene =>
             {
-                GameHost.StageSectionScene scene = GameHost.BuildStageSection(Stage.Tower1, StageSection.Start, start, new Rect(-192, -96, 1344, 320));
-                GameHost.AddCheckpoint(scene, "StartCheckpoint", new Rect(start.x - 16, start.y, 32, 32), start, 0, scene.StartingCameraBoundaries);
-                GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(-192, -32, 768, 32));
+                Floor(scene, -192, 576);
                 addLevel(scene);
             });
-            Data.SetForNewStage(Stage.Tower1, StageSection.Sword);
-            SceneManager.LoadScene(RoomScene);
-            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 300), "play starts");
         }
 
         /// <summary>A 16 x 24 pixel thing standing with its middle at the given x, on the attackable layer.</summary>
