@@ -35,7 +35,7 @@ namespace ObveRio.LinkedMask.Host
 
         static partial void RegisterMenuScenes()
         {
-            EngineLoop.RegisterScene(TitleScene, BuildTitleScene);
+            RegisterScene(TitleScene, BuildTitleScene);
         }
 
         static partial void AddMenuDialogs(GameDialogsData dialogs)
@@ -65,6 +65,8 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "guiManager", guiManager);
             EngineLoop.SetSerializedField(engine, "gameMusicData", TitleMusic());
             AddTitleMusicDecorations();
+            // The debug reload: R loads the title scene again.
+            Child<TestKoreographyTitleScreenManager>(engine.gameObject, "TitleScreenManager");
         }
 
         private static PlayAnimationToMusicKoreographer TitlePillar(GameObject parent, string name)

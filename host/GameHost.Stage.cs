@@ -61,7 +61,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(pixelPerfect.GetType().GetField("gameplayCameraTag", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pixelPerfect), "value", "MainCamera");
             EngineLoop.SetSerializedField(pixelPerfect.GetType().GetField("renderCameraTag", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pixelPerfect), "value", "RenderCamera");
 
-            EngineLoop.RegisterScene(Tower1StartScene, BuildTower1StartScene);
+            RegisterScene(Tower1StartScene, BuildTower1StartScene);
         }
 
         static partial void AddStageDialogs(GameDialogsData dialogs)

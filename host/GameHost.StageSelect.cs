@@ -46,9 +46,9 @@ namespace ObveRio.LinkedMask.Host
 
         static partial void RegisterStageSelectScenes()
         {
-            EngineLoop.RegisterScene(StageSelectScene, BuildStageSelectScene);
-            EngineLoop.RegisterScene(CreditsScene, BuildCreditsScene);
-            EngineLoop.RegisterScene(ThanksForPlayingScene, BuildThanksForPlayingScene);
+            RegisterScene(StageSelectScene, BuildStageSelectScene);
+            RegisterScene(CreditsScene, BuildCreditsScene);
+            RegisterScene(ThanksForPlayingScene, BuildThanksForPlayingScene);
         }
 
         static partial void AddStageSelectDialogs(GameDialogsData dialogs)

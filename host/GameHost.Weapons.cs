@@ -97,7 +97,7 @@ namespace ObveRio.LinkedMask.Host
             return sword;
         }
 
-        // The electric wave: its hitbox follows the drawn frames of its six-frame "Wave" clip (16 x 24 pixels on each).
+        // The electric wave: its hitbox follows the drawn frames of its six-frame "Wave" clip, 16 pixels wide, rising from 12 to 32 pixels.
         private static TestElectricSwordPushEffect PushEffectPrefab()
         {
             const int frames = 6;
@@ -117,7 +117,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(hitboxes, "effects", Enumerable.Range(0, frames).Select(frame => new EffectData
             {
                 id = frame,
-                keyPositions = new List<Vector2> { PixelPosition(-8, 0), PixelPosition(8, 23) }
+                keyPositions = new List<Vector2> { PixelPosition(-8, 0), PixelPosition(8, 11 + 4 * frame) }
             }).ToList());
 
             var effect = prefab.AddComponent<TestElectricSwordPushEffect>();

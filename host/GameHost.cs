@@ -38,16 +38,43 @@ namespace ObveRio.LinkedMask.Host
             GameSceneScreen.ThanksForPlayingScreen
         };
 
-        /// <summary>Registers every scene and loads the first one, as the player does at start-up.</summary>
-        public static void Start()
+        // The content of each scene, by name.
+        private static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
+
+        /// <summary>
+        /// Registers every scene and loads the first one: the start-up scene, as the player does, or the scene named,
+        /// as playing the open scene in the editor does. A scene opened by name also holds the App (its singletons
+        /// keep one copy), so it boots the game as the start-up scene does.
+        /// </summary>
+        public static void Start(string firstScene = StartUpScene)
         {
-            EngineLoop.RegisterScene(StartUpScene, BuildStartUpScene);
-            EngineLoop.RegisterScene(SplashScene, BuildSplashScene);
-            EngineLoop.RegisterScene(AutoSaveWarningScene, BuildAutoSaveWarningScene);
+            sceneBuilders.Clear();
+            RegisterScene(StartUpScene, BuildStartUpScene);
+            RegisterScene(SplashScene, BuildSplashScene);
+            RegisterScene(AutoSaveWarningScene, BuildAutoSaveWarningScene);
             RegisterMenuScenes();
             RegisterStageSelectScenes();
             RegisterStageScenes();
-            SceneManager.LoadScene(StartUpScene);
+            RegisterSandboxScenes();
+            if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
+            {
+                throw new ArgumentException("No scene '" + firstScene + "'; the scenes are: " + string.Join(", ", sceneBuilders.Keys));
+            }
+            if (firstScene != StartUpScene)
+            {
+                EngineLoop.RegisterScene(firstScene, () =>
+                {
+                    BuildApp();
+                    buildFirstScene();
+                });
+            }
+            SceneManager.LoadScene(firstScene);
+        }
+
+        private static void RegisterScene(string name, Action build)
+        {
+            sceneBuilders[name] = build;
+            EngineLoop.RegisterScene(name, build);
         }
 
         // Each group of scenes is built in its own file (GameHost.*.cs).
@@ -56,6 +83,8 @@ namespace ObveRio.LinkedMask.Host
         static partial void RegisterStageSelectScenes();
 
         static partial void RegisterStageScenes();
+
+        static partial void RegisterSandboxScenes();
 
         static partial void AddMenuDialogs(GameDialogsData dialogs);
 

@@ -15,6 +15,7 @@ namespace ObveRio.LinkedMask.Host
     /// Typed input: one command a line, played one frame at a time before each frame runs.
     ///   &lt;action&gt; [value]   a Rewired action by its friendly name (RewiredConsts), e.g. "Select" or "Move Vertical -1":
     ///                       held for one frame at the value (1 when none is given), then released for one frame;
+    ///   key &lt;key&gt;           a keyboard key (a KeyCode, e.g. "key R"): held for one frame, then released for one frame;
     ///   wait &lt;seconds&gt;      no input for that long (60 frames a second).
     /// Blank lines are skipped.
     /// </summary>
@@ -66,6 +67,21 @@ namespace ObveRio.LinkedMask.Host
                 {
                     frames.Enqueue(null);
                 }
+                return;
+            }
+
+            if (words[0] == "key")
+            {
+                if (words.Length != 2 || !Enum.TryParse(words[1], true, out KeyCode key) || key == KeyCode.None)
+                {
+                    throw new FormatException("line " + lineNumber + ": 'key' takes a key: " + line);
+                }
+                frames.Enqueue(() =>
+                {
+                    Console.WriteLine($"== Input '{line}' at {Time.time:0.00}s");
+                    EngineLoop.SetKey(key, true);
+                });
+                frames.Enqueue(() => EngineLoop.SetKey(key, false));
                 return;
             }
 

@@ -7,7 +7,7 @@ namespace ObveRio.LinkedMask.Host
     /// <summary>
     /// The program's start: loads the game's first scene and runs the frame loop, printing the game's log
     /// and each scene shown, until the frame budget is spent or the game quits.
-    /// Usage: LinkedMask.Host [frames]   (60 frames a second; default 1800)
+    /// Usage: LinkedMask.Host [frames] [scene]   (60 frames a second; default 1800; the start-up scene when no scene is named)
     /// A script of typed input can be given on the standard input (see InputScript), e.g.
     ///   printf 'wait 10\nSelect\n' | LinkedMask.Host 1500
     /// </summary>
@@ -33,7 +33,15 @@ namespace ObveRio.LinkedMask.Host
 
             SceneManager.sceneLoaded += (scene, mode) =>
                 Console.WriteLine($"== Scene '{scene.name}' shown at {Time.time:0.00}s");
-            GameHost.Start();
+            try
+            {
+                GameHost.Start(args.Length > 1 ? args[1] : GameHost.StartUpScene);
+            }
+            catch (ArgumentException exception)
+            {
+                Console.Error.WriteLine(exception.Message);
+                return 1;
+            }
 
             for (int frame = 0; frame < frames && !EngineLoop.QuitRequested; frame++)
             {

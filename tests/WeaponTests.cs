@@ -240,6 +240,28 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         [Fact]
+        public void TheWaveHitboxFollowsTheFramesOfItsClip()
+        {
+            EnterRoom(scene => { });
+            Player.UnlockWeapon(PlayerWeapon.Weapon2);
+
+            Press(Attack);
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<TestElectricSwordPushEffect>() != null, 30), "the wave leaves");
+            var box = Object.FindObjectOfType<TestElectricSwordPushEffect>().GetComponent<PixelPerfectBoxCollider2D>();
+            var heights = new List<int>();
+            while (box != null)
+            {
+                if (heights.Count == 0 || heights[heights.Count - 1] != box.PixelSize.y)
+                {
+                    heights.Add(box.PixelSize.y);
+                }
+                EngineLoop.Step();
+            }
+
+            Assert.Equal(new[] { 12, 16, 20, 24, 28, 32 }, heights);
+        }
+
+        [Fact]
         public void AFullStaminaElectricSwordAttackGivesABarrierThatBlocksOneHitThenFlickersAway()
         {
             EnterRoom(scene => { });

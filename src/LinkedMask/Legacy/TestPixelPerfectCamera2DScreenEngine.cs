@@ -32,6 +32,8 @@ namespace ObveRio.LinkedMask
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
+            camera2D.Initialize();
 
             foreach (BackgroundParallax backgroundParallax in backgroundParallaxes)
             {

@@ -39,6 +39,11 @@ namespace UnityEngine
             SetTexture(Shader.PropertyToID(name), value);
         }
 
+        public Vector2 GetTextureOffset(int nameID)
+        {
+            return textureOffsets.TryGetValue(nameID, out Vector2 offset) ? offset : Vector2.zero;
+        }
+
         public void SetTextureOffset(int nameID, Vector2 value)
         {
             textureOffsets[nameID] = value;

@@ -38,6 +38,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
             
             LoadTestRoom(hubTestRoom);
         }

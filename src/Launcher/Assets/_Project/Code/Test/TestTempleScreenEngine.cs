@@ -24,6 +24,7 @@ namespace ObveRio.LinkedMask.Test
         {
             // initialize player
             player.Initialize();
+            player.ActivateState();
         }
     }
 }
