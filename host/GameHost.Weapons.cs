@@ -438,17 +438,11 @@ namespace ObveRio.LinkedMask.Host
     }
 
     /// <summary>
-    /// The host's report of the player's weapon (like the "== Player" lines): each change of the equipped weapon and each
-    /// weapon sound played (an attack, a hit and how the target took it, an attack refused for lack of stamina).
+    /// The host's report of the player's weapon and of the game's sounds (like the "== Player" lines): each change of
+    /// the equipped weapon, and each game sound started (an attack, a hit, a piece of the level at its result).
     /// </summary>
     public sealed class WeaponActivityLog : MonoBehaviour
     {
-        private static readonly string[] WeaponSounds =
-        {
-            nameof(Sound.OrbAttack), nameof(Sound.FireTowerSwordAttack), nameof(Sound.WeaponHit), nameof(Sound.WeaponHitBlocked),
-            nameof(Sound.WeaponHitImmune), nameof(Sound.WeaponHitProp), nameof(Sound.StaminaEmpty)
-        };
-
         [SerializeField] private Player player;
 
         private PlayerWeapon? equippedWeapon;
@@ -474,9 +468,9 @@ namespace ObveRio.LinkedMask.Host
                 {
                     playingSounds.Remove(channel);
                 }
-                if (started && WeaponSounds.Contains(channel.clip.name))
+                if (started && Enum.IsDefined(typeof(Sound), channel.clip.name))
                 {
-                    Console.WriteLine($"== Weapon sound {channel.clip.name}, {Time.time:0.00}s");
+                    Console.WriteLine($"== Sound {channel.clip.name}, {Time.time:0.00}s");
                 }
             }
         }

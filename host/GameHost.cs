@@ -55,6 +55,10 @@ namespace ObveRio.LinkedMask.Host
             RegisterMenuScenes();
             RegisterStageSelectScenes();
             RegisterStageScenes();
+            RegisterSectionScenes();
+            RegisterTraversalScenes();
+            RegisterPlatformScenes();
+            RegisterTransitScenes();
             RegisterSandboxScenes();
             if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
             {
@@ -83,6 +87,14 @@ namespace ObveRio.LinkedMask.Host
         static partial void RegisterStageSelectScenes();
 
         static partial void RegisterStageScenes();
+
+        static partial void RegisterSectionScenes();
+
+        static partial void RegisterTraversalScenes();
+
+        static partial void RegisterPlatformScenes();
+
+        static partial void RegisterTransitScenes();
 
         static partial void RegisterSandboxScenes();
 
