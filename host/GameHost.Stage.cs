@@ -248,6 +248,21 @@ namespace ObveRio.LinkedMask.Host
         // LEVEL PIECES
         //**************************************************
 
+        /// <summary>Adds a piece to one of the section engine's serialized lists (ladders, crushers, coins, ...).</summary>
+        public static void AddToEngineList(GameStageSectionScreenEngine engine, string listName, object piece)
+        {
+            for (Type type = engine.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(listName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    ((System.Collections.IList)field.GetValue(engine)).Add(piece);
+                    return;
+                }
+            }
+            throw new ArgumentException("No list '" + listName + "' on " + engine.GetType().Name);
+        }
+
         /// <summary>A solid box the player stands on and is stopped by.</summary>
         public static PixelPerfectBoxCollider2D AddTerrain(GameObject parent, string name, Rect area)
         {
