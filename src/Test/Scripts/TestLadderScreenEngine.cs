@@ -21,6 +21,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
 
             foreach (TestLadder stair in ladders)
             {
