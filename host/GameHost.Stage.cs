@@ -408,6 +408,10 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(movement, "jumpBufferTimer", 0.15f);
             EngineLoop.SetSerializedField(movement, "coyoteTimeTimer", 0.1f);
             EngineLoop.SetSerializedField(movement, "raidMovementSpeedScale", 2f);
+            EngineLoop.SetSerializedField(movement, "pixelDistanceSideOnRaid", 32);
+            EngineLoop.SetSerializedField(movement, "pixelDistanceForwardOnRaid", 16);
+            EngineLoop.SetSerializedField(movement, "horizontalRaidForceTime", 0.2f);
+            EngineLoop.SetSerializedField(movement, "verticalRaidForceTime", 0.3f);
             EngineLoop.SetSerializedField(movement, "climbingMovementSpeedScale", 0.6f);
             EngineLoop.SetSerializedField(movement, "pipesMovementSpeedScale", 1.5f);
 

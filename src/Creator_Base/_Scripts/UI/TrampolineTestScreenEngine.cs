@@ -33,6 +33,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             this.player.Initialize();
+            this.player.ActivateState();
         }
     }
 }

@@ -35,6 +35,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
 
             foreach (var startingPoint in raidStartingPoints)
             {
