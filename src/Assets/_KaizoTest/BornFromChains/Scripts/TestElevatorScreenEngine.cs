@@ -35,6 +35,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
 
             foreach (TestEnemy enemy in enemies)
             {
@@ -43,6 +44,10 @@ namespace ObveRio.LinkedMask.Test
 
             testElevatorOne.OnButtonUsed += StopPlayer;
             testElevatorTwo.OnButtonUsed += StopPlayer;
+            testElevatorOne.Initialize();
+            testElevatorOne.ActivateState();
+            testElevatorTwo.Initialize();
+            testElevatorTwo.ActivateState();
         }
 
         private void StopPlayer()

@@ -36,9 +36,11 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
             foreach (TestMovingPlatformSetup platform in platforms)
             {
                 platform.Initialize();
+                platform.ActivateState();
             }
         }
     }

@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using System.Linq;
+using ObveRio.Creator;
+using ObveRio.LinkedMask.Test;
+using UnityEngine;
+using static ObveRio.LinkedMask.Host.Placeholders;
+using Vector2Directions = ObveRio.Creator.Extensions.VectorExtensions.Vector2Directions;
+
+namespace ObveRio.LinkedMask.Host
+{
+    /// <summary>
+    /// The platforms of the levels: the chain elevator, the moving platforms and their activation button, the floating
+    /// platform, the platform-shooting gun and the sticky roof, and the elevator and moving platform sandbox scenes.
+    /// Positions and sizes are in pixels.
+    /// </summary>
+    public static partial class GameHost
+    {
+        public const string TestElevatorScene = "TestElevatorScreen";
+        public const string TestMovingPlatformScene = "TestMovingPlatformScreen";
+
+        private const int ChainLinkPixels = 8;
+
+        static partial void RegisterPlatformScenes()
+        {
+            RegisterScene(TestElevatorScene, BuildTestElevatorScene);
+            RegisterScene(TestMovingPlatformScene, BuildTestMovingPlatformScene);
+        }
+
+        //**************************************************
+        // SANDBOX SCENES
+        //**************************************************
+
+        // A ledge on the right of the start: one elevator goes up to it, the other down from its far end.
+        private static void BuildTestElevatorScene()
+        {
+            PlayerSandbox sandbox = BuildPlayerSandbox<TestElevatorScreenEngine>(SandboxRoomArea);
+            AddTerrain(sandbox.GameArea, "Ledge", new Rect(112, 0, 128, 96));
+            EngineLoop.SetSerializedField(sandbox.Engine, "testElevatorOne", AddElevator(sandbox.GameArea, "ElevatorUp", new Rect(64, -8, 48, 8), 96, 200));
+            EngineLoop.SetSerializedField(sandbox.Engine, "testElevatorTwo", AddElevator(sandbox.GameArea, "ElevatorDown", new Rect(240, 88, 48, 8), 0, 200));
+        }
+
+        // A platform going right once and one going up and down on the floor, both started by the button beside the start.
+        private static void BuildTestMovingPlatformScene()
+        {
+            PlayerSandbox sandbox = BuildPlayerSandbox<TestMovingPlatformScreenEngine>(SandboxRoomArea);
+            var platforms = new List<TestMovingPlatformSetup>
+            {
+                AddMovingPlatform(sandbox.GameArea, "RightPlatform", new Vector2Int(48, 8), PlatformTypes.Once, 2f, new Vector2Int(120, 16), new Vector2Int(264, 16)),
+                AddMovingPlatform(sandbox.GameArea, "LiftPlatform", new Vector2Int(32, 8), PlatformTypes.PingPong, 2f, new Vector2Int(352, 0), new Vector2Int(352, 96))
+            };
+            AddMovingPlatformButton(sandbox.GameArea, new Vector2Int(32, 0), platforms.ToArray());
+            EngineLoop.SetSerializedField(sandbox.Engine, "platforms", platforms);
+        }
+
+        //**************************************************
+        // CHAIN ELEVATOR
+        //**************************************************
+
+        /// <summary>
+        /// A chain elevator: a platform hanging from a fixture at fixtureY, with a button on its middle that sends it until
+        /// its top is at targetY (and back, the next time), a death pit under it and one over its rider's head room, and
+        /// the links of its chain from its top up to the fixture at its lowest.
+        /// </summary>
+        public static TestElevator AddElevator(GameObject parent, string name, Rect platformArea, int targetY, int fixtureY)
+        {
+            var elevator = Child<TestElevator>(parent, name);
+            int centerX = (int)platformArea.center.x;
+            int top = (int)platformArea.yMax;
+            Transform fixture = Point(elevator.gameObject, "Fixture", new Vector2Int(centerX, fixtureY));
+
+            PixelPerfectBoxCollider2D platform = PixelBox(elevator.gameObject, "Platform", MovingPlatformLayer, platformArea, false);
+            platform.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            platform.gameObject.AddComponent<PixelPerfectRigidbody2D>();
+            var movingPlatform = platform.gameObject.AddComponent<MovingPlatform>();
+
+            OnTrigger2DAction button = PlayerTrigger(platform.gameObject, "Button", new Rect(centerX - 8, top, 16, 8));
+            int crushedLayers = (1 << PlayerLayer) | (1 << EnemyLayer);
+            OnTrigger2DAction bottomDeathTrigger = Trigger(platform.gameObject, "DeathPitDown", new Rect(platformArea.xMin, platformArea.yMin - 8, platformArea.width, 8), crushedLayers);
+            OnTrigger2DAction topDeathTrigger = Trigger(platform.gameObject, "DeathPitUp", new Rect(platformArea.xMin, top + 32, platformArea.width, 8), crushedLayers);
+
+            GameObject chain = Child(platform.gameObject, "Chain");
+            int lowestTop = Mathf.Min(top, targetY);
+            List<TestChainLink> links = Enumerable.Range(0, (fixtureY - lowestTop) / ChainLinkPixels).Select(index =>
+            {
+                GameObject link = Child(chain, "Link" + index);
+                link.transform.position = PixelPosition(centerX, top + index * ChainLinkPixels + ChainLinkPixels / 2);
+                link.AddComponent<PixelPerfectTransform>();
+                EngineLoop.SetSerializedField(link.AddComponent<TestChainLink>(), "spriteRenderer", link.AddComponent<SpriteRenderer>());
+                return link.GetComponent<TestChainLink>();
+            }).ToList();
+
+            EngineLoop.SetSerializedField(elevator, "animator", AddSpriteAnimator(fixture.gameObject, false, "Stopped", "Moving"));
+            EngineLoop.SetSerializedField(elevator, "buttonTrigger", button);
+            EngineLoop.SetSerializedField(elevator, "movingPlatform", movingPlatform);
+            EngineLoop.SetSerializedField(elevator, "elevatorTransform", platform.transform);
+            EngineLoop.SetSerializedField(elevator, "elevatorBaseTransform", Point(platform.gameObject, "Base", new Vector2Int(centerX, top)));
+            EngineLoop.SetSerializedField(elevator, "targetTransform", Point(elevator.gameObject, "Target", new Vector2Int(centerX, targetY)));
+            EngineLoop.SetSerializedField(elevator, "platformSpeed", 6f);
+            EngineLoop.SetSerializedField(elevator, "deathPitDownCollider", bottomDeathTrigger.GetComponent<BoxCollider2D>());
+            EngineLoop.SetSerializedField(elevator, "bottomDeathTrigger", bottomDeathTrigger);
+            EngineLoop.SetSerializedField(elevator, "deathPitUpCollider", topDeathTrigger.GetComponent<BoxCollider2D>());
+            EngineLoop.SetSerializedField(elevator, "topDeathTrigger", topDeathTrigger);
+            EngineLoop.SetSerializedField(elevator, "buttonCollider", button.GetComponent<PixelPerfectBoxCollider2D>());
+            EngineLoop.SetSerializedField(elevator, "fixtureTransform", fixture);
+            EngineLoop.SetSerializedField(elevator, "linkChainRoot", chain.transform);
+            EngineLoop.SetSerializedField(elevator, "chainLinks", links);
+            EngineLoop.SetSerializedField(elevator, "buttonSpriteAnimator", AddSpriteAnimator(Child(button.gameObject, "Graphics"), false, "Idle", "Pressed"));
+            EngineLoop.SetSerializedField(elevator, "stopAnimationCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, -1f), new Keyframe(1f, 0f)));
+            EngineLoop.SetSerializedField(elevator, "stopAnimationDuration", 0.2f);
+            EngineLoop.SetSerializedField(elevator, "stopMovementOffset", 2f / PixelsPerUnit);
+            EngineLoop.SetSerializedField(elevator, "buttonAudioPoint", button.transform);
+            EngineLoop.SetSerializedField(elevator, "platformAudioPoint", platform.transform);
+            EngineLoop.SetSerializedField(elevator, "fixtureAudioPoint", fixture);
+            return elevator;
+        }
+
+        //**************************************************
+        // MOVING PLATFORMS AND THEIR BUTTON
+        //**************************************************
+
+        /// <summary>
+        /// A platform of the given size that, once started, goes through the waypoints (the middle of its top at each) at
+        /// speed units a second, starting at the first: "Off" until turned on, then "On" and "Moving".
+        /// </summary>
+        public static TestMovingPlatformSetup AddMovingPlatform(GameObject parent, string name, Vector2Int size, PlatformTypes platformType, float speed,
+            params Vector2Int[] waypoints)
+        {
+            GameObject root = Child(parent, name);
+            List<Transform> positions = waypoints.Select((waypoint, index) => Point(root, "Waypoint" + index, new Vector2Int(waypoint.x, waypoint.y - size.y / 2))).ToList();
+            Rect area = new Rect(waypoints[0].x - size.x / 2, waypoints[0].y - size.y, size.x, size.y);
+            PixelPerfectBoxCollider2D box = PixelBox(root, "Platform", MovingPlatformLayer, area, false);
+            box.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            box.gameObject.AddComponent<PixelPerfectRigidbody2D>();
+            var platform = box.gameObject.AddComponent<TestMovingPlatformSetup>();
+            EngineLoop.SetSerializedField(platform, "platformType", platformType);
+            EngineLoop.SetSerializedField(platform, "movementPositionList", new OptionalTransformList { UseValue = true, Value = positions });
+            EngineLoop.SetSerializedField(platform, "movementSpeed", speed);
+            EngineLoop.SetSerializedField(platform, "animator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Off", "On", "Moving"));
+            return platform;
+        }
+
+        /// <summary>A button standing at position: stomping it turns on the platforms.</summary>
+        public static TestMovingPlatformActivationButton AddMovingPlatformButton(GameObject parent, Vector2Int position, params TestMovingPlatformSetup[] platforms)
+        {
+            var button = Child<TestMovingPlatformActivationButton>(parent, "PlatformButton");
+            button.transform.position = PixelPosition(position.x, position.y);
+            PixelPerfectBoxCollider2D colliderOn = PixelBox(button.gameObject, "ColliderOn", InteractiveLayer, new Rect(position.x - 8, position.y, 16, 8), false);
+            PixelPerfectBoxCollider2D colliderOff = PixelBox(button.gameObject, "ColliderOff", InteractiveLayer, new Rect(position.x - 8, position.y, 16, 4), false);
+            EngineLoop.SetSerializedField(button, "buttonAnimator", AddSpriteAnimator(Child(button.gameObject, "Graphics"), false, "On", "Off"));
+            EngineLoop.SetSerializedField(button, "buttonColliderOn", colliderOn.gameObject.AddComponent<InteractiveJumpableTrigger>());
+            EngineLoop.SetSerializedField(button, "buttonColliderOff", colliderOff.gameObject);
+            EngineLoop.SetSerializedField(button, "linkedPlatform", platforms.ToList());
+            EngineLoop.SetSerializedField(button, "doorButtonAudioPoint", button.transform);
+            return button;
+        }
+
+        //**************************************************
+        // TRIGGERS
+        //**************************************************
+
+        private static OnTrigger2DAction PlayerTrigger(GameObject parent, string name, Rect area)
+        {
+            return Trigger(parent, name, area, 1 << PlayerLayer);
+        }
+
+        private static OnTrigger2DAction Trigger(GameObject parent, string name, Rect area, int layers)
+        {
+            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
+            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = layers });
+            return trigger;
+        }
+    }
+}
