@@ -39,10 +39,12 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(sandbox.Engine, "testElevatorTwo", AddElevator(sandbox.GameArea, "ElevatorDown", new Rect(240, 88, 48, 8), 0, 200));
         }
 
-        // A platform going right once and one going up and down on the floor, both started by the button beside the start.
+        // Both started by the button beside the start: a platform going right once from the end of a step, and one going up
+        // and down from the floor.
         private static void BuildTestMovingPlatformScene()
         {
             PlayerSandbox sandbox = BuildPlayerSandbox<TestMovingPlatformScreenEngine>(SandboxRoomArea);
+            AddTerrain(sandbox.GameArea, "Step", new Rect(48, 0, 48, 16));
             var platforms = new List<TestMovingPlatformSetup>
             {
                 AddMovingPlatform(sandbox.GameArea, "RightPlatform", new Vector2Int(48, 8), PlatformTypes.Once, 2f, new Vector2Int(120, 16), new Vector2Int(264, 16)),

@@ -56,5 +56,35 @@ namespace ObveRio.LinkedMask.Tests
             Assert.All(links, link => Assert.True(link.enabled, "the whole chain hangs below the fixture"));
             Assert.False(Player.IsInmortal);
         }
+
+        [Fact]
+        public void AStompedButtonStartsItsPlatformWhichCarriesItsRider()
+        {
+            TestMovingPlatformSetup platform = null;
+            EnterRoom(new Vector2Int(0, 0), scene =>
+            {
+                Floor(scene, -192, 64);
+                Floor(scene, 224, 576);
+                platform = GameHost.AddMovingPlatform(scene.GameArea, "Platform", new Vector2Int(48, 8), PlatformTypes.Once, 2f, new Vector2Int(88, 0), new Vector2Int(200, 0));
+                GameHost.AddToEngineList(scene.Engine, "movingPlatforms", platform);
+                GameHost.AddMovingPlatformButton(scene.GameArea, new Vector2Int(32, 0), platform);
+            });
+
+            Hold(MoveHorizontal);
+            EngineLoop.Run(6);
+            Press(Jump);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ButtonUse), 60), "the button was stomped");
+            Assert.True(IsSoundPlaying(Sound.PlatformTurnOn));
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= Pixels(platform.transform.position.x), 60), "the player caught up with the platform");
+            Release(MoveHorizontal);
+            EngineLoop.Run(10);
+            float playerStart = PlayerPixels.x;
+            float platformStart = Pixels(platform.transform.position.x);
+
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.PlatformTurnOff), 240), "the platform reached its end");
+            Assert.Equal(200, Pixels(platform.transform.position.x));
+            Assert.InRange(PlayerPixels.x - playerStart, 200 - platformStart - 1, 200 - platformStart + 1);
+            Assert.Equal(0, PlayerPixels.y);
+        }
     }
 }
