@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ObveRio.Creator;
+using ObveRio.Creator.Extensions;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using static ObveRio.LinkedMask.Host.Placeholders;
@@ -154,6 +155,106 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(button, "linkedPlatform", platforms.ToList());
             EngineLoop.SetSerializedField(button, "doorButtonAudioPoint", button.transform);
             return button;
+        }
+
+        //**************************************************
+        // FLOATING PLATFORM
+        //**************************************************
+
+        /// <summary>
+        /// A platform bobbing over a gap between two walls: while the player is in the zone on either side it slides under
+        /// the player, as far as the walls let it.
+        /// </summary>
+        public static TestFloatingPlatform AddFloatingPlatform(GameObject parent, string name, Rect platformArea, PixelPerfectBoxCollider2D leftWall,
+            Rect leftZone, PixelPerfectBoxCollider2D rightWall, Rect rightZone)
+        {
+            GameObject root = Child(parent, name);
+            root.transform.position = PixelPosition((int)platformArea.center.x, (int)platformArea.center.y);
+            PixelPerfectBoxCollider2D box = PixelBox(root, "Platform", MovingPlatformLayer, platformArea, false);
+            var platform = box.gameObject.AddComponent<TestFloatingPlatform>();
+            int halfWidth = (int)platformArea.width / 2;
+            EngineLoop.SetSerializedField(platform, "platformCollider", box);
+            EngineLoop.SetSerializedField(platform, "platformTransform", box.GetComponent<PixelPerfectTransform>());
+            EngineLoop.SetSerializedField(platform, "animator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Idle"));
+            EngineLoop.SetSerializedField(platform, "leftCollider", leftWall);
+            EngineLoop.SetSerializedField(platform, "leftTrigger", PlayerTrigger(root, "LeftZone", leftZone));
+            EngineLoop.SetSerializedField(platform, "leftRaycast", RayFan(box.gameObject, "RaycastLeft", Vector2Directions.Left, (int)platformArea.height,
+                PixelPosition(-halfWidth, 0) + HalfPixelRight()));
+            EngineLoop.SetSerializedField(platform, "rightCollider", rightWall);
+            EngineLoop.SetSerializedField(platform, "rightTrigger", PlayerTrigger(root, "RightZone", rightZone));
+            EngineLoop.SetSerializedField(platform, "rightRaycast", RayFan(box.gameObject, "RaycastRight", Vector2Directions.Right, (int)platformArea.height,
+                PixelPosition(halfWidth, 0) - HalfPixelRight()));
+            EngineLoop.SetSerializedField(platform, "floatingAnimation", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, -0.125f), new Keyframe(1f, 0f)));
+            EngineLoop.SetSerializedField(platform, "floatingAnimationSpeed", 0.5f);
+            EngineLoop.SetSerializedField(platform, "verticalDistanceInUnits", 1);
+            EngineLoop.SetSerializedField(platform, "animationSpeed", 0.05f);
+            EngineLoop.SetSerializedField(platform, "detectAsWallLayerMask", (LayerMask)(1 << TerrainLayer));
+            return platform;
+        }
+
+        //**************************************************
+        // PLATFORM-SHOOTING GUN
+        //**************************************************
+
+        /// <summary>
+        /// A gun block that, while the player is in its zone, shoots small platforms from the middle of its side in the
+        /// direction; a platform flies until it meets the terrain and then goes back into the gun's pool.
+        /// </summary>
+        public static TestPlatformShootingGun AddPlatformShootingGun(GameObject parent, string name, Rect gunArea, Vector2Directions direction, Rect zone)
+        {
+            PixelPerfectBoxCollider2D box = PixelBox(parent, name, TerrainLayer, gunArea, false);
+            var gun = box.gameObject.AddComponent<TestPlatformShootingGun>();
+            Vector2 side = direction.GetDirection();
+            Vector2 muzzle = gunArea.center + new Vector2(side.x * gunArea.width, side.y * gunArea.height) / 2;
+            Transform attackPosition = Point(box.gameObject, "AttackInitialPosition", new Vector2Int((int)muzzle.x, (int)muzzle.y));
+            EngineLoop.SetSerializedField(gun, "smallPlatformPrefab", SmallMovingPlatformPrefab());
+            EngineLoop.SetSerializedField(gun, "attackInitialPosition", attackPosition);
+            EngineLoop.SetSerializedField(gun, "gunCollider", box);
+            EngineLoop.SetSerializedField(gun, "animator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Idle", "Charging", "Shooting"));
+            EngineLoop.SetSerializedField(gun, "effectAnimator", AddSpriteAnimator(Child(attackPosition.gameObject, "Effect"), false, "ShootingEffect"));
+            EngineLoop.SetSerializedField(gun, "activationTrigger", PlayerTrigger(box.gameObject, "Zone", zone));
+            EngineLoop.SetSerializedField(gun, "platformsPoolRoot", Child(box.gameObject, "PlatformsPool"));
+            EngineLoop.SetSerializedField(gun, "timeBetweenShots", 1f);
+            EngineLoop.SetSerializedField(gun, "platformMovementSpeed", 6f);
+            EngineLoop.SetSerializedField(gun, "direction", direction);
+            EngineLoop.SetSerializedField(gun, "platformsPoolCapacity", 2);
+            return gun;
+        }
+
+        // A 16 x 8 pixel platform on the moving platform layer, stopped by the terrain.
+        private static TestSmallMovingPlatform SmallMovingPlatformPrefab()
+        {
+            GameObject prefab = EngineLoop.CreatePrefab("SmallMovingPlatform");
+            prefab.layer = MovingPlatformLayer;
+            prefab.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            var rigidBody = prefab.AddComponent<PixelPerfectRigidbody2D>();
+            prefab.AddComponent<BoxCollider2D>();
+            prefab.AddComponent<PixelPerfectTransform>();
+            var box = prefab.AddComponent<PixelPerfectBoxCollider2D>();
+            box.PixelSize = new Vector2Int(16, 8);
+            var platform = prefab.AddComponent<TestSmallMovingPlatform>();
+            EngineLoop.SetSerializedField(platform, "platformAnimator", AddSpriteAnimator(Child(prefab, "Graphics"), false, "Idle"));
+            EngineLoop.SetSerializedField(platform, "platformCollider", box);
+            EngineLoop.SetSerializedField(platform, "rigidBody2D", rigidBody);
+            EngineLoop.SetSerializedField(platform, "detectForCollisionLayerMask", (LayerMask)(1 << TerrainLayer));
+            return platform;
+        }
+
+        //**************************************************
+        // STICKY ROOF
+        //**************************************************
+
+        /// <summary>
+        /// A sticky roof over the zone: the player coming into the zone while holding jump hangs from it, the feet along
+        /// the vertices, and travels along them until jump is released or the end is reached.
+        /// </summary>
+        public static TestStickyRoof AddStickyRoof(GameObject parent, string name, Rect zone, params Vector2Int[] vertices)
+        {
+            OnTrigger2DAction trigger = PlayerTrigger(parent, name, zone);
+            var roof = trigger.gameObject.AddComponent<TestStickyRoof>();
+            EngineLoop.SetSerializedField(roof, "trigger", trigger);
+            EngineLoop.SetSerializedField(roof, "vertices", vertices.Select((vertex, index) => Point(roof.gameObject, "Vertex" + index, vertex)).ToList());
+            return roof;
         }
 
         //**************************************************

@@ -410,6 +410,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(movement, "raidMovementSpeedScale", 2f);
             EngineLoop.SetSerializedField(movement, "climbingMovementSpeedScale", 0.6f);
             EngineLoop.SetSerializedField(movement, "pipesMovementSpeedScale", 1.5f);
+            EngineLoop.SetSerializedField(movement, "stickyRoofExitForceTime", 0.1f);
 
             WeaponsData weapons = BuildWeaponsData();
             EngineLoop.SetSerializedField(status, "staminaGainRate", 0.5f);
@@ -436,6 +437,8 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(player, "climbLayerMask", 1 << LadderLayer);
             EngineLoop.SetSerializedField(player, "climbBufferTime", 0.2f);
             EngineLoop.SetSerializedField(player, "pipeAccessCooldown", 0.3f);
+            EngineLoop.SetSerializedField(player, "defaultStickyRoofSpeed", 3f);
+            EngineLoop.SetSerializedField(player, "stickyRoofMovementSpeedScale", 1f);
             EngineLoop.SetSerializedField(player, "timeBetweenSlopeAnimations", 0.2f);
             EngineLoop.SetSerializedField(player, "slopeAnimationPixelDistance", 4);
             EngineLoop.SetSerializedField(player, "stageIntroJumpForce", 450f);

@@ -7,6 +7,7 @@ using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using Vector2Directions = ObveRio.Creator.Extensions.VectorExtensions.Vector2Directions;
 
 namespace ObveRio.LinkedMask.Tests
 {
@@ -84,6 +85,95 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.PlatformTurnOff), 240), "the platform reached its end");
             Assert.Equal(200, Pixels(platform.transform.position.x));
             Assert.InRange(PlayerPixels.x - playerStart, 200 - platformStart - 1, 200 - platformStart + 1);
+            Assert.Equal(0, PlayerPixels.y);
+        }
+
+        [Fact]
+        public void TheFloatingPlatformSlidesUnderThePlayerStandingAtItsEdgeAndCarriesItAcross()
+        {
+            TestFloatingPlatform platform = null;
+            EnterRoom(new Vector2Int(0, 0), scene =>
+            {
+                PixelPerfectBoxCollider2D leftFloor = GameHost.AddTerrain(scene.GameArea, "LeftFloor", new Rect(-192, -32, 256, 32));
+                PixelPerfectBoxCollider2D rightFloor = GameHost.AddTerrain(scene.GameArea, "RightFloor", new Rect(224, -32, 352, 32));
+                platform = GameHost.AddFloatingPlatform(scene.GameArea, "FloatingPlatform", new Rect(160, -8, 32, 8), leftFloor, new Rect(32, 0, 32, 32),
+                    rightFloor, new Rect(224, 0, 32, 32));
+                GameHost.AddToEngineList(scene.Engine, "floatingPlatforms", platform);
+            });
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 54, 60));
+            Release(MoveHorizontal);
+            EngineLoop.Run(20);
+            Assert.Equal(80, Pixels(platform.transform.position.x));
+
+            Hold(MoveHorizontal);
+            float lowest = 0;
+            Assert.True(EngineLoop.RunUntil(() =>
+            {
+                lowest = Mathf.Min(lowest, PlayerPixels.y);
+                return PlayerPixels.x >= 240;
+            }, 180), "the player crossed the gap");
+            Assert.InRange(lowest, -2, 0);
+            Assert.Equal(208, Pixels(platform.transform.position.x));
+        }
+
+        [Fact]
+        public void TheGunShootsPlatformsWhileThePlayerIsInItsZoneAndTakesThemBackIntoItsPool()
+        {
+            TestPlatformShootingGun gun = null;
+            EnterRoom(new Vector2Int(-64, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                GameHost.AddTerrain(scene.GameArea, "Wall", new Rect(144, 0, 16, 64));
+                gun = GameHost.AddPlatformShootingGun(scene.GameArea, "Gun", new Rect(32, 0, 16, 16), Vector2Directions.Right, new Rect(-32, 0, 48, 32));
+                GameHost.AddToEngineList(scene.Engine, "platformShootingGuns", gun);
+            });
+            TestSmallMovingPlatform[] pool = gun.GetComponentsInChildren<TestSmallMovingPlatform>(true);
+            Assert.Equal(2, pool.Length);
+            EngineLoop.Run(60);
+            Assert.All(pool, platform => Assert.False(platform.gameObject.activeSelf));
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= -24, 60));
+            Release(MoveHorizontal);
+            TestSmallMovingPlatform shot = null;
+            Assert.True(EngineLoop.RunUntil(() => (shot = pool.FirstOrDefault(platform => platform.gameObject.activeSelf)) != null, 90), "a platform was shot");
+            float shotX = Pixels(shot.transform.position.x);
+            Assert.True(EngineLoop.RunUntil(() => !shot.gameObject.activeSelf, 90), "the platform met the wall and went back into the pool");
+            Assert.InRange(Pixels(shot.transform.position.x) - shotX, 80, 96);
+
+            Hold(MoveHorizontal, -1f);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x < -40, 60));
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => pool.All(platform => !platform.gameObject.activeSelf), 120));
+            EngineLoop.Run(90);
+            Assert.All(pool, platform => Assert.False(platform.gameObject.activeSelf, "no shot once the player left the zone"));
+        }
+
+        [Fact]
+        public void TheStickyRoofHoldsThePlayerWhileJumpIsHeldAndLetsGoWhenReleased()
+        {
+            EnterRoom(new Vector2Int(0, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                GameHost.AddTerrain(scene.GameArea, "Roof", new Rect(-64, 48, 224, 16));
+                GameHost.AddToEngineList(scene.Engine, "stickyRoofs", GameHost.AddStickyRoof(scene.GameArea, "StickyRoof", new Rect(-64, 40, 224, 8),
+                    new Vector2Int(-64, 24), new Vector2Int(160, 24)));
+            });
+
+            Hold(MoveHorizontal);
+            Hold(Jump);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.StickyRoof, 60), "the player stuck to the roof");
+            Release(MoveHorizontal);
+            float x = PlayerPixels.x;
+            EngineLoop.Run(30);
+            Assert.Equal(PlayerState.StickyRoof, Player.CurrentState);
+            Assert.Equal(24, PlayerPixels.y);
+            Assert.True(PlayerPixels.x > x + 16, "the player travelled along the roof");
+
+            Release(Jump);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Grounded, 60), "the player let go and landed");
             Assert.Equal(0, PlayerPixels.y);
         }
     }
