@@ -76,10 +76,11 @@ namespace ObveRio.LinkedMask.Host
             platform.gameObject.AddComponent<PixelPerfectRigidbody2D>();
             var movingPlatform = platform.gameObject.AddComponent<MovingPlatform>();
 
-            OnTrigger2DAction button = PlayerTrigger(platform.gameObject, "Button", new Rect(centerX - 8, top, 16, 8));
+            OnTrigger2DAction button = TriggerZone(platform.gameObject, "Button", new Rect(centerX - 8, top, 16, 8), 1 << PlayerLayer);
             int crushedLayers = (1 << PlayerLayer) | (1 << EnemyLayer);
-            OnTrigger2DAction bottomDeathTrigger = Trigger(platform.gameObject, "DeathPitDown", new Rect(platformArea.xMin, platformArea.yMin - 8, platformArea.width, 8), crushedLayers);
-            OnTrigger2DAction topDeathTrigger = Trigger(platform.gameObject, "DeathPitUp", new Rect(platformArea.xMin, top + 32, platformArea.width, 8), crushedLayers);
+            OnTrigger2DAction bottomDeathTrigger = TriggerZone(platform.gameObject, "DeathPitDown",
+                new Rect(platformArea.xMin, platformArea.yMin - 8, platformArea.width, 8), crushedLayers);
+            OnTrigger2DAction topDeathTrigger = TriggerZone(platform.gameObject, "DeathPitUp", new Rect(platformArea.xMin, top + 32, platformArea.width, 8), crushedLayers);
 
             GameObject chain = Child(platform.gameObject, "Chain");
             int lowestTop = Mathf.Min(top, targetY);
@@ -88,8 +89,9 @@ namespace ObveRio.LinkedMask.Host
                 GameObject link = Child(chain, "Link" + index);
                 link.transform.position = PixelPosition(centerX, top + index * ChainLinkPixels + ChainLinkPixels / 2);
                 link.AddComponent<PixelPerfectTransform>();
-                EngineLoop.SetSerializedField(link.AddComponent<TestChainLink>(), "spriteRenderer", link.AddComponent<SpriteRenderer>());
-                return link.GetComponent<TestChainLink>();
+                var chainLink = link.AddComponent<TestChainLink>();
+                EngineLoop.SetSerializedField(chainLink, "spriteRenderer", link.AddComponent<SpriteRenderer>());
+                return chainLink;
             }).ToList();
 
             EngineLoop.SetSerializedField(elevator, "animator", AddSpriteAnimator(fixture.gameObject, false, "Stopped", "Moving"));
@@ -129,7 +131,8 @@ namespace ObveRio.LinkedMask.Host
             params Vector2Int[] waypoints)
         {
             GameObject root = Child(parent, name);
-            List<Transform> positions = waypoints.Select((waypoint, index) => Point(root, "Waypoint" + index, new Vector2Int(waypoint.x, waypoint.y - size.y / 2))).ToList();
+            List<Transform> positions = waypoints.Select((waypoint, index) => Point(root, "Waypoint" + index, new Vector2Int(waypoint.x, waypoint.y - size.y / 2)))
+                .ToList();
             Rect area = new Rect(waypoints[0].x - size.x / 2, waypoints[0].y - size.y, size.x, size.y);
             PixelPerfectBoxCollider2D box = PixelBox(root, "Platform", MovingPlatformLayer, area, false);
             box.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
@@ -177,11 +180,11 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(platform, "platformTransform", box.GetComponent<PixelPerfectTransform>());
             EngineLoop.SetSerializedField(platform, "animator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Idle"));
             EngineLoop.SetSerializedField(platform, "leftCollider", leftWall);
-            EngineLoop.SetSerializedField(platform, "leftTrigger", PlayerTrigger(root, "LeftZone", leftZone));
+            EngineLoop.SetSerializedField(platform, "leftTrigger", TriggerZone(root, "LeftZone", leftZone, 1 << PlayerLayer));
             EngineLoop.SetSerializedField(platform, "leftRaycast", RayFan(box.gameObject, "RaycastLeft", Vector2Directions.Left, (int)platformArea.height,
                 PixelPosition(-halfWidth, 0) + HalfPixelRight()));
             EngineLoop.SetSerializedField(platform, "rightCollider", rightWall);
-            EngineLoop.SetSerializedField(platform, "rightTrigger", PlayerTrigger(root, "RightZone", rightZone));
+            EngineLoop.SetSerializedField(platform, "rightTrigger", TriggerZone(root, "RightZone", rightZone, 1 << PlayerLayer));
             EngineLoop.SetSerializedField(platform, "rightRaycast", RayFan(box.gameObject, "RaycastRight", Vector2Directions.Right, (int)platformArea.height,
                 PixelPosition(halfWidth, 0) - HalfPixelRight()));
             EngineLoop.SetSerializedField(platform, "floatingAnimation", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, -0.125f), new Keyframe(1f, 0f)));
@@ -212,7 +215,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(gun, "gunCollider", box);
             EngineLoop.SetSerializedField(gun, "animator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Idle", "Charging", "Shooting"));
             EngineLoop.SetSerializedField(gun, "effectAnimator", AddSpriteAnimator(Child(attackPosition.gameObject, "Effect"), false, "ShootingEffect"));
-            EngineLoop.SetSerializedField(gun, "activationTrigger", PlayerTrigger(box.gameObject, "Zone", zone));
+            EngineLoop.SetSerializedField(gun, "activationTrigger", TriggerZone(box.gameObject, "Zone", zone, 1 << PlayerLayer));
             EngineLoop.SetSerializedField(gun, "platformsPoolRoot", Child(box.gameObject, "PlatformsPool"));
             EngineLoop.SetSerializedField(gun, "timeBetweenShots", 1f);
             EngineLoop.SetSerializedField(gun, "platformMovementSpeed", 6f);
@@ -250,7 +253,7 @@ namespace ObveRio.LinkedMask.Host
         /// </summary>
         public static TestStickyRoof AddStickyRoof(GameObject parent, string name, Rect zone, params Vector2Int[] vertices)
         {
-            OnTrigger2DAction trigger = PlayerTrigger(parent, name, zone);
+            OnTrigger2DAction trigger = TriggerZone(parent, name, zone, 1 << PlayerLayer);
             var roof = trigger.gameObject.AddComponent<TestStickyRoof>();
             EngineLoop.SetSerializedField(roof, "trigger", trigger);
             EngineLoop.SetSerializedField(roof, "vertices", vertices.Select((vertex, index) => Point(roof.gameObject, "Vertex" + index, vertex)).ToList());
@@ -261,12 +264,8 @@ namespace ObveRio.LinkedMask.Host
         // TRIGGERS
         //**************************************************
 
-        private static OnTrigger2DAction PlayerTrigger(GameObject parent, string name, Rect area)
-        {
-            return Trigger(parent, name, area, 1 << PlayerLayer);
-        }
-
-        private static OnTrigger2DAction Trigger(GameObject parent, string name, Rect area, int layers)
+        /// <summary>A trigger over the area that reports what on the layers enters and leaves it.</summary>
+        private static OnTrigger2DAction TriggerZone(GameObject parent, string name, Rect area, int layers)
         {
             var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
             EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = layers });

@@ -25,6 +25,39 @@ namespace ObveRio.LinkedMask.Tests
             EnterTestRoom(start, addLevel);
         }
 
+        /// <summary>Opens the scene by name, as the program does, and runs until the game has initialized it.</summary>
+        private void Open(string scene)
+        {
+            GameHost.Start(scene);
+            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
+            EngineLoop.Step();
+        }
+
+        /// <summary>
+        /// Enters a room where the player starts beside a button, before a gap over a death pit that its platform crosses
+        /// from x 104 to x 216, and stomps the button.
+        /// </summary>
+        private TestMovingPlatformSetup EnterGapAndStompTheButton()
+        {
+            TestMovingPlatformSetup platform = null;
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 80);
+                Floor(scene, 240, 576);
+                GameHost.AddDeathPit(scene.GameArea, new Rect(80, -96, 160, 32));
+                platform = GameHost.AddMovingPlatform(scene.GameArea, "Platform", new Vector2Int(48, 8), PlatformTypes.Once, 2f,
+                    new Vector2Int(104, 0), new Vector2Int(216, 0));
+                GameHost.AddToEngineList(scene.Engine, "movingPlatforms", platform);
+                GameHost.AddMovingPlatformButton(scene.GameArea, new Vector2Int(48, 0), platform);
+            });
+
+            Hold(MoveHorizontal);
+            EngineLoop.Run(6);
+            Press(Jump);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ButtonUse), 60), "the button was stomped");
+            return platform;
+        }
+
         //**************************************************
         // JOBS
         //**************************************************
@@ -49,11 +82,12 @@ namespace ObveRio.LinkedMask.Tests
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ElevatorChainMovement), 120), "the button sent the elevator");
             Assert.True(Player.IsInmortal);
+            float rideX = PlayerPixels.x;
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ElevatorReachPosition), 90), "the elevator arrived");
             Release(MoveHorizontal);
 
             Assert.True(target == null, "the target under the elevator was crushed");
-            Assert.Equal(0, PlayerPixels.y);
+            Assert.Equal(new Vector2(rideX, 0), PlayerPixels);
             Assert.All(links, link => Assert.True(link.enabled, "the whole chain hangs below the fixture"));
             Assert.False(Player.IsInmortal);
         }
@@ -61,20 +95,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void AStompedButtonStartsItsPlatformWhichCarriesItsRider()
         {
-            TestMovingPlatformSetup platform = null;
-            EnterRoom(new Vector2Int(0, 0), scene =>
-            {
-                Floor(scene, -192, 64);
-                Floor(scene, 224, 576);
-                platform = GameHost.AddMovingPlatform(scene.GameArea, "Platform", new Vector2Int(48, 8), PlatformTypes.Once, 2f, new Vector2Int(88, 0), new Vector2Int(200, 0));
-                GameHost.AddToEngineList(scene.Engine, "movingPlatforms", platform);
-                GameHost.AddMovingPlatformButton(scene.GameArea, new Vector2Int(32, 0), platform);
-            });
-
-            Hold(MoveHorizontal);
-            EngineLoop.Run(6);
-            Press(Jump);
-            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ButtonUse), 60), "the button was stomped");
+            TestMovingPlatformSetup platform = EnterGapAndStompTheButton();
             Assert.True(IsSoundPlaying(Sound.PlatformTurnOn));
             Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= Pixels(platform.transform.position.x), 60), "the player caught up with the platform");
             Release(MoveHorizontal);
@@ -83,8 +104,8 @@ namespace ObveRio.LinkedMask.Tests
             float platformStart = Pixels(platform.transform.position.x);
 
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.PlatformTurnOff), 240), "the platform reached its end");
-            Assert.Equal(200, Pixels(platform.transform.position.x));
-            Assert.InRange(PlayerPixels.x - playerStart, 200 - platformStart - 1, 200 - platformStart + 1);
+            Assert.Equal(216, Pixels(platform.transform.position.x));
+            Assert.InRange(PlayerPixels.x - playerStart, 216 - platformStart - 1, 216 - platformStart + 1);
             Assert.Equal(0, PlayerPixels.y);
         }
 
@@ -175,6 +196,67 @@ namespace ObveRio.LinkedMask.Tests
             Release(Jump);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Grounded, 60), "the player let go and landed");
             Assert.Equal(0, PlayerPixels.y);
+        }
+
+        //**************************************************
+        // SANDBOX SCENES
+        //**************************************************
+
+        [Fact]
+        public void InTheElevatorSceneTheFirstElevatorLiftsThePlayerToTheLedge()
+        {
+            Open(GameHost.TestElevatorScene);
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ElevatorChainMovement), 90), "the player stepped on the button");
+            float rideX = PlayerPixels.x;
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ElevatorReachPosition), 90), "the elevator arrived");
+            Release(MoveHorizontal);
+            EngineLoop.Run(5);
+
+            Assert.Equal(new Vector2(rideX, 96), PlayerPixels);
+        }
+
+        [Fact]
+        public void InTheMovingPlatformSceneTheButtonStartsBothPlatforms()
+        {
+            Open(GameHost.TestMovingPlatformScene);
+            TestMovingPlatformSetup[] platforms = Object.FindObjectsOfType<TestMovingPlatformSetup>();
+            Vector3[] starts = platforms.Select(platform => platform.transform.position).ToArray();
+
+            Hold(MoveHorizontal);
+            EngineLoop.Run(12);
+            Press(Jump);
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ButtonUse), 60), "the button was stomped");
+            EngineLoop.Run(30);
+
+            Assert.Equal(2, platforms.Length);
+            Assert.All(platforms.Zip(starts), pair => Assert.NotEqual(pair.Second, pair.First.transform.position));
+        }
+
+        //**************************************************
+        // CHECKPOINT RESET
+        //**************************************************
+
+        [Fact]
+        public void ACheckpointResetPutsAMovedPlatformAndItsStompedButtonBack()
+        {
+            TestMovingPlatformSetup platform = EnterGapAndStompTheButton();
+            Release(MoveHorizontal);
+            GameObject buttonOn = Object.FindObjectOfType<TestMovingPlatformActivationButton>().transform.Find("ColliderOn").gameObject;
+            Assert.False(buttonOn.activeSelf);
+            EngineLoop.Run(60);
+            Assert.True(Pixels(platform.transform.position.x) > 116, "the platform left");
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 90), "the player fell into the gap");
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Grounded, 300), "the player respawned");
+
+            Assert.Equal(104, Pixels(platform.transform.position.x));
+            Assert.False(platform.IsMoving);
+            Assert.True(buttonOn.activeSelf);
         }
     }
 }
