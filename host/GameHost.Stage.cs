@@ -150,13 +150,7 @@ namespace ObveRio.LinkedMask.Host
             scene.StartingCameraBoundaries = AddCameraZone(scene.GameArea, scene.Camera, "StartingCameraBoundaries", cameraArea);
             Transform hudRoot = BuildHud(engine);
 
-            var checkpointController = Child<CheckpointController>(engine.gameObject, "CheckpointController");
-            EngineLoop.SetSerializedField(checkpointController, "gameArea", scene.GameArea.transform);
-            EngineLoop.SetSerializedField(checkpointController, "checkpointAreas", scene.CheckpointAreas);
-            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionIn", 0.5f);
-            EngineLoop.SetSerializedField(checkpointController, "transitionInTime", 0.5f);
-            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionOut", 0.3f);
-            EngineLoop.SetSerializedField(checkpointController, "transitionOutTime", 0.5f);
+            CheckpointController checkpointController = AddCheckpointController(engine.gameObject, scene);
 
             var intro = Child<TestStageIntroCinematicController>(engine.gameObject, "StageIntro");
             PixelPerfectBoxCollider2D leftLimit = AddTerrain(scene.GameArea, "LeftLimit",
@@ -176,6 +170,19 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(engine, "checkpointController", checkpointController);
             EngineLoop.SetSerializedField(engine.gameObject.AddComponent<PlayerActivityLog>(), "player", scene.Player);
             return scene;
+        }
+
+        /// <summary>The checkpoint controller over the scene's game area and checkpoints (AddCheckpoint fills them).</summary>
+        private static CheckpointController AddCheckpointController(GameObject parent, StageSectionScene scene)
+        {
+            var checkpointController = Child<CheckpointController>(parent, "CheckpointController");
+            EngineLoop.SetSerializedField(checkpointController, "gameArea", scene.GameArea.transform);
+            EngineLoop.SetSerializedField(checkpointController, "checkpointAreas", scene.CheckpointAreas);
+            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionIn", 0.5f);
+            EngineLoop.SetSerializedField(checkpointController, "transitionInTime", 0.5f);
+            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionOut", 0.3f);
+            EngineLoop.SetSerializedField(checkpointController, "transitionOutTime", 0.5f);
+            return checkpointController;
         }
 
         private static TestPixelPerfectCamera2D BuildCamera(Player player)

@@ -43,16 +43,10 @@ namespace ObveRio.LinkedMask.Host
         private static void BuildTestCrusherScene()
         {
             PlayerSandbox sandbox = BuildPlayerSandbox<TestCrusherScreenEngine>(SandboxRoomArea);
-            var checkpointController = Child<CheckpointController>(sandbox.Engine.gameObject, "CheckpointController");
             var scene = new StageSectionScene { GameArea = sandbox.GameArea, CheckpointAreas = new List<CheckpointArea>() };
             AddCheckpoint(scene, "Checkpoint", new Rect(-48, 0, 64, 32), new Vector2Int(-32, 0), 0,
                 AddCameraZone(sandbox.GameArea, sandbox.Camera, "CameraBoundaries", SandboxRoomArea));
-            EngineLoop.SetSerializedField(checkpointController, "gameArea", sandbox.GameArea.transform);
-            EngineLoop.SetSerializedField(checkpointController, "checkpointAreas", scene.CheckpointAreas);
-            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionIn", 0.5f);
-            EngineLoop.SetSerializedField(checkpointController, "transitionInTime", 0.5f);
-            EngineLoop.SetSerializedField(checkpointController, "waitForTransitionOut", 0.3f);
-            EngineLoop.SetSerializedField(checkpointController, "transitionOutTime", 0.5f);
+            CheckpointController checkpointController = AddCheckpointController(sandbox.Engine.gameObject, scene);
 
             EngineLoop.SetSerializedField(sandbox.Engine, "mainCamera", sandbox.Camera);
             EngineLoop.SetSerializedField(sandbox.Engine, "checkpointController", checkpointController);

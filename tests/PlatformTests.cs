@@ -18,21 +18,6 @@ namespace ObveRio.LinkedMask.Tests
             return units * GameHost.PixelsPerUnit;
         }
 
-        /// <summary>Boots the game and enters a test room (see EnterTestRoom).</summary>
-        private void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
-        {
-            ShowTitle();
-            EnterTestRoom(start, addLevel);
-        }
-
-        /// <summary>Opens the scene by name, as the program does, and runs until the game has initialized it.</summary>
-        private void Open(string scene)
-        {
-            GameHost.Start(scene);
-            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
-            EngineLoop.Step();
-        }
-
         /// <summary>
         /// Enters a room where the player starts beside a button, before a gap over a death pit that its platform crosses
         /// from x 104 to x 216, and stomps the button.
@@ -205,7 +190,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void InTheElevatorSceneTheFirstElevatorLiftsThePlayerToTheLedge()
         {
-            Open(GameHost.TestElevatorScene);
+            OpenScene(GameHost.TestElevatorScene);
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.ElevatorChainMovement), 90), "the player stepped on the button");
@@ -220,7 +205,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void InTheMovingPlatformSceneTheButtonStartsBothPlatforms()
         {
-            Open(GameHost.TestMovingPlatformScene);
+            OpenScene(GameHost.TestMovingPlatformScene);
             TestMovingPlatformSetup[] platforms = Object.FindObjectsOfType<TestMovingPlatformSetup>();
             Vector3[] starts = platforms.Select(platform => platform.transform.position).ToArray();
 

@@ -31,13 +31,6 @@ namespace ObveRio.LinkedMask.Tests
             get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
         }
 
-        /// <summary>Boots the game and enters a test room (see EnterTestRoom).</summary>
-        private void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
-        {
-            ShowTitle();
-            EnterTestRoom(start, addLevel);
-        }
-
         //**************************************************
         // JOBS
         //**************************************************

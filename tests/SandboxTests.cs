@@ -14,18 +14,10 @@ namespace ObveRio.LinkedMask.Tests
     {
         private static readonly int MainTexture = Shader.PropertyToID("_MainTex");
 
-        /// <summary>Opens the scene by name, as the program does, and runs until the game has initialized it.</summary>
-        private void Open(string scene)
-        {
-            GameHost.Start(scene);
-            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
-            EngineLoop.Step();
-        }
-
         [Fact]
         public void ASceneOpenedByNameBootsTheGameAndItsEngineLetsThePlayerWalk()
         {
-            Open(GameHost.TestSawScene);
+            OpenScene(GameHost.TestSawScene);
             Assert.NotNull(App.Instance);
             Assert.Equal(GameHost.TestSawScene, ActiveScene);
             Assert.Equal(PlayerState.Grounded, Player.CurrentState);
@@ -40,7 +32,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheTestRoomHandlersMoveThePlayerAndTheCameraBetweenTheRooms()
         {
-            Open(GameHost.TestRoomScene);
+            OpenScene(GameHost.TestRoomScene);
             var engine = Object.FindObjectOfType<TestRoomScreenEngine>();
             Transform camera = Camera.main.transform;
             TestRoom[] rooms = Object.FindObjectsOfType<TestRoom>().OrderBy(room => room.transform.position.x).ToArray();
@@ -60,7 +52,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void AParallaxLayerMovesByTheCameraMoveTimesItsSpeedOnThePixelGrid()
         {
-            Open(GameHost.TestPixelPerfectCamera2DScene);
+            OpenScene(GameHost.TestPixelPerfectCamera2DScene);
             Transform camera = Camera.main.transform;
             Transform layer = GameObject.Find("MiddleLayer").transform;
             float cameraStart = camera.position.x * GameHost.PixelsPerUnit;
@@ -84,7 +76,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheTextureStripsStepThroughTheirColumns()
         {
-            Open(GameHost.Test3DScene);
+            OpenScene(GameHost.Test3DScene);
             Material tower = GameObject.Find("Tower").GetComponent<Renderer>().material;
             Material triangles = GameObject.Find("Triangles").GetComponent<Renderer>().material;
             var towerColumns = new List<int>();
@@ -103,7 +95,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheLampsLightPlaysByItself()
         {
-            Open(GameHost.TestLampsScene);
+            OpenScene(GameHost.TestLampsScene);
 
             SpriteAnimator[] lights = Object.FindObjectsOfType<TestLamp>().Select(lamp => lamp.GetComponent<SpriteAnimator>()).ToArray();
             Assert.Equal(3, lights.Length);

@@ -100,6 +100,21 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 300), "play starts");
         }
 
+        /// <summary>Boots the game and enters a test room (see EnterTestRoom).</summary>
+        protected void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
+        {
+            ShowTitle();
+            EnterTestRoom(start, addLevel);
+        }
+
+        /// <summary>Opens the scene by name, as the program does, and runs until the game has initialized it.</summary>
+        protected void OpenScene(string scene)
+        {
+            GameHost.Start(scene);
+            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
+            EngineLoop.Step();
+        }
+
         /// <summary>Ground with its top at y 0 from fromX to toX (pixels).</summary>
         protected static void Floor(GameHost.StageSectionScene scene, int fromX, int toX)
         {

@@ -10,21 +10,6 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class TransitTests : TestGame
     {
-        /// <summary>Boots the game and enters a test room (see EnterTestRoom) with the player at start.</summary>
-        private void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
-        {
-            ShowTitle();
-            EnterTestRoom(start, addLevel);
-        }
-
-        /// <summary>Opens the sandbox scene by name, as the program does, and runs until the game has initialized it.</summary>
-        private void Open(string scene)
-        {
-            GameHost.Start(scene);
-            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
-            EngineLoop.Step();
-        }
-
         private static bool PlayerHasRaidTrail
         {
             get { return Player.transform.Find("RaidTrail(Clone)") != null; }
@@ -37,7 +22,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void APipeCarriesThePlayerRoundItsCornerFromOneMouthToTheOther()
         {
-            Open(GameHost.TestPipesScene);
+            OpenScene(GameHost.TestPipesScene);
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.OnPipe, 120), "the player goes into the pipe");
@@ -126,7 +111,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void ACoreRingLetsThePlayerStepAcrossTheRailToTheEndRingWhichLetsItGo()
         {
-            Open(GameHost.TestRaidScene);
+            OpenScene(GameHost.TestRaidScene);
 
             Press(Jump);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Raiding, 30), "the ring takes the player");
@@ -150,7 +135,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheTrampolineBouncesThePlayerUp()
         {
-            Open(GameHost.TrampolineTestScene);
+            OpenScene(GameHost.TrampolineTestScene);
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Jumping, 90), "thrown up");

@@ -14,21 +14,6 @@ namespace ObveRio.LinkedMask.Tests
     {
         private const int Spin = RewiredConsts.Action.GamePlay.SPIN;
 
-        /// <summary>Boots the game and enters a test room (see EnterTestRoom).</summary>
-        private void EnterRoom(Vector2Int start, Action<GameHost.StageSectionScene> addLevel)
-        {
-            ShowTitle();
-            EnterTestRoom(start, addLevel);
-        }
-
-        /// <summary>Opens the sandbox scene by name, as the program does, and runs until the game has initialized it.</summary>
-        private void Open(string scene)
-        {
-            GameHost.Start(scene);
-            Assert.True(EngineLoop.RunUntil(() => Log.ToString().Contains("Finish Initializing Scene: " + scene), 60), scene + " initialized");
-            EngineLoop.Step();
-        }
-
         private static Vector2 Pixels(Component piece)
         {
             return piece.transform.position * GameHost.PixelsPerUnit;
@@ -85,7 +70,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void InTheCrusherSandboxTheCrushedPlayerRespawnsAtTheCheckpointWithTheCrusherBackUp()
         {
-            Open(GameHost.TestCrusherScene);
+            OpenScene(GameHost.TestCrusherScene);
             var crusher = Object.FindObjectOfType<TestCrusher>();
 
             Hold(MoveHorizontal);
@@ -107,7 +92,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void WalkingIntoTheSpikesKillsThePlayer()
         {
-            Open(GameHost.TestSpikesScene);
+            OpenScene(GameHost.TestSpikesScene);
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 90));
@@ -121,7 +106,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void ASpinJumpOntoTheSpinBallBouncesThePlayer()
         {
-            Open(GameHost.TestSpinBallScene);
+            OpenScene(GameHost.TestSpinBallScene);
 
             Hold(MoveHorizontal);
             Hold(Spin);
@@ -134,7 +119,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void APlainJumpOntoTheSpinBallFallsThroughIt()
         {
-            Open(GameHost.TestSpinBallScene);
+            OpenScene(GameHost.TestSpinBallScene);
 
             Hold(MoveHorizontal);
             Hold(Jump);
