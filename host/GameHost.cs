@@ -59,6 +59,9 @@ namespace ObveRio.LinkedMask.Host
             RegisterTraversalScenes();
             RegisterPlatformScenes();
             RegisterTransitScenes();
+            RegisterHazardScenes();
+            RegisterBlockScenes();
+            RegisterEventScenes();
             RegisterSandboxScenes();
             if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
             {
@@ -95,6 +98,12 @@ namespace ObveRio.LinkedMask.Host
         static partial void RegisterPlatformScenes();
 
         static partial void RegisterTransitScenes();
+
+        static partial void RegisterHazardScenes();
+
+        static partial void RegisterBlockScenes();
+
+        static partial void RegisterEventScenes();
 
         static partial void RegisterSandboxScenes();
 
