@@ -259,17 +259,5 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(roof, "vertices", vertices.Select((vertex, index) => Point(roof.gameObject, "Vertex" + index, vertex)).ToList());
             return roof;
         }
-
-        //**************************************************
-        // TRIGGERS
-        //**************************************************
-
-        /// <summary>A trigger over the area that reports what on the layers enters and leaves it.</summary>
-        private static OnTrigger2DAction TriggerZone(GameObject parent, string name, Rect area, int layers)
-        {
-            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
-            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = layers });
-            return trigger;
-        }
     }
 }

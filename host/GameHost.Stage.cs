@@ -270,6 +270,14 @@ namespace ObveRio.LinkedMask.Host
             throw new ArgumentException("No list '" + listName + "' on " + engine.GetType().Name);
         }
 
+        /// <summary>A trigger over the area that reports what on the layers enters and leaves it.</summary>
+        private static OnTrigger2DAction TriggerZone(GameObject parent, string name, Rect area, int layers)
+        {
+            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
+            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = layers });
+            return trigger;
+        }
+
         /// <summary>A solid box the player stands on and is stopped by.</summary>
         public static PixelPerfectBoxCollider2D AddTerrain(GameObject parent, string name, Rect area)
         {

@@ -89,7 +89,7 @@ namespace ObveRio.LinkedMask.Host
             GameObject entry = Child(parent, name);
             entry.transform.position = PixelPosition(mouth.x, mouth.y);
             var entryPoint = entry.AddComponent<TestPipeEntryPoint>();
-            EngineLoop.SetSerializedField(entryPoint, "visionField", PlayerVisionField(entry, new Rect(mouth.x - 8, mouth.y, 16, 24)));
+            EngineLoop.SetSerializedField(entryPoint, "visionField", TriggerZone(entry, "VisionField", new Rect(mouth.x - 8, mouth.y, 16, 24), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(entryPoint, "direction", direction);
             EngineLoop.SetSerializedField(entryPoint, "audioPoint", entry.transform);
             EngineLoop.SetSerializedField(entryPoint, "pipeCollider", pipeCollider);
@@ -104,7 +104,7 @@ namespace ObveRio.LinkedMask.Host
             GameObject cornerObject = Child(parent, name);
             cornerObject.transform.position = PixelPosition(corner.x, corner.y);
             var pipeCorner = cornerObject.AddComponent<TestPipeCorner>();
-            EngineLoop.SetSerializedField(pipeCorner, "visionField", PlayerVisionField(cornerObject, new Rect(corner.x - 2, corner.y + 10, 4, 4)));
+            EngineLoop.SetSerializedField(pipeCorner, "visionField", TriggerZone(cornerObject, "VisionField", new Rect(corner.x - 2, corner.y + 10, 4, 4), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(pipeCorner, "direction1", opening1);
             EngineLoop.SetSerializedField(pipeCorner, "direction2", opening2);
             return pipeCorner;
@@ -120,7 +120,7 @@ namespace ObveRio.LinkedMask.Host
             GameObject ring = Child(parent, name);
             ring.transform.position = PixelPosition(center.x, center.y);
             var startingPoint = ring.AddComponent<TestRaidStartingPoint>();
-            EngineLoop.SetSerializedField(startingPoint, "visionField", PlayerVisionField(ring, new Rect(center.x - 8, center.y - 8, 16, 16)));
+            EngineLoop.SetSerializedField(startingPoint, "visionField", TriggerZone(ring, "VisionField", new Rect(center.x - 8, center.y - 8, 16, 16), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(startingPoint, "direction", direction);
             EngineLoop.SetSerializedField(startingPoint, "animator", AddSpriteAnimator(Child(ring, "Graphics"), false, "StartingCircle" + direction));
             EngineLoop.SetSerializedField(startingPoint, "audioPoint", ring.transform);
@@ -138,9 +138,9 @@ namespace ObveRio.LinkedMask.Host
             var core = ring.AddComponent<TestRaidCore>();
             Vector2 along = direction.GetDirection();
             Vector2 across = new Vector2(Mathf.Abs(along.y), Mathf.Abs(along.x));
-            EngineLoop.SetSerializedField(core, "movementField", PlayerVisionField(ring, RailArea(center, along, across, 16, 16)));
-            EngineLoop.SetSerializedField(core, "inputField", PlayerVisionField(ring, RailArea(center, along, across, 64, 16)));
-            EngineLoop.SetSerializedField(core, "circleField", PlayerVisionField(ring, RailArea(center, along, across, 32, 16)));
+            EngineLoop.SetSerializedField(core, "movementField", TriggerZone(ring, "VisionField", RailArea(center, along, across, 16, 16), 1 << PlayerLayer));
+            EngineLoop.SetSerializedField(core, "inputField", TriggerZone(ring, "VisionField", RailArea(center, along, across, 64, 16), 1 << PlayerLayer));
+            EngineLoop.SetSerializedField(core, "circleField", TriggerZone(ring, "VisionField", RailArea(center, along, across, 32, 16), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(core, "direction", direction);
             EngineLoop.SetSerializedField(core, "animator", AddSpriteAnimator(Child(ring, "Graphics"), false, "RaidCore" + direction));
             EngineLoop.SetSerializedField(core, "audioPoint", ring.transform);
@@ -161,17 +161,9 @@ namespace ObveRio.LinkedMask.Host
             GameObject ring = Child(parent, name);
             ring.transform.position = PixelPosition(center.x, center.y);
             var endPoint = ring.AddComponent<TestRaidEndPoint>();
-            EngineLoop.SetSerializedField(endPoint, "visionField", PlayerVisionField(ring, new Rect(center.x - 8, center.y - 8, 16, 16)));
+            EngineLoop.SetSerializedField(endPoint, "visionField", TriggerZone(ring, "VisionField", new Rect(center.x - 8, center.y - 8, 16, 16), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(endPoint, "animator", AddSpriteAnimator(Child(ring, "Graphics"), false, "EndCircle"));
             return endPoint;
-        }
-
-        /// <summary>A trigger over the area that tells its piece when the player enters and leaves it.</summary>
-        private static OnTrigger2DAction PlayerVisionField(GameObject piece, Rect area)
-        {
-            var field = PixelBox(piece, "VisionField", TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
-            EngineLoop.SetSerializedField(field, "layerMask", new OptionalLayerMask { UseValue = true, Value = 1 << PlayerLayer });
-            return field;
         }
 
         //**************************************************
