@@ -62,6 +62,8 @@ namespace ObveRio.LinkedMask.Host
             RegisterHazardScenes();
             RegisterBlockScenes();
             RegisterEventScenes();
+            RegisterEnemyScenes();
+            RegisterHudScenes();
             RegisterSandboxScenes();
             if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
             {
@@ -105,6 +107,10 @@ namespace ObveRio.LinkedMask.Host
 
         static partial void RegisterEventScenes();
 
+        static partial void RegisterEnemyScenes();
+
+        static partial void RegisterHudScenes();
+
         static partial void RegisterSandboxScenes();
 
         static partial void AddMenuDialogs(GameDialogsData dialogs);
@@ -112,6 +118,8 @@ namespace ObveRio.LinkedMask.Host
         static partial void AddStageSelectDialogs(GameDialogsData dialogs);
 
         static partial void AddStageDialogs(GameDialogsData dialogs);
+
+        static partial void AddPauseDialogs(GameDialogsData dialogs);
 
         static partial void AddStageVisualEffects(TestVisualEffectsController visualEffectsController);
 
@@ -192,6 +200,7 @@ namespace ObveRio.LinkedMask.Host
             AddMenuDialogs(dialogs);
             AddStageSelectDialogs(dialogs);
             AddStageDialogs(dialogs);
+            AddPauseDialogs(dialogs);
             EngineLoop.SetSerializedField(dialogsManager, "gameDialogsData", dialogs);
             return dialogsManager;
         }
