@@ -90,7 +90,7 @@ namespace ObveRio.LinkedMask.Host
 
         // Room A: a floor with a step and a gap over a death pit, checkpoints before and after the gap, the tower's sword
         // and a training target before the step, a door on the right that swaps to room B (far to the right, with its own
-        // camera area).
+        // camera area), whose right wall the player walks out through into the Entrance section.
         private static void BuildTower1StartScene()
         {
             var roomArea = new Rect(-16, -96, 1120, 296);
@@ -108,9 +108,10 @@ namespace ObveRio.LinkedMask.Host
 
             GameObject roomB = Child(scene.GameArea, "RoomB");
             AddTerrain(roomB, "LeftWall", new Rect(1952, -64, 32, 360));
-            AddTerrain(roomB, "Floor", new Rect(1984, -64, 576, 64));
-            AddTerrain(roomB, "RightWall", new Rect(2560, -64, 32, 360));
+            AddTerrain(roomB, "Floor", new Rect(1984, -64, 672, 64));
+            PixelPerfectBoxCollider2D rightWall = AddTerrain(roomB, "RightWall", new Rect(2560, -64, 32, 360));
             AddCameraZone(roomB, scene.Camera, "CameraZone", new Rect(1984, -64, 576, 296));
+            AddScreenChange(roomB, new Rect(2528, 0, 16, 64), rightWall, new Vector2Int(2608, 0), StageSection.Entrance);
             roomB.SetActive(false);
 
             PixelPerfectBoxCollider2D door = AddTerrain(scene.GameArea, "DoorLimit", new Rect(1104, 0, 16, 200));
@@ -130,7 +131,14 @@ namespace ObveRio.LinkedMask.Host
         /// </summary>
         public static StageSectionScene BuildStageSection(Stage stage, StageSection section, Vector2Int playerStart, Rect cameraArea)
         {
-            var engine = new GameObject("StageSectionScreenEngine").AddComponent<GameStageSectionScreenEngine>();
+            return BuildStageSection<GameStageSectionScreenEngine>(stage, section, playerStart, cameraArea);
+        }
+
+        /// <summary>The same, with a screen engine of the given class (GameKaizoScreenEngine, ...).</summary>
+        public static StageSectionScene BuildStageSection<TEngine>(Stage stage, StageSection section, Vector2Int playerStart, Rect cameraArea)
+            where TEngine : GameStageSectionScreenEngine
+        {
+            var engine = new GameObject("StageSectionScreenEngine").AddComponent<TEngine>();
             EngineLoop.SetSerializedField(engine, "transitionInTime", 0.5f);
             EngineLoop.SetSerializedField(engine, "transitionOutTime", 0.5f);
             EngineLoop.SetSerializedField(engine, "audioPoint", engine.transform);
@@ -414,6 +422,7 @@ namespace ObveRio.LinkedMask.Host
             WeaponsData weapons = BuildWeaponsData();
             EngineLoop.SetSerializedField(status, "staminaGainRate", 0.5f);
             EngineLoop.SetSerializedField(status, "weaponsData", weapons);
+            EngineLoop.SetSerializedField(status, "keyPrefab", KeyPrefab());
             EngineLoop.SetSerializedField(status, "TankPercentagePerHealthPoint", 1f / 12f);
             EngineLoop.SetSerializedField(status, "subTankPickUpTime", 1f);
 

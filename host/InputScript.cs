@@ -15,6 +15,8 @@ namespace ObveRio.LinkedMask.Host
     /// Typed input: one command a line, played one frame at a time before each frame runs.
     ///   &lt;action&gt; [value]   a Rewired action by its friendly name (RewiredConsts), e.g. "Select" or "Move Vertical -1":
     ///                       held for one frame at the value (1 when none is given), then released for one frame;
+    ///   hold &lt;action&gt; [value], release &lt;action&gt;   the action held at the value until its release (one frame each), as
+    ///                       a player holds a direction or a jump while other input goes on;
     ///   key &lt;key&gt;           a keyboard key (a KeyCode, e.g. "key R"): held for one frame, then released for one frame;
     ///   wait &lt;seconds&gt;      no input for that long (60 frames a second).
     /// Blank lines are skipped.
@@ -85,8 +87,14 @@ namespace ObveRio.LinkedMask.Host
                 return;
             }
 
+            bool hold = words[0] == "hold";
+            bool release = words[0] == "release";
+            if (hold || release)
+            {
+                words = words.Skip(1).ToArray();
+            }
             float value = 1f;
-            string name = line;
+            string name = string.Join(" ", words);
             if (words.Length > 1 && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float axis))
             {
                 value = axis;
@@ -100,9 +108,12 @@ namespace ObveRio.LinkedMask.Host
             frames.Enqueue(() =>
             {
                 Console.WriteLine($"== Input '{line}' at {Time.time:0.00}s");
-                InputState.SetAxis(actionId, value);
+                InputState.SetAxis(actionId, release ? 0f : value);
             });
-            frames.Enqueue(() => InputState.SetAxis(actionId, 0f));
+            if (!hold && !release)
+            {
+                frames.Enqueue(() => InputState.SetAxis(actionId, 0f));
+            }
         }
 
         /// <summary>The Rewired actions by friendly name, as RewiredConsts lists them.</summary>

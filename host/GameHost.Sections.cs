@@ -1,0 +1,237 @@
+using System.Collections.Generic;
+using CustomBezierCurve;
+using ObveRio.Creator;
+using ObveRio.LinkedMask.Engine;
+using ObveRio.LinkedMask.Test;
+using UnityEngine;
+using static ObveRio.LinkedMask.Host.Placeholders;
+
+namespace ObveRio.LinkedMask.Host
+{
+    /// <summary>
+    /// The Tower 1 sections after the start, in the order the game chains them: Entrance, Puzzle, Isolated, Kaizo (its
+    /// coins give the key that opens the door into the Sword room) and Sword (its door leads back into the Kaizo
+    /// section). Each is one room entered by its zone intro and left through a ScreenChange in its right wall, with a
+    /// plain stretch of floor where the section's pieces go. Positions and sizes are in pixels.
+    /// </summary>
+    public static partial class GameHost
+    {
+        public const string Tower1EntranceScene = "Tower1EntranceScreen";
+        public const string Tower1PuzzleScene = "Tower1PuzzleScreen";
+        public const string Tower1IsolatedScene = "Tower1IsolatedScreen";
+        public const string Tower1KaizoScene = "Tower1KaizoScreen";
+        public const string Tower1SwordScene = "Tower1SwordScreen";
+
+        static partial void RegisterSectionScenes()
+        {
+            RegisterScene(Tower1EntranceScene, BuildTower1EntranceScene);
+            RegisterScene(Tower1PuzzleScene, BuildTower1PuzzleScene);
+            RegisterScene(Tower1IsolatedScene, BuildTower1IsolatedScene);
+            RegisterScene(Tower1KaizoScene, BuildTower1KaizoScene);
+            RegisterScene(Tower1SwordScene, BuildTower1SwordScene);
+        }
+
+        //**************************************************
+        // TOWER 1: THE SECTIONS AFTER THE START
+        //**************************************************
+
+        // The Puzzle checkpoint's section (a hard checkpoint: started from the checkpoint select, the player sits up at the shrine spot).
+        private static void BuildTower1EntranceScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Entrance, 480, out PixelPerfectBoxCollider2D rightWall);
+            // Plain floor from x 96 to 448 for the section's pieces.
+            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Puzzle);
+        }
+
+        private static void BuildTower1PuzzleScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Puzzle, 480, out PixelPerfectBoxCollider2D rightWall);
+            // Plain floor from x 96 to 448 for the section's pieces.
+            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Isolated);
+        }
+
+        // The Kaizo checkpoint's section (a hard checkpoint, as the Entrance).
+        private static void BuildTower1IsolatedScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Isolated, 480, out PixelPerfectBoxCollider2D rightWall);
+            // Plain floor from x 96 to 448 for the section's pieces.
+            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Kaizo);
+        }
+
+        // Five coins along the floor after the checkpoint, and the key door in the right wall into the Sword room. Coming
+        // back from there the player stands at the door with the camera on it.
+        private static void BuildTower1KaizoScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameKaizoScreenEngine>(StageSection.Kaizo, 768, out PixelPerfectBoxCollider2D rightWall);
+            for (int index = 0; index < 5; index++)
+            {
+                AddToEngineList(scene.Engine, "coins", AddCoin(scene.GameArea, (Coin)index, new Vector2Int(96 + index * 24, 4)));
+            }
+            // Plain floor from x 216 to 672 for the section's pieces.
+            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, 752, rightWall, StageSection.Sword));
+            EngineLoop.SetSerializedField(scene.Engine, "swordRoomCamera2DNumericBoundaries", scene.StartingCameraBoundaries);
+            // The scene holds its HUD shown (the intro hides it), so the coins widget has started when the engine resets it,
+            // which it does in this section only.
+            scene.Engine.transform.Find("StageCanvas").Find("HUD").gameObject.SetActive(true);
+        }
+
+        // The room behind the key door; its own door, open, leads back into the Kaizo section.
+        private static void BuildTower1SwordScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Sword, 480, out PixelPerfectBoxCollider2D rightWall);
+            // Plain floor from x 96 to 400 for the section's pieces.
+            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, 464, rightWall, StageSection.Kaizo));
+        }
+
+        /// <summary>
+        /// A Tower 1 section of one room, width pixels wide with its floor's top at y 0: the player walks in from the left
+        /// (zone intro) to a checkpoint; the room's right wall is returned for the way out.
+        /// </summary>
+        private static StageSectionScene BuildTower1Section<TEngine>(StageSection section, int width, out PixelPerfectBoxCollider2D rightWall)
+            where TEngine : GameStageSectionScreenEngine
+        {
+            var walkingIn = new Vector2Int(-24, 0);
+            var walkingFinal = new Vector2Int(48, 0);
+            StageSectionScene scene = BuildStageSection<TEngine>(Stage.Tower1, section, walkingIn, new Rect(0, -64, width, 280));
+            AddZoneIntro(scene, walkingIn, walkingFinal);
+            AddTerrain(scene.GameArea, "Floor", new Rect(-96, -64, width + 192, 64));
+            AddTerrain(scene.GameArea, "LeftWall", new Rect(-112, 0, 16, 216));
+            rightWall = AddTerrain(scene.GameArea, "RightWall", new Rect(width, 0, 16, 216));
+            AddCheckpoint(scene, "Checkpoint", new Rect(32, 0, 48, 64), walkingFinal, 0, scene.StartingCameraBoundaries);
+            return scene;
+        }
+
+        //**************************************************
+        // SECTION ENTRY AND EXIT
+        //**************************************************
+
+        /// <summary>
+        /// Starts the section with its zone intro in place of the stage intro: the player walks in from walkingIn, through
+        /// the section's left limit (off meanwhile), to walkingFinal. On a hard-checkpoint start the player sits up at
+        /// walkingFinal instead.
+        /// </summary>
+        public static ZoneIntroCinematicController AddZoneIntro(StageSectionScene scene, Vector2Int walkingIn, Vector2Int walkingFinal)
+        {
+            Transform stageIntro = scene.Engine.transform.Find("StageIntro");
+            EngineLoop.SetSerializedField(scene.Engine, "stageIntroCinematicController", null);
+            Object.Destroy(stageIntro.gameObject);
+
+            var intro = Child<ZoneIntroCinematicController>(scene.Engine.gameObject, "ZoneIntro");
+            EngineLoop.SetSerializedField(intro, "player", scene.Player);
+            EngineLoop.SetSerializedField(intro, "sceneCamera", scene.Camera);
+            EngineLoop.SetSerializedField(intro, "backgrounds", new List<BackgroundParallax>());
+            EngineLoop.SetSerializedField(intro, "hud", scene.Engine.transform.Find("StageCanvas").Find("HUD").gameObject);
+            EngineLoop.SetSerializedField(intro, "limitCollider2D", scene.GameArea.transform.Find("LeftLimit").GetComponent<PixelPerfectBoxCollider2D>());
+            EngineLoop.SetSerializedField(intro, "cameraInitialPosition", Point(intro.gameObject, "CameraInitialPosition", walkingIn));
+            EngineLoop.SetSerializedField(intro, "startingCameraBoundaries", scene.StartingCameraBoundaries);
+            EngineLoop.SetSerializedField(intro, "waitTimeBeforeTransitionIn", 0.3f);
+            EngineLoop.SetSerializedField(intro, "walkingInPoint", Point(intro.gameObject, "WalkingInPoint", walkingIn));
+            EngineLoop.SetSerializedField(intro, "walkingFinalPoint", Point(intro.gameObject, "WalkingFinalPoint", walkingFinal));
+            EngineLoop.SetSerializedField(intro, "checkpointAnimationCameraInitialPosition", Point(intro.gameObject, "CheckpointCameraPosition", walkingFinal));
+            EngineLoop.SetSerializedField(intro, "hardCheckpointCameraBoundaries", scene.StartingCameraBoundaries);
+            EngineLoop.SetSerializedField(intro, "checkpointAnimationSpawnPosition", Point(intro.gameObject, "CheckpointSpawnPosition", walkingFinal));
+            EngineLoop.SetSerializedField(intro, "sitDownAnimationTime", 0.5f);
+            EngineLoop.SetSerializedField(intro, "standUpAnimationTime", 0.5f);
+            EngineLoop.SetSerializedField(scene.Engine, "zoneIntroCinematicController", intro);
+            return intro;
+        }
+
+        /// <summary>
+        /// A way out of the section: the player entering the area walks on by itself, through the limit (turned off), and
+        /// once past walkingOut the next section's scene loads with the player's status kept.
+        /// </summary>
+        public static ScreenChange AddScreenChange(GameObject parent, Rect area, PixelPerfectBoxCollider2D limit, Vector2Int walkingOut, StageSection nextStageSection)
+        {
+            var screenChange = PixelBox(parent, "ScreenChange", TriggerLayer, area, true).gameObject.AddComponent<ScreenChange>();
+            EngineLoop.SetSerializedField(screenChange, "nextStageSection", nextStageSection);
+            EngineLoop.SetSerializedField(screenChange, "detectForAttackLayerMask", 1 << PlayerLayer);
+            EngineLoop.SetSerializedField(screenChange, "limitCollider2D", limit);
+            EngineLoop.SetSerializedField(screenChange, "walkingOutPoint", Point(screenChange.gameObject, "WalkingOutPoint", walkingOut));
+            return screenChange;
+        }
+
+        //**************************************************
+        // COINS, KEY AND KEY DOOR
+        //**************************************************
+
+        /// <summary>A coin standing at the pixel: the player touching it picks it up.</summary>
+        public static TestCoinItem AddCoin(GameObject parent, Coin coin, Vector2Int position)
+        {
+            PixelPerfectBoxCollider2D box = PixelBox(parent, coin + "Item", TriggerLayer, new Rect(position.x - 6, position.y, 12, 12), true);
+            var trigger = box.gameObject.AddComponent<OnTrigger2DAction>();
+            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = 1 << PlayerLayer });
+            var item = box.gameObject.AddComponent<TestCoinItem>();
+            EngineLoop.SetSerializedField(item, "onTrigger2DAction", trigger);
+            EngineLoop.SetSerializedField(item, "coinAnimator", AddSpriteAnimator(Child(box.gameObject, "Graphics"), false, "Idle"));
+            EngineLoop.SetSerializedField(item, "coinCollider", box);
+            EngineLoop.SetSerializedField(item, "audioPoint", item.transform);
+            EngineLoop.SetSerializedField(item, "coin", coin);
+            return item;
+        }
+
+        /// <summary>
+        /// A door 32 x 48 pixels standing on the floor in front of the wall, its middle at x. Touching its key trigger (the
+        /// 64 pixels before the wall) with the key flies the key into the keyhole along a curve and opens it; then Up in
+        /// front of it (its last 24 pixels) walks the player out through the wall into the next section.
+        /// </summary>
+        public static TestKeyDoor AddKeyDoor(GameObject parent, int x, PixelPerfectBoxCollider2D wall, StageSection nextStageSection)
+        {
+            GameObject root = Child(parent, "KeyDoor");
+            root.transform.position = PixelPosition(x, 0);
+            var door = root.AddComponent<TestKeyDoor>();
+            EngineLoop.SetSerializedField(door, "screenChange", AddScreenChange(root, new Rect(x - 8, 0, 24, 48), wall, new Vector2Int(x + 48, 0), nextStageSection));
+            EngineLoop.SetSerializedField(door, "animator", AddSpriteAnimator(Child(root, "Graphics"), false, "Close", "Opening", "Open"));
+            EngineLoop.SetSerializedField(door, "promptPrefab", SpriteAnimatorPrefab("KeyDoorPrompt", "Idle"));
+            EngineLoop.SetSerializedField(door, "promptPosition", Point(root, "PromptPosition", new Vector2Int(x, 56)));
+            EngineLoop.SetSerializedField(door, "promptTrigger", PlayerTrigger(root, "PromptTrigger", new Rect(x - 8, 0, 24, 48)));
+            EngineLoop.SetSerializedField(door, "keyTrigger", PlayerTrigger(root, "KeyTrigger", new Rect(x - 48, 0, 64, 48)));
+            EngineLoop.SetSerializedField(door, "playerSpawn", Point(root, "PlayerSpawn", new Vector2Int(x - 32, 0)));
+            EngineLoop.SetSerializedField(door, "keyToDoorDelayTime", 0.3f);
+            EngineLoop.SetSerializedField(door, "leftBezierCurve", KeyCurve(root, "LeftCurve", new Vector2Int(x, 24), -1));
+            EngineLoop.SetSerializedField(door, "rightBezierCurve", KeyCurve(root, "RightCurve", new Vector2Int(x, 24), 1));
+            EngineLoop.SetSerializedField(door, "keyAnimationTime", 0.5f);
+            return door;
+        }
+
+        private static OnTrigger2DAction PlayerTrigger(GameObject parent, string name, Rect area)
+        {
+            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
+            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = 1 << PlayerLayer });
+            return trigger;
+        }
+
+        // The key's way into the keyhole: from where the key is (the door moves the first point there), up and out to the
+        // side the player stands on, then down into the keyhole.
+        private static PixelPerfectBezierCurve KeyCurve(GameObject door, string name, Vector2Int keyhole, int side)
+        {
+            var curve = Child<PixelPerfectBezierCurve>(door, name);
+            var start = Child<BezierPoint>(curve.gameObject, "Start");
+            EngineLoop.SetSerializedField(start, "handle2", PixelPosition(side * 16, 32));
+            var end = Child<BezierPoint>(curve.gameObject, "Keyhole");
+            end.transform.position = PixelPosition(keyhole.x, keyhole.y);
+            EngineLoop.SetSerializedField(end, "handle1", PixelPosition(0, 32));
+            EngineLoop.SetSerializedField(curve, "anchorPoints", new List<BezierPoint> { start, end });
+            return curve;
+        }
+
+        // The key the coins give (PlayerStatus.keyPrefab): it follows the player, its graphics floating on a spring above
+        // and behind the player's head.
+        private static TestKey KeyPrefab()
+        {
+            GameObject prefab = EngineLoop.CreatePrefab("Key");
+            prefab.AddComponent<PixelPerfectTransform>();
+            var key = prefab.AddComponent<TestKey>();
+            EngineLoop.SetSerializedField(key, "animatorCreation", AddSpriteAnimator(Child(prefab, "Creation"), false, "StartCreate", "EndCreate"));
+            EngineLoop.SetSerializedField(key, "animatorKey", AddSpriteAnimator(Child(prefab, "Key"), false, "Idle"));
+            EngineLoop.SetSerializedField(key, "distanceThreshold", 16f / PixelsPerUnit);
+            EngineLoop.SetSerializedField(key, "movementSpeed", 6f);
+            EngineLoop.SetSerializedField(key, "offset", PixelPosition(-8, 32));
+            EngineLoop.SetSerializedField(key, "resetDistance", 2f);
+            EngineLoop.SetSerializedField(key, "horizontal", new TestKey.SinSetup { speed = 2f, magnitude = 2f / PixelsPerUnit });
+            EngineLoop.SetSerializedField(key, "vertical", new TestKey.SinSetup { speed = 3f, magnitude = 3f / PixelsPerUnit });
+            EngineLoop.SetSerializedField(key, "forceFactor", 0.1f);
+            EngineLoop.SetSerializedField(key, "dragFactor", 0.8f);
+            return key;
+        }
+    }
+}
