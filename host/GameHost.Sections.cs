@@ -183,21 +183,14 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(door, "animator", AddSpriteAnimator(Child(root, "Graphics"), false, "Close", "Opening", "Open"));
             EngineLoop.SetSerializedField(door, "promptPrefab", SpriteAnimatorPrefab("KeyDoorPrompt", "Idle"));
             EngineLoop.SetSerializedField(door, "promptPosition", Point(root, "PromptPosition", new Vector2Int(x, 56)));
-            EngineLoop.SetSerializedField(door, "promptTrigger", PlayerTrigger(root, "PromptTrigger", new Rect(x - 8, 0, 24, 48)));
-            EngineLoop.SetSerializedField(door, "keyTrigger", PlayerTrigger(root, "KeyTrigger", new Rect(x - 48, 0, 64, 48)));
+            EngineLoop.SetSerializedField(door, "promptTrigger", TriggerZone(root, "PromptTrigger", new Rect(x - 8, 0, 24, 48), 1 << PlayerLayer));
+            EngineLoop.SetSerializedField(door, "keyTrigger", TriggerZone(root, "KeyTrigger", new Rect(x - 48, 0, 64, 48), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(door, "playerSpawn", Point(root, "PlayerSpawn", new Vector2Int(x - 32, 0)));
             EngineLoop.SetSerializedField(door, "keyToDoorDelayTime", 0.3f);
             EngineLoop.SetSerializedField(door, "leftBezierCurve", KeyCurve(root, "LeftCurve", new Vector2Int(x, 24), -1));
             EngineLoop.SetSerializedField(door, "rightBezierCurve", KeyCurve(root, "RightCurve", new Vector2Int(x, 24), 1));
             EngineLoop.SetSerializedField(door, "keyAnimationTime", 0.5f);
             return door;
-        }
-
-        private static OnTrigger2DAction PlayerTrigger(GameObject parent, string name, Rect area)
-        {
-            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
-            EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = 1 << PlayerLayer });
-            return trigger;
         }
 
         // The key's way into the keyhole: from where the key is (the door moves the first point there), up and out to the
