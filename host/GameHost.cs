@@ -64,6 +64,7 @@ namespace ObveRio.LinkedMask.Host
             RegisterEventScenes();
             RegisterEnemyScenes();
             RegisterHudScenes();
+            RegisterBossScenes();
             RegisterSandboxScenes();
             if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
             {
@@ -110,6 +111,8 @@ namespace ObveRio.LinkedMask.Host
         static partial void RegisterEnemyScenes();
 
         static partial void RegisterHudScenes();
+
+        static partial void RegisterBossScenes();
 
         static partial void RegisterSandboxScenes();
 
