@@ -31,6 +31,10 @@ namespace ObveRio.LinkedMask.Test
         [SerializeField]
         private bool startsOn = true;
         [SerializeField]
+        private float forceValue;
+        [SerializeField]
+        private float forceTimer;
+        [SerializeField]
         private Transform audioPoint;
 
         private bool isOn;
@@ -70,6 +74,7 @@ namespace ObveRio.LinkedMask.Test
             }
 
             SetState(!isOn);
+            character.Bounce(Vector2.down, forceValue, forceTimer);
 
             if (isOn)
             {

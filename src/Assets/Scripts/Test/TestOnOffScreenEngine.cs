@@ -52,6 +52,7 @@ namespace ObveRio.LinkedMask.Test
 
             this.player.OnDead += this.ResetStageHandler;
             this.player.Initialize();
+            this.player.ActivateState();
         }
 
         private void ResetStageHandler()
