@@ -53,7 +53,7 @@ namespace ObveRio.LinkedMask.Host
                 new[] { new Rect(64, 0, 16, 64) }, new[] { new Rect(96, 40, 32, 16) }));
         }
 
-        // A live electrical line across the floor to the right of the start.
+        // An electrical line standing on the floor to the right of the start: the engine does not start it, so it stays on.
         private static void BuildTestElectricalLineScene()
         {
             PlayerSandbox sandbox = BuildPlayerSandbox<TestElectricalLineScreenEngine>(SandboxRoomArea);

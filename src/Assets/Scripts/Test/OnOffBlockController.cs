@@ -5,9 +5,9 @@ using UnityEngine;
 namespace ObveRio.LinkedMask.Test
 {
     /// <summary>
-    /// On/off switch blocks: hitting any switch from below toggles the state. The "on" blocks are there while the
-    /// state is on, the "off" blocks while it is off, and every switch shows the state ("On"/"Off").
-    /// The state is kept at checkpoints.
+    /// On/off switch blocks: hitting any switch from below toggles the state and pushes the hitter back down (so one
+    /// head-butt toggles once). The "on" blocks are there while the state is on, the "off" blocks while it is off, and
+    /// every switch shows the state ("On"/"Off"). The state is kept at checkpoints.
     /// </summary>
     public class OnOffBlockController : SGMonoBehaviour, IResettable
     {
