@@ -148,7 +148,8 @@ namespace ObveRio.LinkedMask.Host
             scene.Player = BuildPlayer(scene.GameArea, playerStart);
             scene.Camera = BuildCamera(scene.Player);
             scene.StartingCameraBoundaries = AddCameraZone(scene.GameArea, scene.Camera, "StartingCameraBoundaries", cameraArea);
-            Transform hudRoot = BuildHud(engine);
+            Transform hudRoot = BuildHud(engine, "healthAvatarWidget", "staminaWidget", "coinsWidget");
+            hudRoot.gameObject.SetActive(false);
 
             CheckpointController checkpointController = AddCheckpointController(engine.gameObject, scene);
 
@@ -202,7 +203,8 @@ namespace ObveRio.LinkedMask.Host
             return camera;
         }
 
-        private static Transform BuildHud(GameStageSectionScreenEngine engine)
+        /// <summary>The HUD's health/avatar, stamina and coins widgets on the engine's canvas, set in the engine's fields of the given names.</summary>
+        private static Transform BuildHud(Component engine, string healthField, string staminaField, string coinsField)
         {
             GameObject canvas = Child(engine.gameObject, "StageCanvas");
             canvas.AddComponent<RectTransform>();
@@ -244,10 +246,9 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(coins, "hideCoinTimeInterval", 0.1f);
             EngineLoop.SetSerializedField(coins, "endCloseSpeed", 1f);
 
-            EngineLoop.SetSerializedField(engine, "healthAvatarWidget", health);
-            EngineLoop.SetSerializedField(engine, "staminaWidget", stamina);
-            EngineLoop.SetSerializedField(engine, "coinsWidget", coins);
-            hud.SetActive(false);
+            EngineLoop.SetSerializedField(engine, healthField, health);
+            EngineLoop.SetSerializedField(engine, staminaField, stamina);
+            EngineLoop.SetSerializedField(engine, coinsField, coins);
             return hud.transform;
         }
 

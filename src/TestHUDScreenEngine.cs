@@ -81,6 +81,7 @@ namespace ObveRio.LinkedMask.Test
         {
             // Initialize the player.
             player.Initialize();
+            player.ActivateState();
 
             // Grab player status.
             PlayerStatusData playerStatusData = player.PlayerStatus.ReadOnlyPlayerStatusData;

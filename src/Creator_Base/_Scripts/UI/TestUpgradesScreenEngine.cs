@@ -41,6 +41,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             this.player.Initialize();
+            this.player.ActivateState();
             PlayerStatusData playerStatus = this.player.PlayerStatus.ReadOnlyPlayerStatusData;
             this.testHealthAvatarWidget.Initialize(playerStatus);
             this.testStaminaWidget.Initialize(playerStatus);

@@ -32,6 +32,7 @@ namespace ObveRio.LinkedMask.Test
         {
             // initialize player
             player.Initialize();
+            player.ActivateState();
 
             // get readonly player data
             var playerStatus = player.PlayerStatus.ReadOnlyPlayerStatusData;
@@ -71,6 +72,13 @@ namespace ObveRio.LinkedMask.Test
             {
                 item.Initialize();
                 item.OnCoinPickup += player.PlayerStatus.GetCoin;
+            }
+
+            // dummy enemies
+            foreach (var enemy in dummyEnemies)
+            {
+                enemy.Initialize();
+                enemy.OnEnemyHit += player.PlayerStatus.LoseHealth;
             }
         }
     }
