@@ -172,6 +172,27 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         [Fact]
+        public void AMaskEquippedInThePauseShowsItsFaceAndTailOnTheHud()
+        {
+            EnterRoomWith(new PlayerStatusData { Masks = new List<TowerMask> { TowerMask.Mask1 } });
+            OpenPause();
+            Press(MoveVertical, -1f);
+            Press(Select);
+            Assert.True(EngineLoop.RunUntil(() => Information == "Mask1", 60), "the masks inventory opens on its first slot");
+            Press(Select);
+            Assert.Equal("MugshotFlash", GameObject.Find("MugshotFlash").GetComponent<SpriteAnimator>().CurrentAnimationName);
+            Press(Close);
+            Assert.True(EngineLoop.RunUntil(() => Information == "Equip a mask.", 60), "back on the masks cursor");
+            Press(Close);
+            Assert.True(EngineLoop.RunUntil(() => !PauseShown, 30), "the pause closes");
+
+            Assert.Equal(TowerMask.Mask1, Player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask);
+            Assert.Equal("FaceMask1", GameObject.Find("Face").GetComponent<Image>().sprite.name);
+            Assert.True(IsSoundPlaying(Sound.MaskEquippedTail));
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("Tail").GetComponent<SpriteAnimator>().CurrentAnimationName == "Mask1", 30), "the tail of the mask");
+        }
+
+        [Fact]
         public void AFullSubTankUsedInThePauseHealsThePlayerAndEmpties()
         {
             EnterRoomWith(new PlayerStatusData { HasSubTankA = true, SubTankEnergyA = 12 });
@@ -326,6 +347,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheBossHealthWidgetShowsAPipForEachPointOfHealthTheBossHasLeft()
         {
+            // The game booted, for its pixel-perfect settings.
             OpenScene(GameHost.TestPauseMenuScene);
             var widget = new GameObject("BossHealthWidget").AddComponent<TestBossHealthWidget>();
             SpriteAnimator tail = Placeholders.AddSpriteAnimator(Placeholders.Child(widget.gameObject, "Tail"), true, "Mask1", "Mask2");
