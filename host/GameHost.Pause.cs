@@ -61,7 +61,9 @@ namespace ObveRio.LinkedMask.Host
         private static void BuildTestStatusScene()
         {
             PlayerSandbox sandbox = BuildHudSandbox<TestStatusScreenEngine>();
-            EngineLoop.SetSerializedField(sandbox.Engine, "dummyEnemies", new List<TestDummyEnemy> { AddDummyEnemy(sandbox.GameArea, new Vector2Int(64, 0), 1) });
+            var dummyEnemy = AddTouchPiece<TestDummyEnemy>(sandbox.GameArea, "DummyEnemy", new Vector2Int(64, 0));
+            EngineLoop.SetSerializedField(dummyEnemy, "damageValue", 1);
+            EngineLoop.SetSerializedField(sandbox.Engine, "dummyEnemies", new List<TestDummyEnemy> { dummyEnemy });
         }
 
         // A health upgrade on the floor to the right of the start.
@@ -70,7 +72,7 @@ namespace ObveRio.LinkedMask.Host
             PlayerSandbox sandbox = BuildHudSandbox<TestUpgradesScreenEngine>();
             EngineLoop.SetSerializedField(sandbox.Engine, "healthUpgradeItems", new List<HealthUpgradeItem>
             {
-                AddPickUpItem<HealthUpgradeItem>(sandbox.GameArea, "HealthUpgrade", new Vector2Int(64, 0))
+                AddTouchPiece<HealthUpgradeItem>(sandbox.GameArea, "HealthUpgrade", new Vector2Int(64, 0))
             });
         }
 
@@ -78,27 +80,18 @@ namespace ObveRio.LinkedMask.Host
         // ITEMS AND DUMMY ENEMY
         //**************************************************
 
-        /// <summary>An item standing on the point (a sub tank, a health upgrade) that the player picks up by touching it.</summary>
-        public static TItem AddPickUpItem<TItem>(GameObject parent, string name, Vector2Int position) where TItem : SGMonoBehaviour
+        /// <summary>
+        /// A piece standing on the point that reacts to the player touching it: an item picked up (a sub tank, a health
+        /// upgrade) or the dummy enemy, which hits for its damageValue.
+        /// </summary>
+        public static TPiece AddTouchPiece<TPiece>(GameObject parent, string name, Vector2Int position) where TPiece : SGMonoBehaviour
         {
             OnTrigger2DAction trigger = TriggerZone(parent, name, new Rect(position.x - 8, position.y, 16, 16), 1 << PlayerLayer);
-            var item = trigger.gameObject.AddComponent<TItem>();
-            EngineLoop.SetSerializedField(item, "onTrigger2DAction", trigger);
-            EngineLoop.SetSerializedField(item, "animator", AddSpriteAnimator(Child(item.gameObject, "Graphics"), false, "Idle"));
-            EngineLoop.SetSerializedField(item, "audioPoint", item.transform);
-            return item;
-        }
-
-        /// <summary>A dummy enemy standing on the point: whoever walks into it is hit for the damage.</summary>
-        public static TestDummyEnemy AddDummyEnemy(GameObject parent, Vector2Int position, int damage)
-        {
-            OnTrigger2DAction trigger = TriggerZone(parent, "DummyEnemy", new Rect(position.x - 8, position.y, 16, 24), 1 << PlayerLayer);
-            var enemy = trigger.gameObject.AddComponent<TestDummyEnemy>();
-            EngineLoop.SetSerializedField(enemy, "onTrigger2DAction", trigger);
-            EngineLoop.SetSerializedField(enemy, "animator", AddSpriteAnimator(Child(enemy.gameObject, "Graphics"), false, "Idle"));
-            EngineLoop.SetSerializedField(enemy, "audioPoint", enemy.transform);
-            EngineLoop.SetSerializedField(enemy, "damageValue", damage);
-            return enemy;
+            var piece = trigger.gameObject.AddComponent<TPiece>();
+            EngineLoop.SetSerializedField(piece, "onTrigger2DAction", trigger);
+            EngineLoop.SetSerializedField(piece, "animator", AddSpriteAnimator(Child(piece.gameObject, "Graphics"), false, "Idle"));
+            EngineLoop.SetSerializedField(piece, "audioPoint", piece.transform);
+            return piece;
         }
 
         //**************************************************

@@ -91,7 +91,7 @@ namespace ObveRio.LinkedMask.Tests
             EnterRoom(new Vector2Int(16, 0), scene =>
             {
                 Floor(scene, -192, 576);
-                GameHost.AddToEngineList(scene.Engine, "healthUpgradeItems", GameHost.AddPickUpItem<HealthUpgradeItem>(scene.GameArea, "HealthUpgrade", new Vector2Int(64, 0)));
+                GameHost.AddToEngineList(scene.Engine, "healthUpgradeItems", GameHost.AddTouchPiece<HealthUpgradeItem>(scene.GameArea, "HealthUpgrade", new Vector2Int(64, 0)));
             });
 
             Hold(MoveHorizontal);
@@ -306,7 +306,7 @@ namespace ObveRio.LinkedMask.Tests
             EnterRoom(new Vector2Int(16, 0), scene =>
             {
                 Floor(scene, -192, 576);
-                GameHost.AddToEngineList(scene.Engine, "subTanks", GameHost.AddPickUpItem<TestSubTank>(scene.GameArea, "SubTank", new Vector2Int(64, 0)));
+                GameHost.AddToEngineList(scene.Engine, "subTanks", GameHost.AddTouchPiece<TestSubTank>(scene.GameArea, "SubTank", new Vector2Int(64, 0)));
             });
 
             Hold(MoveHorizontal);
@@ -334,7 +334,7 @@ namespace ObveRio.LinkedMask.Tests
             EnterTestRoom(new Vector2Int(16, 0), scene =>
             {
                 Floor(scene, -192, 576);
-                GameHost.AddToEngineList(scene.Engine, "subTanks", GameHost.AddPickUpItem<TestSubTank>(scene.GameArea, "SubTank", new Vector2Int(64, 0)));
+                GameHost.AddToEngineList(scene.Engine, "subTanks", GameHost.AddTouchPiece<TestSubTank>(scene.GameArea, "SubTank", new Vector2Int(64, 0)));
             });
 
             Assert.Null(GameObject.Find("SubTank"));
