@@ -383,6 +383,7 @@ namespace ObveRio.LinkedMask.Host
 
             GameObject body = Child(root, "Collider");
             body.layer = PlayerLayer;
+            body.tag = "Player";
             body.transform.localPosition = PixelPosition(0, 12);
             body.AddComponent<BoxCollider2D>();
             body.AddComponent<PixelPerfectTransform>();
@@ -548,7 +549,8 @@ namespace ObveRio.LinkedMask.Host
             return animator;
         }
 
-        // Each state lists the states it may change to (the Dead state leaves only through the silent reset).
+        // Each state lists the states it may change to (the Dead state leaves only through the silent reset; a player
+        // that stomped a spin button stays on it until it jumps off).
         private static PlayerStateDependencyData PlayerStateDependencies()
         {
             PlayerState[] airborne = { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Raiding, PlayerState.Climbing,
@@ -559,13 +561,13 @@ namespace ObveRio.LinkedMask.Host
                 [PlayerState.Grounded] = airborne.Where(state => state != PlayerState.Grounded && state != PlayerState.WallGrab)
                     .Append(PlayerState.ButtonSpinning).ToArray(),
                 [PlayerState.Jumping] = airborne.Where(state => state != PlayerState.Jumping).ToArray(),
-                [PlayerState.Falling] = airborne.Where(state => state != PlayerState.Falling).ToArray(),
+                [PlayerState.Falling] = airborne.Where(state => state != PlayerState.Falling).Append(PlayerState.ButtonSpinning).ToArray(),
                 [PlayerState.Raiding] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.Climbing] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.WallGrab, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.OnPipe] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.MagmaSpring, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.Dead] = new PlayerState[0],
                 [PlayerState.Cinematic] = new[] { PlayerState.Grounded, PlayerState.Dead },
-                [PlayerState.ButtonSpinning] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
+                [PlayerState.ButtonSpinning] = new[] { PlayerState.Jumping, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.WallGrab] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.FeatherFalling] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.WallGrab, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.StickyRoof] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },

@@ -45,6 +45,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
         }
     }
 }

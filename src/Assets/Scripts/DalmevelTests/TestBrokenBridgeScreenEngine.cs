@@ -36,6 +36,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
         }
     }
 }

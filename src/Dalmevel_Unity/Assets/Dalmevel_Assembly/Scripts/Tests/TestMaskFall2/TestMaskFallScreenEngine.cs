@@ -34,6 +34,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
             maskFall.Initialize();
         }
     }
