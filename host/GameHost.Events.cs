@@ -111,13 +111,19 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(heart, "onTrigger2DAction", TriggerZone(prefab, "PickUpZone", new Rect(-6, 0, 12, 12), 1 << PlayerLayer));
             EngineLoop.SetSerializedField(heart, "heartAnimator", AddSpriteAnimator(Child(prefab, "Graphics"), false, "Idle"));
             EngineLoop.SetSerializedField(heart, "audioPoint", prefab.transform);
-            EngineLoop.SetSerializedField(heart, "effectSpawnPositions", new List<Transform> { Point(prefab, "EffectLeft", new Vector2Int(-4, 8)), Point(prefab, "EffectRight", new Vector2Int(4, 8)) });
+            EngineLoop.SetSerializedField(heart, "effectSpawnPositions", new List<Transform>
+            {
+                Point(prefab, "EffectLeft", new Vector2Int(-4, 8)), Point(prefab, "EffectRight", new Vector2Int(4, 8))
+            });
             EngineLoop.SetSerializedField(heart, "pixelTransform", prefab.AddComponent<PixelPerfectTransform>());
             EngineLoop.SetSerializedField(heart, "healthRecoveryValue", 1);
             EngineLoop.SetSerializedField(heart, "spawnParticleTime", 0.3f);
             EngineLoop.SetSerializedField(heart, "particlesVelocity", 0.5f);
             EngineLoop.SetSerializedField(heart, "particleEffectAnimationDurationScale", 1f);
-            EngineLoop.SetSerializedField(heart, "raycastPosition", new List<Transform> { Point(prefab, "RayLeft", new Vector2Int(-4, 0)), Point(prefab, "RayRight", new Vector2Int(4, 0)) });
+            EngineLoop.SetSerializedField(heart, "raycastPosition", new List<Transform>
+            {
+                Point(prefab, "RayLeft", new Vector2Int(-4, 0)), Point(prefab, "RayRight", new Vector2Int(4, 0))
+            });
             EngineLoop.SetSerializedField(heart, "terrainLayerMask", (LayerMask)(1 << TerrainLayer));
             EngineLoop.SetSerializedField(heart, "moveUpAnimationCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
             EngineLoop.SetSerializedField(heart, "moveUpTime", 0.2f);
