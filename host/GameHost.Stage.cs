@@ -491,6 +491,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(player, "radialMenu", BuildRadialMenu(root));
             EngineLoop.SetSerializedField(player, "controllerDeadZone", 0.25f);
             AddWeaponAndMaskParts(player);
+            AddMagmaSpring(player);
             return player;
         }
 

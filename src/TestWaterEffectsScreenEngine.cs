@@ -42,6 +42,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
             foreach (TestGirlSlime slime in girlSlimes)
             {
                 slime.Initialize();
