@@ -68,7 +68,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(spawner, "spawnPoint", spawn);
             EngineLoop.SetSerializedField(spawner, "pushForce", 300f);
             EngineLoop.SetSerializedField(spawner, "pushDirection", pushDirection);
-            EngineLoop.SetSerializedField(spawner, "spawnTime", 3f);
+            EngineLoop.SetSerializedField(spawner, "spawnTime", 2f);
             EngineLoop.SetSerializedField(spawner, "blockType", Enum.Parse(blockTypes, "Size" + blockTiles.x + "x" + blockTiles.y));
             EngineLoop.SetSerializedField(spawner, "animationTime", 0.5f);
             EngineLoop.SetSerializedField(spawner, "preSpawnAnimationTime", 0.5f);
@@ -103,14 +103,13 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(block, "audioPoint", prefab.transform);
             EngineLoop.SetSerializedField(block, "spawnTime", 0.5f);
             EngineLoop.SetSerializedField(block, "flickerTime", 0.05f);
-            EngineLoop.SetSerializedField(block, "leftRaycasts", new List<PixelPerfectRaycast2D>
-            {
-                RayFan(prefab, "RaycastLeft", Vector2Directions.Left, size.y, PixelPosition(-size.x / 2, 0) + HalfPixelRight())
-            });
-            EngineLoop.SetSerializedField(block, "rightRaycast", new List<PixelPerfectRaycast2D>
-            {
-                RayFan(prefab, "RaycastRight", Vector2Directions.Right, size.y, PixelPosition(size.x / 2, 0) - HalfPixelRight())
-            });
+            // Its side rays reach 3 pixels out, more than a step's slide (2 pixels), so no wall slips between two steps.
+            PixelPerfectRaycast2D leftRays = RayFan(prefab, "RaycastLeft", Vector2Directions.Left, size.y, PixelPosition(-size.x / 2, 0) + HalfPixelRight());
+            PixelPerfectRaycast2D rightRays = RayFan(prefab, "RaycastRight", Vector2Directions.Right, size.y, PixelPosition(size.x / 2, 0) - HalfPixelRight());
+            EngineLoop.SetSerializedField(leftRays, "rayDistance", 3);
+            EngineLoop.SetSerializedField(rightRays, "rayDistance", 3);
+            EngineLoop.SetSerializedField(block, "leftRaycasts", new List<PixelPerfectRaycast2D> { leftRays });
+            EngineLoop.SetSerializedField(block, "rightRaycast", new List<PixelPerfectRaycast2D> { rightRays });
             EngineLoop.SetSerializedField(block, "checkForCollisionLayerMask", (LayerMask)(1 << TerrainLayer));
             EngineLoop.SetSerializedField(block, "explosionsPositions", new List<Transform>
             {

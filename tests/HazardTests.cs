@@ -17,6 +17,32 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
+        // ICE BLOCKS
+        //**************************************************
+
+        [Fact]
+        public void ASpawnedIceBlockSlidesAndExplodesOnTheWall()
+        {
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                GameHost.AddTerrain(scene.GameArea, "Wall", new Rect(256, 0, 16, 64));
+                GameHost.AddToEngineList(scene.Engine, "iceBlockSpawner", GameHost.AddIceBlockSpawner(scene.GameArea, "IceBlockSpawner",
+                    new Rect(32, 0, 64, 32), new Vector2Int(128, 8), Vector2.right, new Vector2Int(1, 1)));
+            });
+
+            Hold(MoveHorizontal);
+            EngineLoop.Run(20);
+            Release(MoveHorizontal);
+            TestIceBlock block = null;
+            Assert.True(EngineLoop.RunUntil(() => (block = Object.FindObjectOfType<TestIceBlock>()) != null, 240), "a block was spawned");
+            Assert.Equal(new Vector2(128, 8), Pixels(block));
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.PropRockDestroyed), 180), "the block exploded");
+            Assert.InRange(Pixels(block).x, 246, 249);
+            Assert.True(EngineLoop.RunUntil(() => block == null, 90), "the block is gone");
+        }
+
+        //**************************************************
         // WATER
         //**************************************************
 
