@@ -230,19 +230,15 @@ namespace ObveRio.LinkedMask.Host
         }
 
         /// <summary>
-        /// A magma spring pipe over the area whose mouth is the zone: the player walking in is drawn to exitPoint and
-        /// comes out as the magma ball.
+        /// The magma mouth of a pipe: the player coming along the pipe into the zone leaves it as the magma ball, drawn out
+        /// to exitPoint, and falls from there.
         /// </summary>
-        public static TestMagmaSpringPipe AddMagmaSpringPipe(GameObject parent, string name, Rect pipeArea, Rect mouthZone, Vector2Int exitPoint)
+        public static TestMagmaSpringPipe AddMagmaSpringPipe(GameObject parent, string name, Collider2D pipeCollider, Rect mouthZone, Vector2Int exitPoint)
         {
-            PixelPerfectBoxCollider2D pipeCollider = AddTerrain(parent, name, pipeArea);
-            var pipe = pipeCollider.gameObject.AddComponent<TestMagmaSpringPipe>();
-            EngineLoop.SetSerializedField(pipe, "exitPipeTrigger", new OptionalOnTrigger2DAction
-            {
-                UseValue = true,
-                Value = TriggerZone(pipe.gameObject, "Mouth", mouthZone, 1 << PlayerLayer)
-            });
-            EngineLoop.SetSerializedField(pipe, "pipeCollider", pipeCollider.UnityBoxCollider2D);
+            OnTrigger2DAction mouth = TriggerZone(parent, name, mouthZone, 1 << PlayerLayer);
+            var pipe = mouth.gameObject.AddComponent<TestMagmaSpringPipe>();
+            EngineLoop.SetSerializedField(pipe, "exitPipeTrigger", new OptionalOnTrigger2DAction { UseValue = true, Value = mouth });
+            EngineLoop.SetSerializedField(pipe, "pipeCollider", pipeCollider);
             EngineLoop.SetSerializedField(pipe, "exitFinalPosition", Point(pipe.gameObject, "ExitPoint", exitPoint));
             return pipe;
         }

@@ -6,6 +6,7 @@ using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using Vector2Directions = ObveRio.Creator.Extensions.VectorExtensions.Vector2Directions;
 
 namespace ObveRio.LinkedMask.Tests
 {
@@ -40,6 +41,40 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.PropRockDestroyed), 180), "the block exploded");
             Assert.InRange(Pixels(block).x, 246, 249);
             Assert.True(EngineLoop.RunUntil(() => block == null, 90), "the block is gone");
+        }
+
+        //**************************************************
+        // MAGMA
+        //**************************************************
+
+        [Fact]
+        public void TheMagmaBallBouncesOnMagmaAndDiesOnTheFloor()
+        {
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 112);
+                Floor(scene, 176, 576);
+                GameHost.AddDeathPit(scene.GameArea, new Rect(112, -96, 64, 32));
+                Collider2D pipe = GameHost.AddTerrain(scene.GameArea, "Pipe", new Rect(64, 0, 48, 32)).UnityBoxCollider2D;
+                GameHost.AddToEngineList(scene.Engine, "pipeEntryPoint",
+                    GameHost.AddPipeEntryPoint(scene.GameArea, "PipeMouth", new Vector2Int(56, 0), Vector2Directions.Right, pipe, new Vector2Int(48, 0), false));
+                GameHost.AddToEngineList(scene.Engine, "magmaSpringPipes",
+                    GameHost.AddMagmaSpringPipe(scene.GameArea, "MagmaMouth", pipe, new Rect(104, 0, 8, 32), new Vector2Int(128, 48)));
+                GameHost.AddToEngineList(scene.Engine, "magmaTiles", GameHost.AddMagma(scene.GameArea, new Rect(112, -32, 64, 32)));
+            });
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.MagmaSpring, 60), "the player went into the pipe");
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels == new Vector2(128, 48), 60), "the ball came out of the pipe");
+            float lowest = 48;
+            Assert.True(EngineLoop.RunUntil(() => (lowest = Mathf.Min(lowest, PlayerPixels.y)) < PlayerPixels.y, 120), "the ball bounced");
+            Assert.InRange(lowest, -8, 0);
+            Assert.True(HighestDuring(30) > 16, "the ball was thrown back up");
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 120), "the ball touched the floor");
+            Assert.True(PlayerPixels.x > 160, "died at " + PlayerPixels);
         }
 
         //**************************************************
