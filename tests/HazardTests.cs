@@ -78,6 +78,68 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
+        // RISING LAVA
+        //**************************************************
+
+        [Fact]
+        public void TheLavaRisesFromItsStartTriggerAndStopsAtItsStopTrigger()
+        {
+            TestRisingLava lava = null;
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                lava = GameHost.AddRisingLava(scene.GameArea, "RisingLava", new Rect(-192, -96, 768, 64), new Rect(48, 0, 16, 32),
+                    new Rect(112, 0, 16, 32), 0);
+                GameHost.AddToEngineList(scene.Engine, "risingLavas", lava);
+            });
+            Transform lavaTop = lava.transform.Find("LavaRoot");
+            Assert.Equal(-32, Pixels(lavaTop).y);
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Pixels(lavaTop).y > -32, 30), "the lava rises");
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 120, 60), "the player reached the stop trigger");
+            Release(MoveHorizontal);
+            float stoppedAt = Pixels(lavaTop).y;
+            EngineLoop.Run(30);
+
+            Assert.InRange(stoppedAt, -31, -1);
+            Assert.Equal(stoppedAt, Pixels(lavaTop).y);
+        }
+
+        //**************************************************
+        // CHECKPOINT RESET
+        //**************************************************
+
+        [Fact]
+        public void ACheckpointResetSinksTheLavaThatKilledThePlayerAndClearsTheSpawnedIceBlocks()
+        {
+            TestRisingLava lava = null;
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                GameHost.AddToEngineList(scene.Engine, "iceBlockSpawner", GameHost.AddIceBlockSpawner(scene.GameArea, "IceBlockSpawner",
+                    new Rect(32, 0, 32, 32), new Vector2Int(160, 8), Vector2.right, new Vector2Int(1, 1)));
+                lava = GameHost.AddRisingLava(scene.GameArea, "RisingLava", new Rect(-192, -96, 768, 64), new Rect(96, 0, 16, 32),
+                    new Rect(512, 0, 16, 32), 16);
+                GameHost.AddToEngineList(scene.Engine, "risingLavas", lava);
+            });
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 48, 30));
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<TestIceBlock>() != null, 180), "a block was spawned");
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 108, 60), "the player started the lava");
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 120), "the lava killed the player");
+            Assert.NotNull(Object.FindObjectOfType<TestIceBlock>());
+
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Grounded, 300), "the player respawned");
+            Assert.Equal(-32, Pixels(lava.transform.Find("LavaRoot")).y);
+            Assert.Null(Object.FindObjectOfType<TestIceBlock>());
+        }
+
+        //**************************************************
         // WATER
         //**************************************************
 
