@@ -107,6 +107,41 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
+        // MAGMA SHINE
+        //**************************************************
+
+        [Fact]
+        public void TheMagmaShineOnTheCameraReachesTowardsThePlayerInItsZone()
+        {
+            TestMagmaShine shine = null;
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                shine = GameHost.AddMagmaShine(scene.GameArea, new Rect(48, 0, 96, 64), scene.Camera.transform);
+                GameHost.AddToEngineList(scene.Engine, "magmaShines", shine);
+            });
+            Transform centre = shine.transform.Find("Shine");
+            SpriteAnimator[] particles = centre.GetComponentsInChildren<SpriteAnimator>();
+            Assert.All(particles, particle => Assert.False(particle.VisualSpriteAnimatorImplementation.IsShowingSprite));
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 64, 60));
+            Release(MoveHorizontal);
+            EngineLoop.Run(30);
+            Assert.All(particles, particle => Assert.True(particle.VisualSpriteAnimatorImplementation.IsShowingSprite));
+            Vector3 camera = Object.FindObjectOfType<TestPixelPerfectCamera2D>().transform.position;
+            Assert.Equal(new Vector2(camera.x, camera.y) * GameHost.PixelsPerUnit, Pixels(centre));
+            Vector2 towardsPlayer = PlayerPixels + new Vector2(0, 12) - Pixels(centre);
+            Vector2 farParticle = particles.Last().transform.localPosition * GameHost.PixelsPerUnit;
+            Assert.Equal(Mathf.Sign(towardsPlayer.x), Mathf.Sign(farParticle.x));
+            Assert.Equal(towardsPlayer.y, farParticle.y, 3);
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 150, 90), "the player left the zone");
+            Assert.All(particles, particle => Assert.False(particle.VisualSpriteAnimatorImplementation.IsShowingSprite));
+        }
+
+        //**************************************************
         // CHECKPOINT RESET
         //**************************************************
 
