@@ -243,19 +243,43 @@ namespace ObveRio.LinkedMask.Host
             return pipe;
         }
 
+        /// <summary>
+        /// The magma mouth of a pipe the ball goes into: the ball coming into the zone is drawn to initialPoint, shrinks, goes
+        /// on to finalPoint in the pipe and turns back into the player, who goes along the pipe in the direction.
+        /// </summary>
+        public static TestMagmaSpringPipe AddMagmaSpringPipeEntrance(GameObject parent, string name, Collider2D pipeCollider, Rect mouthZone,
+            Vector2Directions direction, Vector2Int initialPoint, Vector2Int finalPoint)
+        {
+            OnTrigger2DAction mouth = MagmaBallZone(parent, name, mouthZone);
+            var pipe = mouth.gameObject.AddComponent<TestMagmaSpringPipe>();
+            EngineLoop.SetSerializedField(pipe, "enterPipeTrigger", new OptionalOnTrigger2DAction { UseValue = true, Value = mouth });
+            EngineLoop.SetSerializedField(pipe, "pipeCollider", pipeCollider);
+            EngineLoop.SetSerializedField(pipe, "direction", direction);
+            EngineLoop.SetSerializedField(pipe, "enterPipeInitialPosition", Point(pipe.gameObject, "InitialPoint", initialPoint));
+            EngineLoop.SetSerializedField(pipe, "enterPipeFinalPosition", Point(pipe.gameObject, "FinalPoint", finalPoint));
+            return pipe;
+        }
+
         /// <summary>Magma over the area: the magma ball falling in is thrown back up with a small explosion.</summary>
         public static TestMagma AddMagma(GameObject parent, Rect area)
         {
-            var trigger = PixelBox(parent, "Magma", TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
-            var tag = new Tag();
-            EngineLoop.SetSerializedField(tag, "value", MagmaSpringTag);
-            EngineLoop.SetSerializedField(trigger, "objectTag", tag);
+            OnTrigger2DAction trigger = MagmaBallZone(parent, "Magma", area);
             var magma = trigger.gameObject.AddComponent<TestMagma>();
             EngineLoop.SetSerializedField(magma, "springTrigger", trigger);
             EngineLoop.SetSerializedField(magma, "pushDirection", Vector2.up);
             EngineLoop.SetSerializedField(magma, "pushForce", 600f);
             EngineLoop.SetSerializedField(magma, "pushForceTime", 0.2f);
             return magma;
+        }
+
+        /// <summary>A trigger over the area that reports the magma ball (by its tag) entering and leaving it.</summary>
+        private static OnTrigger2DAction MagmaBallZone(GameObject parent, string name, Rect area)
+        {
+            var trigger = PixelBox(parent, name, TriggerLayer, area, true).gameObject.AddComponent<OnTrigger2DAction>();
+            var tag = new Tag();
+            EngineLoop.SetSerializedField(tag, "value", MagmaSpringTag);
+            EngineLoop.SetSerializedField(trigger, "objectTag", tag);
+            return trigger;
         }
 
         //**************************************************

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using ObveRio.Creator;
 using ObveRio.LinkedMask.AudioConfiguration;
@@ -47,13 +48,15 @@ namespace ObveRio.LinkedMask.Tests
         // MAGMA
         //**************************************************
 
-        [Fact]
-        public void TheMagmaBallBouncesOnMagmaAndDiesOnTheFloor()
+        /// <summary>
+        /// Enters a room where the player starts before a pipe whose far end is a magma mouth over a magma pool (x 112 to
+        /// 176), with what the test adds on the right of the pool, and walks into the pipe, coming out as the magma ball.
+        /// </summary>
+        private void EnterPipeAndComeOutAsTheMagmaBall(Action<GameHost.StageSectionScene> addRightOfThePool)
         {
             EnterRoom(new Vector2Int(16, 0), scene =>
             {
                 Floor(scene, -192, 112);
-                Floor(scene, 176, 576);
                 GameHost.AddDeathPit(scene.GameArea, new Rect(112, -96, 64, 32));
                 Collider2D pipe = GameHost.AddTerrain(scene.GameArea, "Pipe", new Rect(64, 0, 48, 32)).UnityBoxCollider2D;
                 GameHost.AddToEngineList(scene.Engine, "pipeEntryPoint",
@@ -61,12 +64,20 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.AddToEngineList(scene.Engine, "magmaSpringPipes",
                     GameHost.AddMagmaSpringPipe(scene.GameArea, "MagmaMouth", pipe, new Rect(104, 0, 8, 32), new Vector2Int(128, 48)));
                 GameHost.AddToEngineList(scene.Engine, "magmaTiles", GameHost.AddMagma(scene.GameArea, new Rect(112, -32, 64, 32)));
+                addRightOfThePool(scene);
             });
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.MagmaSpring, 60), "the player went into the pipe");
             Release(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => PlayerPixels == new Vector2(128, 48), 60), "the ball came out of the pipe");
+        }
+
+        [Fact]
+        public void TheMagmaBallBouncesOnMagmaAndDiesOnTheFloor()
+        {
+            EnterPipeAndComeOutAsTheMagmaBall(scene => Floor(scene, 176, 576));
+
             float lowest = 48;
             Assert.True(EngineLoop.RunUntil(() => (lowest = Mathf.Min(lowest, PlayerPixels.y)) < PlayerPixels.y, 120), "the ball bounced");
             Assert.InRange(lowest, -8, 0);
@@ -75,6 +86,28 @@ namespace ObveRio.LinkedMask.Tests
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 120), "the ball touched the floor");
             Assert.True(PlayerPixels.x > 160, "died at " + PlayerPixels);
+        }
+
+        [Fact]
+        public void TheMagmaBallGoingIntoAMagmaPipeComesOutOfItsFarMouthAsThePlayer()
+        {
+            EnterPipeAndComeOutAsTheMagmaBall(scene =>
+            {
+                Collider2D pipe = GameHost.AddTerrain(scene.GameArea, "PipeOut", new Rect(176, -32, 64, 96)).UnityBoxCollider2D;
+                GameHost.AddToEngineList(scene.Engine, "magmaSpringPipes", GameHost.AddMagmaSpringPipeEntrance(scene.GameArea, "MagmaEntrance", pipe,
+                    new Rect(160, 0, 16, 64), Vector2Directions.Right, new Vector2Int(160, 16), new Vector2Int(192, 16)));
+                GameHost.AddToEngineList(scene.Engine, "pipeEntryPoint",
+                    GameHost.AddPipeEntryPoint(scene.GameArea, "FarMouth", new Vector2Int(240, 16), Vector2Directions.Left, pipe, new Vector2Int(256, 16), true));
+                Floor(scene, 240, 576);
+            });
+
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.OnPipe, 90), "the ball went into the pipe");
+            Assert.True(Object.FindObjectOfType<TestMagmaSpring>() == null, "the ball turned back into the player");
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Grounded, 120), "the player came out of the far mouth");
+            Assert.Equal(0, PlayerPixels.y);
+            Assert.InRange(PlayerPixels.x, 246, 256);
         }
 
         //**************************************************
