@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ObveRio.Creator;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
@@ -35,6 +36,7 @@ namespace ObveRio.LinkedMask.Host
         private static void BuildTestWaterEffectsScene()
         {
             PlayerSandbox sandbox = BuildPlayerSandbox<TestWaterEffectsScreenEngine>(SandboxRoomArea);
+            sandbox.Engine.gameObject.AddComponent<WaterActivityLog>();
             AddWaterPond(sandbox.GameArea, new Rect(48, 0, 64, 16));
             AddWaterDrops(sandbox.GameArea, new Vector2Int(-64, 128), new Vector2Int(80, 128));
         }
@@ -53,7 +55,7 @@ namespace ObveRio.LinkedMask.Host
         {
             var spawner = Child<TestIceBlockSpawner>(parent, name);
             Transform spawn = Point(spawner.gameObject, "SpawnPoint", spawnPoint);
-            Type blockTypes = typeof(TestIceBlockSpawner).GetNestedType("BlockTypes", System.Reflection.BindingFlags.NonPublic);
+            Type blockTypes = typeof(TestIceBlockSpawner).GetNestedType("BlockTypes", BindingFlags.NonPublic);
             SpriteAnimator explosionPrefab = SpriteAnimatorPrefab("IceBlockExplosion", "Explode");
             Rigidbody2D debrisPrefab = IceDebrisPrefab();
             foreach (string blockType in Enum.GetNames(blockTypes))
@@ -334,6 +336,33 @@ namespace ObveRio.LinkedMask.Host
                 AddSpriteAnimator(Child(shineTransform.gameObject, "Shine" + (index + 1)), false, "Shine1", "Shine2", "Shine3", "Shine4")).ToList());
             EngineLoop.SetSerializedField(shine, "particlesRadius", radii.ToList());
             return shine;
+        }
+    }
+
+    /// <summary>
+    /// The host's report of a water scene (like the "== Player" lines): each splash shown, of a drop or round a body in a
+    /// pond, with its clip and its position in pixels.
+    /// </summary>
+    public sealed class WaterActivityLog : MonoBehaviour
+    {
+        private readonly Dictionary<SpriteAnimator, string> shownClips = new Dictionary<SpriteAnimator, string>();
+
+        private void LateUpdate()
+        {
+            foreach (SpriteAnimator splash in FindObjectsOfType<SpriteAnimator>().Where(animator => animator.CurrentAnimationName.StartsWith("Splash")))
+            {
+                string clip = splash.VisualSpriteAnimatorImplementation.IsShowingSprite ? splash.CurrentAnimationName : null;
+                if (shownClips.TryGetValue(splash, out string shownClip) && shownClip == clip)
+                {
+                    continue;
+                }
+                shownClips[splash] = clip;
+                if (clip != null)
+                {
+                    Vector3 pixels = splash.transform.position * GameHost.PixelsPerUnit;
+                    Console.WriteLine($"== Splash {clip} at ({Mathf.RoundToInt(pixels.x)}, {Mathf.RoundToInt(pixels.y)}) px, {Time.time:0.00}s");
+                }
+            }
         }
     }
 }

@@ -81,6 +81,7 @@ namespace ObveRio.LinkedMask.Tests
             float lowest = 48;
             Assert.True(EngineLoop.RunUntil(() => (lowest = Mathf.Min(lowest, PlayerPixels.y)) < PlayerPixels.y, 120), "the ball bounced");
             Assert.InRange(lowest, -8, 0);
+            Assert.Contains(Object.FindObjectsOfType<VisualEffect>(), effect => effect.name.StartsWith("SmallExplosionEffect"));
             Assert.True(HighestDuring(30) > 16, "the ball was thrown back up");
 
             Hold(MoveHorizontal);
