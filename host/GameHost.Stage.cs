@@ -570,7 +570,7 @@ namespace ObveRio.LinkedMask.Host
                 [PlayerState.WallGrab] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.FeatherFalling] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.WallGrab, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.StickyRoof] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
-                [PlayerState.MagmaSpring] = new[] { PlayerState.OnPipe, PlayerState.Dead },
+                [PlayerState.MagmaSpring] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.OnPipe, PlayerState.Dead },
                 [PlayerState.IceFloor] = new PlayerState[0]
             };
 
