@@ -502,6 +502,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(player, "radialMenu", BuildRadialMenu(root));
             EngineLoop.SetSerializedField(player, "controllerDeadZone", 0.25f);
             AddWeaponAndMaskParts(player);
+            AddMagmaSpring(player);
             return player;
         }
 
@@ -581,7 +582,7 @@ namespace ObveRio.LinkedMask.Host
                 [PlayerState.WallGrab] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.FeatherFalling] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.WallGrab, PlayerState.Dead, PlayerState.Cinematic },
                 [PlayerState.StickyRoof] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead, PlayerState.Cinematic },
-                [PlayerState.MagmaSpring] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.Dead },
+                [PlayerState.MagmaSpring] = new[] { PlayerState.Grounded, PlayerState.Jumping, PlayerState.Falling, PlayerState.OnPipe, PlayerState.Dead },
                 [PlayerState.IceFloor] = new PlayerState[0]
             };
 
