@@ -54,6 +54,7 @@ namespace ObveRio.LinkedMask.Test
             }
             player.OnDead += ResetStageHandler;
             player.Initialize();
+            player.ActivateState();
         }
 
         private void ResetStageHandler()

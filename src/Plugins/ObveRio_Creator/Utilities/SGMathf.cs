@@ -8,9 +8,13 @@ namespace ObveRio.Creator
         // METHODS
         //**************************************************
 
-        public static bool IsInRange(float value, float min, float max, bool inclusive)
+        /// <summary>
+        /// Whether the value lies between min and max; exclusive leaves the bounds out (an inclination, strictly between
+        /// flat and vertical, is not a floor or a wall).
+        /// </summary>
+        public static bool IsInRange(float value, float min, float max, bool exclusive)
         {
-            return inclusive ? value >= min && value <= max : value > min && value < max;
+            return exclusive ? value > min && value < max : value >= min && value <= max;
         }
 
         public static bool IsNonNegative(float value)

@@ -43,6 +43,7 @@ namespace ObveRio.LinkedMask.Test {
 			player.OnDead += ResetStageHandler;
 
 			player.Initialize ();
+			player.ActivateState ();
 
 			enemies.ForEach (enemy => {
 				enemy.Initialize();

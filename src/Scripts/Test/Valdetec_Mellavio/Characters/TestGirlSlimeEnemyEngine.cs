@@ -35,6 +35,7 @@ namespace ObveRio.LinkedMask.Test
         private void Initialize()
         {
             player.Initialize();
+            player.ActivateState();
             testGirlSlimes.ForEach((girlSlime =>
             {
                 girlSlime.Initialize();
@@ -42,6 +43,7 @@ namespace ObveRio.LinkedMask.Test
             movingPlatforms.ForEach(movingPlatform =>
             {
                 movingPlatform.Initialize();
+                movingPlatform.ActivateState();
             });
         }
     }
