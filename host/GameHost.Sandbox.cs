@@ -167,7 +167,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(sandbox.Engine, "camera2D", sandbox.Camera);
         }
 
-        /// <summary>A background layer moving by the camera's moves times speedScale; a scrolling speed (pixels a second) also scrolls its texture.</summary>
+        /// <summary>A background layer moving by the camera's moves times speedScale; a scrolling speed (pixels a second) also scrolls its texture. The log (if any) watches it.</summary>
         public static BackgroundParallax AddParallaxLayer(GameObject parent, BackgroundActivityLog log, string name, Vector2 speedScale, float scrollingSpeed)
         {
             var layer = Child<BackgroundParallax>(parent, name);
@@ -178,7 +178,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(layer, "backgrounds", new List<SpriteRenderer> { sprite });
             EngineLoop.SetSerializedField(layer, "scrollingSpeed", scrollingSpeed);
             EngineLoop.SetSerializedField(layer, "scrollDirection", Vector2.right);
-            log.Watch(name, layer.transform, scrollingSpeed != 0f ? sprite.material : null);
+            log?.Watch(name, layer.transform, scrollingSpeed != 0f ? sprite.material : null);
             return layer;
         }
 

@@ -84,15 +84,16 @@ namespace ObveRio.LinkedMask.Host
         }
 
         /// <summary>
-        /// A Tower 1 section of one room, width pixels wide with its floor's top at y 0: the player walks in from the left
-        /// (zone intro) to a checkpoint; the room's right wall is returned for the way out.
+        /// A Tower 1 section (or one of the given stage) of one room, width pixels wide with its floor's top at y 0: the
+        /// player walks in from the left (zone intro) to a checkpoint; the room's right wall is returned for the way out.
         /// </summary>
-        private static StageSectionScene BuildTower1Section<TEngine>(StageSection section, int width, out PixelPerfectBoxCollider2D rightWall)
+        private static StageSectionScene BuildTower1Section<TEngine>(StageSection section, int width, out PixelPerfectBoxCollider2D rightWall,
+            Stage stage = Stage.Tower1)
             where TEngine : GameStageSectionScreenEngine
         {
             var walkingIn = new Vector2Int(-24, 0);
             var walkingFinal = new Vector2Int(48, 0);
-            StageSectionScene scene = BuildStageSection<TEngine>(Stage.Tower1, section, walkingIn, new Rect(0, -64, width, 280));
+            StageSectionScene scene = BuildStageSection<TEngine>(stage, section, walkingIn, new Rect(0, -64, width, 280));
             AddZoneIntro(scene, walkingIn, walkingFinal);
             AddTerrain(scene.GameArea, "Floor", new Rect(-96, -64, width + 192, 64));
             AddTerrain(scene.GameArea, "LeftWall", new Rect(-112, 0, 16, 216));
@@ -112,11 +113,18 @@ namespace ObveRio.LinkedMask.Host
         /// </summary>
         public static ZoneIntroCinematicController AddZoneIntro(StageSectionScene scene, Vector2Int walkingIn, Vector2Int walkingFinal)
         {
+            return AddZoneIntro<ZoneIntroCinematicController>(scene, walkingIn, walkingFinal);
+        }
+
+        /// <summary>The same, with a zone intro of the given class (TestEmptyThroneRoomIntroCinematic, ...).</summary>
+        public static TIntro AddZoneIntro<TIntro>(StageSectionScene scene, Vector2Int walkingIn, Vector2Int walkingFinal)
+            where TIntro : ZoneIntroCinematicController
+        {
             Transform stageIntro = scene.Engine.transform.Find("StageIntro");
             EngineLoop.SetSerializedField(scene.Engine, "stageIntroCinematicController", null);
             Object.Destroy(stageIntro.gameObject);
 
-            var intro = Child<ZoneIntroCinematicController>(scene.Engine.gameObject, "ZoneIntro");
+            var intro = Child<TIntro>(scene.Engine.gameObject, "ZoneIntro");
             EngineLoop.SetSerializedField(intro, "player", scene.Player);
             EngineLoop.SetSerializedField(intro, "sceneCamera", scene.Camera);
             EngineLoop.SetSerializedField(intro, "backgrounds", new List<BackgroundParallax>());

@@ -103,6 +103,8 @@ namespace ObveRio.LinkedMask.Tests
             Assert.Same(GameObject.Find("Tower2Face").transform, GameObject.Find("FaceCursor").transform.parent);
             Assert.True(IsSoundPlaying(Sound.StageSelectScreenOptionSelected));
 
+            Press(MoveHorizontal);
+            Assert.Equal("Tower 3", towerName.text);
             Press(Select);
             Assert.True(IsSoundPlaying(Sound.StageCannotBePressed));
             EngineLoop.Run(180);

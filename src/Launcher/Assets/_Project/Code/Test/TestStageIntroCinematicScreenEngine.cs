@@ -29,6 +29,7 @@ namespace ObveRio.LinkedMask.Test
         {
             player.Initialize();
             stageIntroCinematicController.Initialize();
+            stageIntroCinematicController.PlayIntroCinematic(stage, player.ActivateState);
         }
     }
 }
