@@ -11,7 +11,7 @@ using static ObveRio.LinkedMask.Host.Placeholders;
 namespace ObveRio.LinkedMask.Host
 {
     /// <summary>
-    /// Tower 2 and its Kaizo electric boss: the sections the stage select leads through (Start, Entrance, Kaizo with its
+    /// Tower 2 and its Kaizo electric boss: the sections the stage select leads through (Start, Entrance, Isolated, Kaizo with its
     /// rotating pillar, the Hand room before the boss), the boss arena (the boss, its attacks, health widget, gear,
     /// intro and defeat cinematic), the last corridor and the empty throne room that follow the defeat, and the stage
     /// intro's sandbox scene. Positions and sizes are in pixels; a point a character is put at is the middle of its feet.
@@ -20,6 +20,7 @@ namespace ObveRio.LinkedMask.Host
     {
         public const string Tower2StartScene = "Tower2StartScreen";
         public const string Tower2EntranceScene = "Tower2EntranceScreen";
+        public const string Tower2IsolatedScene = "Tower2IsolatedScreen";
         public const string Tower2KaizoScene = "Tower2KaizoScreen";
         public const string Tower2HandScene = "Tower2HandScreen";
         public const string Tower2BossKaizoScene = "Tower2BossKaizoScreen";
@@ -47,6 +48,7 @@ namespace ObveRio.LinkedMask.Host
         {
             RegisterScene(Tower2StartScene, BuildTower2StartScene);
             RegisterScene(Tower2EntranceScene, BuildTower2EntranceScene);
+            RegisterScene(Tower2IsolatedScene, BuildTower2IsolatedScene);
             RegisterScene(Tower2KaizoScene, BuildTower2KaizoScene);
             RegisterScene(Tower2HandScene, BuildTower2HandScene);
             RegisterScene(Tower2BossKaizoScene, () => BuildTower2BossKaizoScene());
@@ -79,6 +81,13 @@ namespace ObveRio.LinkedMask.Host
         private static void BuildTower2EntranceScene()
         {
             StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Entrance, 320, out PixelPerfectBoxCollider2D rightWall, Stage.Tower2);
+            AddScreenChange(scene.GameArea, new Rect(304, 0, 16, 64), rightWall, new Vector2Int(352, 0), StageSection.Isolated);
+        }
+
+        // The Kaizo checkpoint's section (a hard checkpoint, as the Entrance).
+        private static void BuildTower2IsolatedScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Isolated, 320, out PixelPerfectBoxCollider2D rightWall, Stage.Tower2);
             AddScreenChange(scene.GameArea, new Rect(304, 0, 16, 64), rightWall, new Vector2Int(352, 0), StageSection.Kaizo);
         }
 
@@ -122,13 +131,13 @@ namespace ObveRio.LinkedMask.Host
             AddCheckpoint(scene, "Checkpoint", new Rect(48, 0, 32, 32), new Vector2Int(64, 0), 0, scene.StartingCameraBoundaries);
 
             Transform canvas = scene.Engine.transform.Find("StageCanvas");
-            GameObject hud = canvas.Find("HUD").gameObject;
             GameObject bossHud = Child(canvas.gameObject, "BossHUD");
             bossHud.AddComponent<RectTransform>();
             TestKaizoBoss boss = AddKaizoBoss(scene.GameArea, new Vector2Int(320, 0), AddBossHealthWidget(bossHud, 8));
             KaizoElectricBossAttacks attacks = KaizoElectricBossAttackPrefabs();
+            GameObject lights = AddSpriteAnimator(Child(scene.GameArea, "ArenaLights"), false, "Idle").gameObject;
             TestMasked2BossFightController bossFight = AddKaizoBossFight(scene, attacks, AddGear(scene.GameArea, new Vector2Int(192, 160)),
-                new List<GameObject> { hud, bossHud }, AddBossEndCinematic(scene, bossHud, new Rect(512, -40, 384, 216)));
+                new List<GameObject> { lights }, AddBossEndCinematic(scene, bossHud, new Rect(512, -40, 384, 216)));
             AddBossIntro(scene, bossHud, new Vector2Int(64, 0), new Rect(0, 24, 384, 216));
             EngineLoop.SetSerializedField(scene.Engine, "boss", boss);
             EngineLoop.SetSerializedField(scene.Engine, "bossFight", bossFight);
