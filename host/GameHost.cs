@@ -65,6 +65,8 @@ namespace ObveRio.LinkedMask.Host
             RegisterEnemyScenes();
             RegisterHudScenes();
             RegisterBossScenes();
+            RegisterMaskedBossScenes();
+            RegisterMusicalBossScenes();
             RegisterSandboxScenes();
             if (!sceneBuilders.TryGetValue(firstScene, out Action buildFirstScene))
             {
@@ -113,6 +115,10 @@ namespace ObveRio.LinkedMask.Host
         static partial void RegisterHudScenes();
 
         static partial void RegisterBossScenes();
+
+        static partial void RegisterMaskedBossScenes();
+
+        static partial void RegisterMusicalBossScenes();
 
         static partial void RegisterSandboxScenes();
 
