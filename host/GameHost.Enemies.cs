@@ -76,18 +76,6 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(sandbox.Engine, "enemies", new List<TestEnemy> { AddElementalistGuardian(sandbox.GameArea, new Vector2Int(224, 0)) });
         }
 
-        /// <summary>A player sandbox whose engine resets it at a checkpoint around the start (the respawn a little left of it).</summary>
-        private static PlayerSandbox BuildSandboxWithCheckpoint<TEngine>() where TEngine : SceneScreen
-        {
-            PlayerSandbox sandbox = BuildPlayerSandbox<TEngine>(SandboxRoomArea);
-            var scene = new StageSectionScene { GameArea = sandbox.GameArea, CheckpointAreas = new List<CheckpointArea>() };
-            AddCheckpoint(scene, "Checkpoint", new Rect(-48, 0, 64, 32), new Vector2Int(-32, 0), 0,
-                AddCameraZone(sandbox.GameArea, sandbox.Camera, "CameraBoundaries", SandboxRoomArea));
-            EngineLoop.SetSerializedField(sandbox.Engine, "mainCamera", sandbox.Camera);
-            EngineLoop.SetSerializedField(sandbox.Engine, "checkpointController", AddCheckpointController(sandbox.Engine.gameObject, scene));
-            return sandbox;
-        }
-
         //**************************************************
         // LEDGE
         //**************************************************

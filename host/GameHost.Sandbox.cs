@@ -73,6 +73,18 @@ namespace ObveRio.LinkedMask.Host
             return sandbox;
         }
 
+        /// <summary>A player sandbox whose engine resets it at a checkpoint around the start (the respawn a little left of it).</summary>
+        private static PlayerSandbox BuildSandboxWithCheckpoint<TEngine>() where TEngine : SceneScreen
+        {
+            PlayerSandbox sandbox = BuildPlayerSandbox<TEngine>(SandboxRoomArea);
+            var scene = new StageSectionScene { GameArea = sandbox.GameArea, CheckpointAreas = new List<CheckpointArea>() };
+            AddCheckpoint(scene, "Checkpoint", new Rect(-48, 0, 64, 32), new Vector2Int(-32, 0), 0,
+                AddCameraZone(sandbox.GameArea, sandbox.Camera, "CameraBoundaries", SandboxRoomArea));
+            EngineLoop.SetSerializedField(sandbox.Engine, "mainCamera", sandbox.Camera);
+            EngineLoop.SetSerializedField(sandbox.Engine, "checkpointController", AddCheckpointController(sandbox.Engine.gameObject, scene));
+            return sandbox;
+        }
+
         /// <summary>A room: its object at the middle of the area, a floor under the area and a wall on each side of it.</summary>
         private static GameObject AddRoom(GameObject parent, string name, Rect area)
         {

@@ -42,14 +42,7 @@ namespace ObveRio.LinkedMask.Host
         // A crusher over the floor to the right of the start; a checkpoint around the start, the crushed player respawning on its left.
         private static void BuildTestCrusherScene()
         {
-            PlayerSandbox sandbox = BuildPlayerSandbox<TestCrusherScreenEngine>(SandboxRoomArea);
-            var scene = new StageSectionScene { GameArea = sandbox.GameArea, CheckpointAreas = new List<CheckpointArea>() };
-            AddCheckpoint(scene, "Checkpoint", new Rect(-48, 0, 64, 32), new Vector2Int(-32, 0), 0,
-                AddCameraZone(sandbox.GameArea, sandbox.Camera, "CameraBoundaries", SandboxRoomArea));
-            CheckpointController checkpointController = AddCheckpointController(sandbox.Engine.gameObject, scene);
-
-            EngineLoop.SetSerializedField(sandbox.Engine, "mainCamera", sandbox.Camera);
-            EngineLoop.SetSerializedField(sandbox.Engine, "checkpointController", checkpointController);
+            PlayerSandbox sandbox = BuildSandboxWithCheckpoint<TestCrusherScreenEngine>();
             EngineLoop.SetSerializedField(sandbox.Engine, "crushers", new List<TestCrusher> { AddCrusher(sandbox.GameArea, new Rect(48, 48, 32, 32), 48) });
         }
 
