@@ -120,11 +120,12 @@ namespace ObveRio.LinkedMask.Host
         /// <summary>
         /// The Kaizo boss's arena, 384 pixels wide (the camera's width) with its floor's top at y 0: the boss intro fades in
         /// from white with the player at x 64 and the boss at x 320, then the fight starts; the defeat cinematic plays in its
-        /// final scene further right. Returns the boss's attack prefabs (a test may change them before the fight starts).
+        /// final scene further right. Returns the boss's attack prefabs, which may still be changed until the fight starts.
         /// </summary>
         public static KaizoElectricBossAttacks BuildTower2BossKaizoScene()
         {
             var arena = new Rect(0, -40, 384, 216);
+            // The player stands outside the checkpoint until the intro puts it there, so that the checkpoint sees it enter.
             StageSectionScene scene = BuildStageSection<Tower2BossKaizoScreenEngine>(Stage.Tower2, StageSection.BossKaizo, new Vector2Int(16, 0), arena);
             AddTerrain(scene.GameArea, "Floor", new Rect(-96, -64, 1088, 64));
             AddTerrain(scene.GameArea, "RightWall", new Rect(384, 0, 16, 216));

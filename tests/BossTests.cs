@@ -176,8 +176,10 @@ namespace ObveRio.LinkedMask.Tests
                 FollowedOnlyBy(attacks.AttackCinematic, attacks.Attack1);
             });
             TeleportPlayer(360);
+            Assert.True(EngineLoop.RunUntil(() => Boss.BossAnimator.Animator.CurrentAnimationName == "Attack5ChargingLoop", 300), "the cinematic attack charges");
+            Assert.Equal(TestCharacterHitState.Block, Boss.TakeDamage(1, Player.transform.position));
 
-            Assert.True(EngineLoop.RunUntil(() => BossAttacks.Count == 4, 600), "the boss misses with its cinematic attack and goes on");
+            Assert.True(EngineLoop.RunUntil(() => BossAttacks.Count == 4, 300), "the boss misses with its cinematic attack and goes on");
             Assert.Equal(new[] { "Attack1", "Attack1", "AttackCinematic", "Attack1" }, BossAttacks);
             Boss.TakeDamage(5, Player.transform.position);
 
