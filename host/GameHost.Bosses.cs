@@ -332,7 +332,8 @@ namespace ObveRio.LinkedMask.Host
         // checkpoint's section (a hard checkpoint).
         private static void BuildTower2LastCorridorScene()
         {
-            BuildTower1Section<GameStageSectionScreenEngine>(StageSection.LastCorridor, 320, out PixelPerfectBoxCollider2D _, Stage.Tower2);
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.LastCorridor, 320, out PixelPerfectBoxCollider2D rightWall, Stage.Tower2);
+            AddScreenChange(scene.GameArea, new Rect(304, 0, 16, 64), rightWall, new Vector2Int(352, 0), StageSection.Learn);
         }
 
         // The throne room once the boss is defeated (the Hand room leads here then): the player walks in under the still

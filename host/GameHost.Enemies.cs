@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObveRio.Creator;
 using ObveRio.Creator.Screens;
+using ObveRio.LinkedMask.Engine;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using static ObveRio.LinkedMask.Host.Placeholders;
@@ -22,6 +23,7 @@ namespace ObveRio.LinkedMask.Host
         public const string TestWakaMoleScene = "TestWakaMoleScreen";
         public const string TestElementalistEyeScene = "TestElementalistEyeScreen";
         public const string TestElementalistGuardianScene = "TestElementalistGuardianScreen";
+        public const string Tower2LearnScene = "Tower2LearnScreen";
 
         private const int EnemyCollisionLayers = (1 << TerrainLayer) | (1 << MovingPlatformLayer);
 
@@ -31,6 +33,27 @@ namespace ObveRio.LinkedMask.Host
             RegisterScene(TestWakaMoleScene, BuildTestWakaMoleScene);
             RegisterScene(TestElementalistEyeScene, BuildTestElementalistEyeScene);
             RegisterScene(TestElementalistGuardianScene, BuildTestElementalistGuardianScene);
+            RegisterScene(Tower2LearnScene, BuildTower2LearnScene);
+        }
+
+        //**************************************************
+        // TOWER 2: LEARN
+        //**************************************************
+
+        // After the last corridor, the room where the player tries the mask it won against the tower's creatures: a slime,
+        // a mole hole, a hopper beside a NorrisChuck, a bat under a roof, a guardian and an eye, a checkpoint half-way.
+        private static void BuildTower2LearnScene()
+        {
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Learn, 1024, out PixelPerfectBoxCollider2D _, Stage.Tower2);
+            AddToEngineList(scene.Engine, "enemies", AddGirlSlime(scene.GameArea, new Vector2Int(208, 0)));
+            AddToEngineList(scene.Engine, "moleHoles", AddWakaMoleHole(scene.GameArea, new Vector2Int(352, 0)));
+            AddCheckpoint(scene, "Checkpoint2", new Rect(432, 0, 32, 64), new Vector2Int(448, 0), 1, scene.StartingCameraBoundaries);
+            AddToEngineList(scene.Engine, "enemies", AddJujujump(scene.GameArea, new Vector2Int(528, 0), true));
+            AddToEngineList(scene.Engine, "enemies", AddNorrisChuck(scene.GameArea, new Vector2Int(576, 0)));
+            AddTerrain(scene.GameArea, "BatRoof", new Rect(640, 104, 128, 16));
+            AddToEngineList(scene.Engine, "enemies", AddFlyFlyDude(scene.GameArea, new Vector2Int(704, 88)));
+            AddToEngineList(scene.Engine, "enemies", AddElementalistGuardian(scene.GameArea, new Vector2Int(832, 0)));
+            AddToEngineList(scene.Engine, "enemies", AddElementalistEye(scene.GameArea, new Vector2Int(944, 48)));
         }
 
         //**************************************************
