@@ -109,7 +109,7 @@ namespace ObveRio.LinkedMask.Host
             StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Hand, 320, out PixelPerfectBoxCollider2D rightWall, Stage.Tower2);
             AddPreBossDoor(scene, new Vector2Int(288, 0));
             AddBossSparks(scene.GameArea, new Vector2Int(288, 56));
-            ScreenChange wayOut = AddScreenChange(scene.GameArea, new Rect(304, 0, 16, 64), rightWall, new Vector2Int(352, 0), StageSection.BossKaizo);
+            ScreenChange wayOut = AddScreenChange(scene.GameArea, new Rect(304, 0, 16, 64), rightWall, new Vector2Int(352, 0), StageSection.BossMusical);
             EngineLoop.SetSerializedField(wayOut, "nextStageIfBossDefeated", StageSection.EmptyThrone);
         }
 
