@@ -31,6 +31,7 @@ namespace ObveRio.LinkedMask.Host
         public const string MusicalBattleEndsEventID = "Battle Ends";
         private const string CameraUpEventID = "CameraUp";
         private const string RiseEventID = "Rise";
+        private const string ScrewSpeedUpEventID = "ScrewSpeedUp";
         private const string ScrewSpeedEventID = "ScrewSpeed";
         private const string PresentEventID = "Present";
         private const string NamePlateEventID = "NamePlate";
@@ -39,6 +40,8 @@ namespace ObveRio.LinkedMask.Host
         private const string DanceEventID = "Dance";
         private const string DanceChangeEventID = "DanceChange";
         private const string BossCurveEventID = "BossCurve";
+        private const string SphereBossCurveEventID = "SphereBossCurve";
+        private const string RunCurveEventID = "RunCurve";
         private const string BossPoseEventID = "BossPose";
         private const string AttackPositionEventID = "AttackPosition";
         private const string AttackClipsEventID = "AttackClips";
@@ -144,7 +147,7 @@ namespace ObveRio.LinkedMask.Host
             SetMove(controller, root, "playerPhase1", RiseEventID, new Vector2Int(64, 0), new Vector2Int(64, 64));
             SetMove(controller, root, "bossPhase1", RiseEventID, new Vector2Int(320, 0), new Vector2Int(320, 64));
             SetMove(controller, root, "screwPhase1", RiseEventID, new Vector2Int(192, -48), new Vector2Int(192, 16));
-            EngineLoop.SetSerializedField(controller, "screwAnimatorPhase1EventID", ScrewSpeedEventID);
+            EngineLoop.SetSerializedField(controller, "screwAnimatorPhase1EventID", ScrewSpeedUpEventID);
             EngineLoop.SetSerializedField(controller, "screwAnimatorPhase1TargetSpeeds", new List<MinMaxFloat> { new MinMaxFloat { min = 0f, max = 1f } });
 
             // Phase 2: on the elevator's stage the player drops in, the boss floats down, its name plate rises, the viewers scroll by.
@@ -178,14 +181,14 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(controller, "thunderAttackPhase3EventID", ThunderEventID);
             EngineLoop.SetSerializedField(controller, "startPhase4EventID", MusicalPhase4EventID);
             EngineLoop.SetSerializedField(controller, "sphereDirectionChangePhase4EventID", SphereDirectionEventID);
-            EngineLoop.SetSerializedField(controller, "bossMovementCurvesPhase4EventID", BossCurveEventID);
+            EngineLoop.SetSerializedField(controller, "bossMovementCurvesPhase4EventID", SphereBossCurveEventID);
             EngineLoop.SetSerializedField(controller, "attack6ASpawner", AddMusicalBossSphereSpawner(root, new Vector2Int(192, 32)));
             EngineLoop.SetSerializedField(controller, "phase4SphereAttackDirections", new List<Vector2> { Vector2.left, Vector2.right });
             EngineLoop.SetSerializedField(controller, "phase4SphereAttackSpeed", new List<float> { 1f, 1f });
             EngineLoop.SetSerializedField(controller, "attack2PositionsPhase4EventID", SweepPositionEventID);
             EngineLoop.SetSerializedField(controller, "bossPhase4Bezier", new List<PixelPerfectBezierCurve> { BossCurve(root, "BossCurve4", new Vector2Int(288, 48), new Vector2Int(192, 96)) });
             EngineLoop.SetSerializedField(controller, "startPhase5EventID", MusicalPhase5EventID);
-            EngineLoop.SetSerializedField(controller, "bossMovementCurvesPhase5EventID", BossCurveEventID);
+            EngineLoop.SetSerializedField(controller, "bossMovementCurvesPhase5EventID", RunCurveEventID);
             EngineLoop.SetSerializedField(controller, "bossAnimationCurvesPhase5EventID", RunStepClipsEventID);
             EngineLoop.SetSerializedField(controller, "bossAnimationIntegersPhase5EventID", RunStepEventID);
             EngineLoop.SetSerializedField(controller, "phase5InitialPosition", Point(root, "Phase5InitialPosition", new Vector2Int(352, 0)));
@@ -377,7 +380,8 @@ namespace ObveRio.LinkedMask.Host
             AddBeats(song.AddTrack(MusicalPhase1EventID), phase[0]);
             AddBeats(song.AddTrack(CameraUpEventID), 0.2f);
             AddSpans(song.AddTrack(RiseEventID), 0.5f, 3.5f);
-            AddSpans(song.AddTrack(ScrewSpeedEventID), 0.5f, 3.5f, 4.5f, 8f);
+            AddSpans(song.AddTrack(ScrewSpeedUpEventID), 0.5f, 3.5f);
+            AddSpans(song.AddTrack(ScrewSpeedEventID), 4.5f, 8f);
             AddBeats(song.AddTrack(MusicalPhase2EventID), phase[1]);
             AddSpans(song.AddTrack(PresentEventID), 4.1f, 5f);
             AddSpans(song.AddTrack(NamePlateEventID), 5f, 6.5f, 8f);
@@ -392,16 +396,18 @@ namespace ObveRio.LinkedMask.Host
             AddBeats(song.AddTrack(BossPoseEventID), Enumerable.Range(0, 14).Select(beat => 9.25f + 0.4f * beat).ToArray());
             AddBeats(song.AddTrack(ThunderEventID), 10f, 12.5f);
             AddSpans(song.AddTrack(ThunderClipsEventID), 10f, 10.5f, 11f, 12.5f, 13f, 13.5f);
-            AddSpans(song.AddTrack(BossCurveEventID), 9f, 11f, 13f, 15f, 17f, 20.5f, 21f, 21.5f, 22f);
+            AddSpans(song.AddTrack(BossCurveEventID), 9f, 11f, 13f);
 
             AddBeats(song.AddTrack(MusicalPhase4EventID), phase[3], 19f);
             AddInts(song.AddTrack(SweepPositionEventID), (14.9f, 1), (16.9f, 2));
             AddSpans(song.AddTrack(SweepClipsEventID), 15f, 16f, 17f, 18f, 19f);
             AddInts(song.AddTrack(SphereDirectionEventID), (16f, 0), (17.5f, 1));
+            AddSpans(song.AddTrack(SphereBossCurveEventID), 15f, 17f);
 
             AddBeats(song.AddTrack(MusicalPhase5EventID), phase[4], 20f);
             AddInts(song.AddTrack(RunStepEventID), (20.5f, 1), (21f, 2), (21.5f, 1));
             AddSpans(song.AddTrack(RunStepClipsEventID), 20.5f, 21f, 21.5f, 22f);
+            AddSpans(song.AddTrack(RunCurveEventID), 20.5f, 21f, 21.5f, 22f);
             AddBeats(song.AddTrack(MusicalBattleEndsEventID), phase[5]);
             return song;
         }
