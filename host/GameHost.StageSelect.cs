@@ -26,8 +26,8 @@ namespace ObveRio.LinkedMask.Host
         public const string CreditsScene = "CreditsScreen";
         public const string ThanksForPlayingScene = "ThanksForPlayingScreen";
 
-        /// <summary>Towers the stage select offers: only Towers 1 and 2 have their scenes built.</summary>
-        private static readonly bool[] TowerAvailables = { true, true, false, false, false, false };
+        /// <summary>Towers the stage select offers: only Towers 1 to 3 have their scenes built.</summary>
+        private static readonly bool[] TowerAvailables = { true, true, true, false, false, false };
 
         // Event ids of the boss presentation's music ("MASKED 0 2").
         private const string MaskedFinalBeatsEventID = "MaskedFinalBeats";
