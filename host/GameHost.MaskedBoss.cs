@@ -113,7 +113,7 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(cinematic, "pedestalParticles", AddSpriteAnimator(particles, false, "Idle"));
             EngineLoop.SetSerializedField(cinematic, "jumpPosition", Point(cinematic.gameObject, "JumpPosition", jumpPoint));
             EngineLoop.SetSerializedField(cinematic, "walkEndPosition", Point(cinematic.gameObject, "WalkEndPosition", pedestalPoint));
-            EngineLoop.SetSerializedField(cinematic, "jumpForce", 6f);
+            EngineLoop.SetSerializedField(cinematic, "jumpForce", 550f);
             EngineLoop.SetSerializedField(cinematic, "jumpTime", 0.2f);
             EngineLoop.SetSerializedField(cinematic, "waitMaskChangeTime", 0.5f);
             EngineLoop.SetSerializedField(cinematic, "waitMoveUpTime", 0.5f);

@@ -112,5 +112,54 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(attackName == "Attack1" ? Boss.BossAnimator.Animator.CurrentAnimationName == "Attack1" : Object.FindObjectsOfType<TestMasked3AttacksAnimator>().Any(),
                 "the boss's strike or its effect is what hurts");
         }
+
+        //**************************************************
+        // L11 GEAR PLATFORM
+        //**************************************************
+
+        [Fact]
+        public void AtLowHealthTheGearPlatformCarriesTheBossAndThePlayerRidingItToTheTop()
+        {
+            EnterBossFight((attacks, fight) => FollowedBy(attacks.Attack1, (attacks.Attack1, 1f)));
+            TeleportPlayer(232);
+            Boss.TakeDamage(6, Player.transform.position);
+            Assert.True(EngineLoop.RunUntil(() => BossAttacks.Last() == "FinalAttack", 300), "the final attack starts");
+            Transform platform = GameObject.Find("GearPlatform").transform;
+
+            Assert.True(EngineLoop.RunUntil(() => platform.position.y < -0.5f, 300), "the platform first sinks");
+            Assert.True(EngineLoop.RunUntil(() => platform.position.y * GameHost.PixelsPerUnit >= 88, 300), "the platform rises to the top");
+            EngineLoop.Run(10);
+            Assert.Equal(new Vector2(192, 88), (Vector2)(platform.position * GameHost.PixelsPerUnit));
+            Assert.Equal(96f, BossPixels.y);
+            Assert.Equal(96f, PlayerPixels.y);
+            Assert.Equal(PlayerState.Grounded, Player.CurrentState);
+        }
+
+        //**************************************************
+        // M15 TOWER COMPLETION
+        //**************************************************
+
+        [Fact]
+        public void OnThePedestalThePlayerLosesItsMaskFloatsAwayTheTowerIsSavedFinishedAndTheCreditsRoll()
+        {
+            ShowTitle();
+            EnterSection(StageSection.BossKaizo, StageSection.LastCorridor, GameHost.Tower3LastCorridorScene);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null && PlayerPixels.x >= 48, 300), "the player walks in");
+            Player.UnlockMask(TowerMask.Mask1);
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Cinematic, 120), "the cinematic takes the player");
+            Release(MoveHorizontal);
+
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("PedestalParticles").GetComponent<SpriteAnimator>().VisualSpriteAnimatorImplementation.IsShowingSprite, 240),
+                "the player reaches the pedestal");
+            Assert.Equal(new Vector2(232, 8), PlayerPixels);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.y > 40, 240), "the player floats up");
+            Assert.Equal(TowerMask.None, Player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedMask);
+            Assert.False(Data.ReadOnlyCurrentStageStatusData.LevelFinished);
+
+            Assert.True(EngineLoop.RunUntil(() => Data.ReadOnlyCurrentStageStatusData.LevelFinished, 300), "the tower is saved finished");
+            Assert.True(PlayerPixels.y > 200, "the player has flown up and away");
+            RunUntilScene(GameHost.CreditsScene, 300);
+        }
     }
 }
