@@ -105,6 +105,8 @@ namespace ObveRio.LinkedMask.Tests
 
             Press(MoveHorizontal);
             Assert.Equal("Tower 3", towerName.text);
+            Press(MoveHorizontal);
+            Assert.Equal("Tower 4", towerName.text);
             Press(Select);
             Assert.True(IsSoundPlaying(Sound.StageCannotBePressed));
             EngineLoop.Run(180);
