@@ -113,12 +113,33 @@ namespace ObveRio.LinkedMask.Tests
                 "the boss's strike or its effect is what hurts");
         }
 
+        [Fact]
+        public void TheCinematicRockWaveKnocksTheMaskOffAndEndsInTheSilentDeathOfThePlayer()
+        {
+            EnterBossFight((attacks, fight) => EngineLoop.SetSerializedField(fight, "firstBossAttack", attacks.AttackCinematic));
+            Player player = Player;
+            TestKaizoBoss boss = Boss;
+            player.UnlockMask(TowerMask.Mask1);
+
+            Assert.True(EngineLoop.RunUntil(() => !player.gameObject.activeSelf, 180), "a rock wave hits the player");
+            Assert.NotNull(Object.FindObjectOfType<TestPropDebris>());
+            Assert.NotNull(GameObject.Find("PlayerDummy(Clone)"));
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("CinematicAttack(Clone)") != null, 180), "the cinematic shows");
+            Assert.False(boss.gameObject.activeInHierarchy);
+
+            Assert.True(EngineLoop.RunUntil(() => player.gameObject.activeSelf, 600), "the player respawns");
+            Assert.DoesNotContain("Player Dead", Log.ToString());
+            Assert.Equal(new Vector2(64, 0), PlayerPixels);
+            Assert.Null(GameObject.Find("CinematicAttack(Clone)"));
+            Assert.True(boss.gameObject.activeInHierarchy);
+        }
+
         //**************************************************
         // L11 GEAR PLATFORM
         //**************************************************
 
         [Fact]
-        public void AtLowHealthTheGearPlatformCarriesTheBossAndThePlayerRidingItToTheTop()
+        public void AtLowHealthTheGearPlatformCarriesTheBossAndThePlayerRidingItToTheTopAndTheCheckpointPutsItBack()
         {
             EnterBossFight((attacks, fight) => FollowedBy(attacks.Attack1, (attacks.Attack1, 1f)));
             TeleportPlayer(232);
@@ -133,6 +154,11 @@ namespace ObveRio.LinkedMask.Tests
             Assert.Equal(96f, BossPixels.y);
             Assert.Equal(96f, PlayerPixels.y);
             Assert.Equal(PlayerState.Grounded, Player.CurrentState);
+
+            Player.FullDamage();
+            Assert.True(EngineLoop.RunUntil(() => Boss.CurrentHealth == 8, 180), "the checkpoint resets the fight");
+            Assert.Equal(new Vector2(192, -8), (Vector2)(platform.position * GameHost.PixelsPerUnit));
+            Assert.Equal(new Vector2(320, 0), BossPixels);
         }
 
         //**************************************************
