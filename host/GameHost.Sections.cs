@@ -5,6 +5,7 @@ using ObveRio.LinkedMask.Engine;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using static ObveRio.LinkedMask.Host.Placeholders;
+using Vector2Directions = ObveRio.Creator.Extensions.VectorExtensions.Vector2Directions;
 
 namespace ObveRio.LinkedMask.Host
 {
@@ -36,26 +37,92 @@ namespace ObveRio.LinkedMask.Host
         //**************************************************
 
         // The Puzzle checkpoint's section (a hard checkpoint: started from the checkpoint select, the player sits up at the shrine spot).
+        // A ladder up to a block a crusher guards, a checkpoint, a spike pit crossed by spin-jumping off the spin ball in it,
+        // then a spin block before a block too high to jump onto: landing on it breaks it and bounces the player up there,
+        // and the floor past that block leads to the way out.
         private static void BuildTower1EntranceScene()
         {
-            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Entrance, 480, out PixelPerfectBoxCollider2D rightWall);
-            // Plain floor from x 96 to 448 for the section's pieces.
-            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Puzzle);
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Entrance, 800, out PixelPerfectBoxCollider2D rightWall);
+            AddToEngineList(scene.Engine, "ladders", AddLadder(scene.GameArea, new Rect(112, 0, 32, 96)));
+            AddTerrain(scene.GameArea, "Block1", new Rect(144, 0, 256, 64));
+            AddToEngineList(scene.Engine, "crushers", AddCrusher(scene.GameArea, new Rect(208, 144, 32, 32), 80));
+            AddCheckpoint(scene, "Checkpoint2", new Rect(304, 64, 64, 64), new Vector2Int(336, 64), 1, scene.StartingCameraBoundaries);
+            AddSpikes(scene.GameArea, new Rect(400, 0, 80, 16));
+            AddSpinBall(scene.GameArea, new Rect(424, 48, 32, 16));
+            AddTerrain(scene.GameArea, "Block2", new Rect(480, 0, 96, 64));
+            AddSpinBlock(scene.GameArea, new Rect(576, 64, 32, 16));
+            AddTerrain(scene.GameArea, "Block3", new Rect(608, 0, 96, 112));
+            AddScreenChange(scene.GameArea, new Rect(784, 0, 16, 64), rightWall, new Vector2Int(832, 0), StageSection.Puzzle);
         }
 
+        // High ledges over death pits: the elevator lifts the player onto the first; the platform a stomped button starts, the
+        // floating platform and the platforms the gun shoots carry it across the next gaps, and it hangs from the sticky roof
+        // over the last one, then drops to the floor and the way out.
         private static void BuildTower1PuzzleScene()
         {
-            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Puzzle, 480, out PixelPerfectBoxCollider2D rightWall);
-            // Plain floor from x 96 to 448 for the section's pieces.
-            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Isolated);
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Puzzle, 1568, out PixelPerfectBoxCollider2D rightWall);
+            AddToEngineList(scene.Engine, "elevators", AddElevator(scene.GameArea, "Elevator", new Rect(112, -8, 48, 8), 96, 200));
+            AddTerrain(scene.GameArea, "Ledge1", new Rect(160, 0, 240, 96));
+            AddCheckpoint(scene, "Checkpoint2", new Rect(176, 96, 48, 64), new Vector2Int(200, 96), 1, scene.StartingCameraBoundaries);
+
+            TestMovingPlatformSetup platform = AddMovingPlatform(scene.GameArea, "Platform", new Vector2Int(48, 8), PlatformTypes.Once, 2f,
+                new Vector2Int(424, 96), new Vector2Int(568, 96));
+            AddToEngineList(scene.Engine, "movingPlatforms", platform);
+            AddMovingPlatformButton(scene.GameArea, new Vector2Int(352, 96), platform);
+            AddDeathPit(scene.GameArea, new Rect(400, 0, 192, 16));
+
+            PixelPerfectBoxCollider2D ledge2 = AddTerrain(scene.GameArea, "Ledge2", new Rect(592, 0, 96, 96));
+            PixelPerfectBoxCollider2D ledge3 = AddTerrain(scene.GameArea, "Ledge3", new Rect(848, 0, 160, 96));
+            AddToEngineList(scene.Engine, "floatingPlatforms", AddFloatingPlatform(scene.GameArea, "FloatingPlatform", new Rect(760, 88, 32, 8),
+                ledge2, new Rect(624, 96, 64, 32), ledge3, new Rect(848, 96, 32, 32)));
+            AddDeathPit(scene.GameArea, new Rect(688, 0, 160, 16));
+            AddCheckpoint(scene, "Checkpoint3", new Rect(880, 96, 48, 64), new Vector2Int(904, 96), 2, scene.StartingCameraBoundaries);
+
+            AddTerrain(scene.GameArea, "GunBase", new Rect(1008, 0, 16, 80));
+            AddToEngineList(scene.Engine, "platformShootingGuns", AddPlatformShootingGun(scene.GameArea, "Gun", new Rect(1008, 80, 16, 16), Vector2Directions.Right,
+                new Rect(960, 96, 64, 32)));
+            AddDeathPit(scene.GameArea, new Rect(1024, 0, 128, 16));
+            AddTerrain(scene.GameArea, "Ledge4", new Rect(1152, 0, 64, 96));
+            AddCheckpoint(scene, "Checkpoint4", new Rect(1160, 96, 24, 64), new Vector2Int(1168, 96), 3, scene.StartingCameraBoundaries);
+
+            AddTerrain(scene.GameArea, "Roof", new Rect(1184, 144, 256, 16));
+            AddToEngineList(scene.Engine, "stickyRoofs", AddStickyRoof(scene.GameArea, "StickyRoof", new Rect(1184, 136, 256, 8),
+                new Vector2Int(1184, 120), new Vector2Int(1440, 120)));
+            AddDeathPit(scene.GameArea, new Rect(1216, 0, 208, 16));
+            AddScreenChange(scene.GameArea, new Rect(1552, 0, 16, 64), rightWall, new Vector2Int(1600, 0), StageSection.Isolated);
         }
 
-        // The Kaizo checkpoint's section (a hard checkpoint, as the Entrance).
+        // The Kaizo checkpoint's section (a hard checkpoint, as the Entrance). The trampoline throws the player onto the first
+        // block, a conveyor belt carries it over a death pit to the second, whose raid ring launches it along a rail over the
+        // next pit, stepping up at the core ring over a wall to the end ring above the third block; a pipe goes down through
+        // that block and under the wall closing it to the floor before the way out.
         private static void BuildTower1IsolatedScene()
         {
-            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Isolated, 480, out PixelPerfectBoxCollider2D rightWall);
-            // Plain floor from x 96 to 448 for the section's pieces.
-            AddScreenChange(scene.GameArea, new Rect(464, 0, 16, 64), rightWall, new Vector2Int(512, 0), StageSection.Kaizo);
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Isolated, 1088, out PixelPerfectBoxCollider2D rightWall);
+            AddTrampoline(scene.GameArea, "Trampoline", new Rect(192, 0, 32, 8), 1100f);
+            AddTerrain(scene.GameArea, "Block1", new Rect(224, 0, 160, 64));
+            AddCheckpoint(scene, "Checkpoint2", new Rect(240, 64, 48, 64), new Vector2Int(264, 64), 1, scene.StartingCameraBoundaries);
+            AddConveyorBelt(scene.GameArea, "Belt", new Rect(384, 56, 160, 8), Vector2Directions.Right, 4f);
+            AddDeathPit(scene.GameArea, new Rect(384, 0, 160, 16));
+
+            AddTerrain(scene.GameArea, "Block2", new Rect(544, 0, 96, 64));
+            AddCheckpoint(scene, "Checkpoint3", new Rect(560, 64, 32, 48), new Vector2Int(576, 64), 2, scene.StartingCameraBoundaries);
+            AddToEngineList(scene.Engine, "raidStartingPoints", AddRaidStartingPoint(scene.GameArea, "RaidStart", new Vector2Int(624, 112), Vector2Directions.Right));
+            AddToEngineList(scene.Engine, "raidCores", AddRaidCore(scene.GameArea, "RaidCore", new Vector2Int(720, 112), Vector2Directions.Right));
+            AddToEngineList(scene.Engine, "raidEndPoints", AddRaidEndPoint(scene.GameArea, "RaidEnd", new Vector2Int(848, 144)));
+            AddDeathPit(scene.GameArea, new Rect(640, 0, 128, 16));
+            AddTerrain(scene.GameArea, "RailWall", new Rect(768, 0, 32, 128));
+
+            AddTerrain(scene.GameArea, "Block3", new Rect(800, 0, 128, 64));
+            AddTerrain(scene.GameArea, "PipeDown", new Rect(928, 32, 32, 32));
+            Collider2D pipe = AddTerrain(scene.GameArea, "Pipe", new Rect(928, 0, 48, 32)).UnityBoxCollider2D;
+            AddTerrain(scene.GameArea, "PipeWall", new Rect(960, 32, 16, 184));
+            AddToEngineList(scene.Engine, "pipeEntryPoint", AddPipeEntryPoint(scene.GameArea, "TopMouth", new Vector2Int(944, 64), Vector2Directions.Down, pipe,
+                new Vector2Int(944, 64), false));
+            AddToEngineList(scene.Engine, "pipeEntryPoint", AddPipeEntryPoint(scene.GameArea, "FloorMouth", new Vector2Int(984, 0), Vector2Directions.Left, pipe,
+                new Vector2Int(992, 0), false));
+            AddToEngineList(scene.Engine, "pipeCorners", AddPipeCorner(scene.GameArea, "Corner", new Vector2Int(944, 0), Vector2Directions.Up, Vector2Directions.Right));
+            AddScreenChange(scene.GameArea, new Rect(1072, 0, 16, 64), rightWall, new Vector2Int(1120, 0), StageSection.Kaizo);
         }
 
         // Five coins along the floor after the checkpoint, and the key door in the right wall into the Sword room. Coming
