@@ -22,6 +22,7 @@ namespace ObveRio.LinkedMask.Host
         public const string Tower1IsolatedScene = "Tower1IsolatedScreen";
         public const string Tower1KaizoScene = "Tower1KaizoScreen";
         public const string Tower1SwordScene = "Tower1SwordScreen";
+        public const string Tower1HandScene = "Tower1HandScreen";
 
         static partial void RegisterSectionScenes()
         {
@@ -30,6 +31,7 @@ namespace ObveRio.LinkedMask.Host
             RegisterScene(Tower1IsolatedScene, BuildTower1IsolatedScene);
             RegisterScene(Tower1KaizoScene, BuildTower1KaizoScene);
             RegisterScene(Tower1SwordScene, BuildTower1SwordScene);
+            RegisterScene(Tower1HandScene, BuildTower1HandScene);
         }
 
         //**************************************************
@@ -125,29 +127,123 @@ namespace ObveRio.LinkedMask.Host
             AddScreenChange(scene.GameArea, new Rect(1072, 0, 16, 64), rightWall, new Vector2Int(1120, 0), StageSection.Kaizo);
         }
 
-        // Five coins along the floor after the checkpoint, and the key door in the right wall into the Sword room. Coming
-        // back from there the player stands at the door with the camera on it.
+        // Five coins along the floor after the checkpoint; a hidden block to head-butt; the on/off walls, the first switch opening
+        // the "on" wall and raising the "off" one, the second (between them) switching back; a checkpoint; an electrical line
+        // its button turns off; a blinking wall; a checkpoint; then the key door in the right wall into the Sword room, and
+        // over it a ledge out through the wall into the Hand section, which the propeller's stream lifts the player standing
+        // in it up to. Coming back from the Sword room the player stands at the door with the camera on it.
         private static void BuildTower1KaizoScene()
         {
-            StageSectionScene scene = BuildTower1Section<GameKaizoScreenEngine>(StageSection.Kaizo, 768, out PixelPerfectBoxCollider2D rightWall);
+            const int width = 1088;
+            StageSectionScene scene = BuildTower1Section<GameKaizoScreenEngine>(StageSection.Kaizo, width, out PixelPerfectBoxCollider2D rightWall);
             for (int index = 0; index < 5; index++)
             {
                 AddToEngineList(scene.Engine, "coins", AddCoin(scene.GameArea, (Coin)index, new Vector2Int(96 + index * 24, 4)));
             }
-            // Plain floor from x 216 to 672 for the section's pieces.
-            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, 752, rightWall, StageSection.Sword));
+            AddToEngineList(scene.Engine, "kaizoBlocks", AddKaizoBlock(scene.GameArea, "KaizoBlock", new Rect(240, 40, 16, 16)));
+            EngineLoop.SetSerializedField(scene.Engine, "onOffBlockController", AddOnOffBlocks(scene.GameArea,
+                new[] { new Rect(320, 40, 16, 16), new Rect(416, 40, 16, 16) }, new[] { new Rect(368, 0, 16, 64) }, new[] { new Rect(464, 0, 16, 64) }));
+            AddCheckpoint(scene, "Checkpoint2", new Rect(496, 0, 48, 64), new Vector2Int(520, 0), 1, scene.StartingCameraBoundaries);
+            TestElectricalLine line = AddElectricalLine(scene.GameArea, "ElectricalLine", new Rect(640, 0, 16, 64), 0f);
+            AddToEngineList(scene.Engine, "electricalLines", line);
+            AddElectricalLineButton(scene.GameArea, new Vector2Int(576, 0), line);
+            AddBlinkingBlock(scene.GameArea, "BlinkingWall", new Rect(720, 0, 16, 64), true, 1f, 2f);
+            AddCheckpoint(scene, "Checkpoint3", new Rect(784, 0, 48, 64), new Vector2Int(808, 0), 2, scene.StartingCameraBoundaries);
+            AddToEngineList(scene.Engine, "propellers", AddPropeller(scene.GameArea, "Propeller", new Rect(960, 0, 32, 128)));
+            AddTerrain(scene.GameArea, "Ledge", new Rect(992, 80, 192, 16));
+            AddScreenChange(scene.GameArea, new Rect(width - 32, 96, 16, 64), rightWall, new Vector2Int(width + 32, 96), StageSection.Hand);
+            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, width - 16, rightWall, StageSection.Sword));
             EngineLoop.SetSerializedField(scene.Engine, "swordRoomCamera2DNumericBoundaries", scene.StartingCameraBoundaries);
             // The scene holds its HUD shown (the intro hides it), so the coins widget has started when the engine resets it,
             // which it does in this section only.
             scene.Engine.transform.Find("StageCanvas").Find("HUD").gameObject.SetActive(true);
         }
 
-        // The room behind the key door; its own door, open, leads back into the Kaizo section.
+        // The room behind the key door: a shrine; two rocks, the first keeping a heart; a wall whose button wick burns it away;
+        // a wall the zone before it opens after a while, closing again behind the player; a checkpoint; the health upgrade;
+        // and the room's own door, open, back into the Kaizo section.
         private static void BuildTower1SwordScene()
         {
-            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Sword, 480, out PixelPerfectBoxCollider2D rightWall);
-            // Plain floor from x 96 to 400 for the section's pieces.
-            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, 464, rightWall, StageSection.Kaizo));
+            const int width = 736;
+            StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Sword, width, out PixelPerfectBoxCollider2D rightWall);
+            EngineLoop.SetSerializedField(scene.Engine, "shrine", AddShrine(scene.GameArea, new Rect(112, 0, 32, 32),
+                "Past the key door the tower keeps its gifts.", "Above the door, the wind carries the way on to the Hand."));
+            AddPropRock(scene.GameArea, "PropRock1", new Rect(192, 0, 16, 16), 1f);
+            AddPropRock(scene.GameArea, "PropRock2", new Rect(224, 0, 16, 16), 0f);
+            TestBlinkingBlocks wickWall = AddBlinkingBlock(scene.GameArea, "WickWall", new Rect(384, 0, 16, 64), true, 0f, 0f);
+            AddToEngineList(scene.Engine, "buttonWick", AddButtonWick(scene.GameArea, new Vector2Int(320, 0), wickWall.TurnOff));
+            TestBlinkingBlocks timedWall = AddBlinkingBlock(scene.GameArea, "TimedWall", new Rect(512, 0, 16, 64), true, 0f, 0f);
+            TestEventTimer timer = AddEventTimer(scene.GameArea, "TimedWallTimer", 1.5f, false, false, null, timedWall.TurnOff);
+            AddToEngineList(scene.Engine, "eventTimers", timer);
+            AddToEngineList(scene.Engine, "eventTriggers",
+                AddEventTrigger(scene.GameArea, "TimedWallZone", new Rect(448, 0, 16, 32), null, true, timer.StartTimer, null));
+            AddTriggerAction(scene.GameArea, "TimedWallCloser", new Rect(560, 0, 16, 32), timedWall.TurnOn);
+            AddCheckpoint(scene, "Checkpoint2", new Rect(592, 0, 32, 64), new Vector2Int(608, 0), 1, scene.StartingCameraBoundaries);
+            AddToEngineList(scene.Engine, "healthUpgradeItems", AddHealthUpgradeItem(scene.GameArea, new Vector2Int(656, 0)));
+            EngineLoop.SetSerializedField(scene.Engine, "keyDoor", AddKeyDoor(scene.GameArea, width - 16, rightWall, StageSection.Kaizo));
+        }
+
+        // The section the ledge over the Kaizo key door leads to, its room A over pits: a pond under dripping water; an ice-block
+        // spawner whose blocks slide over a pit to its far side, carrying the player; a pipe whose magma mouth throws the
+        // player out as the magma ball over magma (shining on the camera), with a magma pipe on the far side back to the
+        // floor; loose bridge rocks over a pit where lava rises; a spin button raising a door; and the ancient door, whose
+        // event walks the player into room B, where the tower's mask falls. Checkpoints between the pieces.
+        private static void BuildTower1HandScene()
+        {
+            var walkingIn = new Vector2Int(-24, 0);
+            var walkingFinal = new Vector2Int(48, 0);
+            StageSectionScene scene = BuildStageSection(Stage.Tower1, StageSection.Hand, walkingIn, new Rect(0, -64, 1600, 280));
+            AddZoneIntro(scene, walkingIn, walkingFinal);
+            GameObject roomA = Child(scene.GameArea, "RoomA");
+            AddTerrain(roomA, "LeftWall", new Rect(-112, 0, 16, 216));
+            AddCheckpoint(scene, "Checkpoint", new Rect(32, 0, 48, 64), walkingFinal, 0, scene.StartingCameraBoundaries);
+
+            AddTerrain(roomA, "Floor1", new Rect(-96, -64, 560, 64));
+            AddWaterPond(roomA, new Rect(160, 0, 96, 16));
+            AddWaterDrops(roomA, new Vector2Int(176, 160), new Vector2Int(240, 160));
+            scene.Engine.gameObject.AddComponent<WaterActivityLog>();
+            AddCheckpoint(scene, "Checkpoint2", new Rect(304, 0, 32, 64), new Vector2Int(320, 0), 1, scene.StartingCameraBoundaries);
+
+            AddToEngineList(scene.Engine, "iceBlockSpawner",
+                AddIceBlockSpawner(roomA, "IceBlockSpawner", new Rect(432, 0, 32, 32), new Vector2Int(492, -8), Vector2.right, new Vector2Int(3, 1)));
+            AddDeathPit(roomA, new Rect(464, -128, 116, 32));
+            AddTerrain(roomA, "Floor2", new Rect(580, -64, 172, 64));
+            AddCheckpoint(scene, "Checkpoint3", new Rect(592, 0, 32, 64), new Vector2Int(608, 0), 2, scene.StartingCameraBoundaries);
+
+            Collider2D pipe = AddTerrain(roomA, "Pipe", new Rect(704, 0, 48, 32)).UnityBoxCollider2D;
+            AddToEngineList(scene.Engine, "pipeEntryPoint",
+                AddPipeEntryPoint(roomA, "PipeMouth", new Vector2Int(696, 0), Vector2Directions.Right, pipe, new Vector2Int(688, 0), false));
+            AddToEngineList(scene.Engine, "magmaSpringPipes",
+                AddMagmaSpringPipe(roomA, "MagmaMouth", pipe, new Rect(744, 0, 8, 32), new Vector2Int(768, 48)));
+            AddToEngineList(scene.Engine, "magmaTiles", AddMagma(roomA, new Rect(752, -32, 64, 32)));
+            AddDeathPit(roomA, new Rect(752, -96, 64, 32));
+            AddToEngineList(scene.Engine, "magmaShines", AddMagmaShine(roomA, new Rect(752, 0, 128, 128), scene.Camera.transform));
+            Collider2D magmaPipe = AddTerrain(roomA, "MagmaPipe", new Rect(816, -32, 64, 96)).UnityBoxCollider2D;
+            AddToEngineList(scene.Engine, "magmaSpringPipes", AddMagmaSpringPipeEntrance(roomA, "MagmaPipeMouth", magmaPipe,
+                new Rect(800, 0, 16, 64), Vector2Directions.Right, new Vector2Int(800, 16), new Vector2Int(832, 16)));
+            AddToEngineList(scene.Engine, "pipeEntryPoint",
+                AddPipeEntryPoint(roomA, "FarMouth", new Vector2Int(880, 16), Vector2Directions.Left, magmaPipe, new Vector2Int(896, 16), true));
+            AddTerrain(roomA, "Floor3", new Rect(880, -64, 128, 64));
+            AddCheckpoint(scene, "Checkpoint4", new Rect(912, 0, 32, 64), new Vector2Int(928, 0), 3, scene.StartingCameraBoundaries);
+
+            AddBridgeRockDrop(roomA, scene.Player, new Rect(1008, -16, 64, 16), true);
+            AddToEngineList(scene.Engine, "risingLavas", AddRisingLava(roomA, "RisingLava", new Rect(1008, -112, 64, 48), new Rect(960, 0, 16, 32),
+                new Rect(1104, 0, 16, 32), 8));
+            AddTerrain(roomA, "Floor4", new Rect(1072, -64, 528, 64));
+            AddCheckpoint(scene, "Checkpoint5", new Rect(1120, 0, 32, 64), new Vector2Int(1136, 0), 4, scene.StartingCameraBoundaries);
+
+            AddSpinButtonDoor(roomA, scene.Player, new Vector2Int(1200, 0), new Rect(1248, 0, 16, 48));
+
+            GameObject roomB = Child(scene.GameArea, "RoomB");
+            AddTerrain(roomB, "Floor", new Rect(1696, -64, 576, 64));
+            AddTerrain(roomB, "LeftWall", new Rect(1776, 0, 16, 216));
+            AddTerrain(roomB, "RightWall", new Rect(2176, 0, 16, 216));
+            AddCameraZone(roomB, scene.Camera, "CameraZone", new Rect(1792, -64, 384, 280));
+            EngineLoop.SetSerializedField(scene.Engine, "maskFall", AddMaskFall(roomB, new Vector2Int(2048, 64), new Rect(1920, 0, 16, 32),
+                new Rect(2000, 0, 16, 32)));
+            roomB.SetActive(false);
+            AddAncientDoorEvent(scene.GameArea, scene.Player, scene.Camera, new Vector2Int(1344, 0), roomA, roomB, new Vector2Int(1808, 0),
+                new Vector2Int(1856, 0));
         }
 
         /// <summary>

@@ -113,14 +113,14 @@ namespace ObveRio.LinkedMask.Tests
             EnterSection(StageSection.Isolated, StageSection.Kaizo, GameHost.Tower1KaizoScene);
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.KeyObject != null, 240), "the coins give the key");
-            TeleportPlayer(640);
+            TeleportPlayer(1000);
             Assert.True(EngineLoop.RunUntil(() => Data.ReadOnlyCurrentStageStatusData.KeyDoorOpened, 120), "the player brings the key to the door");
             TestKey key = Player.PlayerStatus.KeyObject;
             Assert.Equal("Close", DoorClip);
             EngineLoop.Run(5);
             float x = PlayerPixels.x;
 
-            Assert.True(EngineLoop.RunUntil(() => Pixels(key.transform.Position) == new Vector2(752, 24), 120), "the key flies into the keyhole");
+            Assert.True(EngineLoop.RunUntil(() => Pixels(key.transform.Position) == new Vector2(1072, 24), 120), "the key flies into the keyhole");
             Assert.Equal(x, PlayerPixels.x);
             Assert.True(EngineLoop.RunUntil(() => key == null && DoorClip == "Open", 120), "the key is used and the door opens");
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("KeyDoorPrompt(Clone)") != null, 120), "the player walks on to the door's prompt");
@@ -138,7 +138,7 @@ namespace ObveRio.LinkedMask.Tests
         {
             EnterSection(StageSection.Kaizo, StageSection.Sword, GameHost.Tower1SwordScene);
             Data.UpdateCurrentStageKeyDoorOpened();
-            TeleportPlayer(416);
+            TeleportPlayer(672);
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("KeyDoorPrompt(Clone)") != null, 120), "the Sword room's door is open");
             Release(MoveHorizontal);
@@ -146,7 +146,7 @@ namespace ObveRio.LinkedMask.Tests
             RunUntilScene(GameHost.Tower1KaizoScene, 300);
             EngineLoop.Run(60);
 
-            Assert.Equal(new Vector2(720, 0), PlayerPixels);
+            Assert.Equal(new Vector2(1040, 0), PlayerPixels);
             Assert.NotNull(GameObject.Find("HUD"));
             Assert.Null(GameObject.Find("CoinsWidget"));
             Assert.False(IsShown("Coin1Item"));
