@@ -365,4 +365,39 @@ namespace ObveRio.LinkedMask.Host
             }
         }
     }
+
+    /// <summary>
+    /// The host's report of the hazards that no sound shows: a rising lava starting and stopping, with its top in pixels,
+    /// and loose bridge rocks dropping.
+    /// </summary>
+    public sealed class HazardActivityLog : MonoBehaviour
+    {
+        private static readonly FieldInfo IsMovingField = typeof(TestRisingLava).GetField("isMoving", BindingFlags.Instance | BindingFlags.NonPublic);
+        private readonly Dictionary<TestRisingLava, bool> movingLavas = new Dictionary<TestRisingLava, bool>();
+        private readonly List<TestBridgeRockDrop> bridges = new List<TestBridgeRockDrop>();
+
+        private void Start()
+        {
+            bridges.AddRange(FindObjectsOfType<TestBridgeRockDrop>());
+        }
+
+        private void LateUpdate()
+        {
+            foreach (TestRisingLava lava in FindObjectsOfType<TestRisingLava>())
+            {
+                bool isMoving = (bool)IsMovingField.GetValue(lava);
+                if (movingLavas.TryGetValue(lava, out bool wasMoving) && wasMoving != isMoving)
+                {
+                    int top = Mathf.RoundToInt(lava.transform.Find("LavaRoot").position.y * GameHost.PixelsPerUnit);
+                    Console.WriteLine($"== Lava {lava.name} {(isMoving ? "rising" : "stopped")}, its top at {top} px, {Time.time:0.00}s");
+                }
+                movingLavas[lava] = isMoving;
+            }
+            foreach (TestBridgeRockDrop bridge in bridges.Where(bridge => bridge == null).ToList())
+            {
+                bridges.Remove(bridge);
+                Console.WriteLine($"== Bridge rocks dropped, {Time.time:0.00}s");
+            }
+        }
+    }
 }

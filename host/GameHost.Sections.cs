@@ -202,6 +202,7 @@ namespace ObveRio.LinkedMask.Host
             AddWaterPond(roomA, new Rect(160, 0, 96, 16));
             AddWaterDrops(roomA, new Vector2Int(176, 160), new Vector2Int(240, 160));
             scene.Engine.gameObject.AddComponent<WaterActivityLog>();
+            scene.Engine.gameObject.AddComponent<HazardActivityLog>();
             AddCheckpoint(scene, "Checkpoint2", new Rect(304, 0, 32, 64), new Vector2Int(320, 0), 1, scene.StartingCameraBoundaries);
 
             AddToEngineList(scene.Engine, "iceBlockSpawner",
