@@ -378,24 +378,27 @@ namespace ObveRio.LinkedMask.Host
 
         private void Start()
         {
+            foreach (TestRisingLava lava in FindObjectsOfType<TestRisingLava>())
+            {
+                movingLavas[lava] = false;
+            }
             bridges.AddRange(FindObjectsOfType<TestBridgeRockDrop>());
         }
 
         private void LateUpdate()
         {
-            foreach (TestRisingLava lava in FindObjectsOfType<TestRisingLava>())
+            foreach (TestRisingLava lava in movingLavas.Keys.ToList())
             {
                 bool isMoving = (bool)IsMovingField.GetValue(lava);
-                if (movingLavas.TryGetValue(lava, out bool wasMoving) && wasMoving != isMoving)
+                if (movingLavas[lava] != isMoving)
                 {
                     int top = Mathf.RoundToInt(lava.transform.Find("LavaRoot").position.y * GameHost.PixelsPerUnit);
                     Console.WriteLine($"== Lava {lava.name} {(isMoving ? "rising" : "stopped")}, its top at {top} px, {Time.time:0.00}s");
                 }
                 movingLavas[lava] = isMoving;
             }
-            foreach (TestBridgeRockDrop bridge in bridges.Where(bridge => bridge == null).ToList())
+            for (int dropped = bridges.RemoveAll(bridge => bridge == null); dropped > 0; dropped--)
             {
-                bridges.Remove(bridge);
                 Console.WriteLine($"== Bridge rocks dropped, {Time.time:0.00}s");
             }
         }
