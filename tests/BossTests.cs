@@ -27,21 +27,6 @@ namespace ObveRio.LinkedMask.Tests
             get { return Boss.Position * GameHost.PixelsPerUnit; }
         }
 
-        /// <summary>The attacks the host reported the boss starting, in order.</summary>
-        private List<string> BossAttacks
-        {
-            get
-            {
-                return Log.ToString().Split('\n').Where(line => line.StartsWith("== Boss ") && line.Contains(" at ("))
-                    .Select(line => line.Split(' ')[2]).ToList();
-            }
-        }
-
-        private static string PlayerClip
-        {
-            get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
-        }
-
         private static int BossHealthPips
         {
             get { return Object.FindObjectsOfType<Image>().Count(pip => pip.name.StartsWith("BossHealthPoint") && pip.enabled); }
@@ -50,31 +35,6 @@ namespace ObveRio.LinkedMask.Tests
         private static Vector2 CameraPixels
         {
             get { return Camera.main.transform.position * GameHost.PixelsPerUnit; }
-        }
-
-        private static void TeleportPlayer(int x)
-        {
-            Player.PlayerMovement.PixelPhysics2D.TeleportTo(GameHost.PixelPosition(x, 0));
-        }
-
-        private static void WalkTo(int x)
-        {
-            Hold(MoveHorizontal);
-            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= x, 240), "the player walks on");
-            Release(MoveHorizontal);
-        }
-
-        private static void FollowedOnlyBy(TestBossAttack attack, TestBossAttack next)
-        {
-            EngineLoop.SetSerializedField(attack, "attacksSet", new List<WeightedBossAttack> { new WeightedBossAttack { Weight = 1f, Element = next } });
-        }
-
-        /// <summary>Enters a Tower 2 section from the previous one, as the game's flow does.</summary>
-        private static void EnterSection(StageSection previous, StageSection section, string scene)
-        {
-            Data.SetForNewStage(Stage.Tower2, previous);
-            GameMaster.Instance.SceneScreensManager.ShowScreen(Stage.Tower2, section);
-            RunUntilScene(scene);
         }
 
         /// <summary>Runs until the zone intro has walked the player in and play starts.</summary>
@@ -95,7 +55,7 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.KaizoElectricBossAttacks attacks = GameHost.BuildTower2BossKaizoScene();
                 change?.Invoke(attacks, Object.FindObjectOfType<TestBossFightController>());
             });
-            EnterSection(StageSection.Hand, StageSection.BossKaizo, GameHost.Tower2BossKaizoScene);
+            EnterSection(Stage.Tower2, StageSection.Hand, StageSection.BossKaizo, GameHost.Tower2BossKaizoScene);
             Assert.True(EngineLoop.RunUntil(() => BossAttacks.Count > 0, 300), "the fight starts");
         }
 
@@ -126,7 +86,7 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheBossesDeathSlowsTimeSavesItsDefeatAndItsCinematicLeadsToTheLastCorridorAndItsMask()
         {
-            EnterBossFight((attacks, fight) => FollowedOnlyBy(attacks.Attack1, attacks.Attack1));
+            EnterBossFight((attacks, fight) => FollowedBy(attacks.Attack1, (attacks.Attack1, 1f)));
             Boss.TakeDamage(8, Player.transform.position);
             EngineLoop.Run(5);
             Assert.True(Time.timeScale < 1f, "time slows down");
@@ -172,8 +132,8 @@ namespace ObveRio.LinkedMask.Tests
             EnterBossFight((attacks, fight) =>
             {
                 EngineLoop.SetSerializedField(fight, "attacksBeforeCinematic", 2);
-                FollowedOnlyBy(attacks.Attack1, attacks.Attack1);
-                FollowedOnlyBy(attacks.AttackCinematic, attacks.Attack1);
+                FollowedBy(attacks.Attack1, (attacks.Attack1, 1f));
+                FollowedBy(attacks.AttackCinematic, (attacks.Attack1, 1f));
             });
             TeleportPlayer(360);
             Assert.True(EngineLoop.RunUntil(() => Boss.BossAnimator.Animator.CurrentAnimationName == "Attack5ChargingLoop", 300), "the cinematic attack charges");
@@ -197,7 +157,7 @@ namespace ObveRio.LinkedMask.Tests
         public void TheBossIntroPlacesPlayerAndCameraFadesInFromWhiteThenShowsTheHudsAndStartsTheFight()
         {
             ShowTitle();
-            EnterSection(StageSection.Hand, StageSection.BossKaizo, GameHost.Tower2BossKaizoScene);
+            EnterSection(Stage.Tower2, StageSection.Hand, StageSection.BossKaizo, GameHost.Tower2BossKaizoScene);
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.KaizoBossFightStart), 60), "the fight's start sounds");
             Assert.Equal(new Vector2(64, 0), PlayerPixels);
             Assert.Equal(new Vector2(192, 132), CameraPixels);
@@ -223,12 +183,12 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheSwordsWaveHittingTheBossTakesAPipOffItsHealthWidget()
         {
-            EnterBossFight((attacks, fight) => FollowedOnlyBy(attacks.Attack1, attacks.Attack1));
+            EnterBossFight((attacks, fight) => FollowedBy(attacks.Attack1, (attacks.Attack1, 1f)));
             Player.UnlockWeapon(PlayerWeapon.Weapon2);
             Assert.Equal(8, BossHealthPips);
             Assert.Equal("Mask2", GameObject.Find("BossHealthWidget").transform.Find("Tail").GetComponent<SpriteAnimator>().CurrentAnimationName);
 
-            WalkTo(262);
+            WalkTo(262, 240);
             EngineLoop.Run(10);
             Press(Attack);
             Assert.True(EngineLoop.RunUntil(() => Boss.CurrentHealth < 8, 60), "the wave reaches the boss");
@@ -244,14 +204,14 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void TheBossesStrikeHurtsThePlayerInItsReach()
         {
-            EnterBossFight((attacks, fight) => FollowedOnlyBy(attacks.Attack1, attacks.Attack1));
-            WalkTo(236);
+            EnterBossFight((attacks, fight) => FollowedBy(attacks.Attack1, (attacks.Attack1, 1f)));
+            WalkTo(236, 240);
             int strikes = BossAttacks.Count;
             Assert.True(EngineLoop.RunUntil(() => BossAttacks.Count > strikes, 90), "the boss strikes");
             EngineLoop.Run(20);
             Assert.Equal(3, Player.PlayerStatus.CurrentHealth);
 
-            WalkTo(270);
+            WalkTo(270, 240);
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.CurrentHealth == 2, 90), "the next strike hurts the player");
             Assert.Equal("Attack1", Boss.BossAnimator.Animator.CurrentAnimationName);
         }
@@ -260,21 +220,7 @@ namespace ObveRio.LinkedMask.Tests
         public void TheCinematicHitKnocksTheMaskOffAndEndsInTheSilentDeathOfThePlayer()
         {
             EnterBossFight((attacks, fight) => EngineLoop.SetSerializedField(fight, "firstBossAttack", attacks.AttackCinematic));
-            Player player = Player;
-            TestKaizoBoss boss = Boss;
-            player.UnlockMask(TowerMask.Mask1);
-
-            Assert.True(EngineLoop.RunUntil(() => !player.gameObject.activeSelf, 180), "the bolt hits the player");
-            Assert.NotNull(Object.FindObjectOfType<TestPropDebris>());
-            Assert.NotNull(GameObject.Find("PlayerDummy(Clone)"));
-            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("CinematicAttack(Clone)") != null, 60), "the cinematic shows");
-            Assert.False(boss.gameObject.activeInHierarchy);
-
-            Assert.True(EngineLoop.RunUntil(() => player.gameObject.activeSelf, 600), "the player respawns");
-            Assert.DoesNotContain("Player Dead", Log.ToString());
-            Assert.Equal(new Vector2(64, 0), PlayerPixels);
-            Assert.Null(GameObject.Find("CinematicAttack(Clone)"));
-            Assert.True(boss.gameObject.activeInHierarchy);
+            AssertTheCinematicAttackEndsInTheSilentDeathOfThePlayer("the bolt hits the player", 60);
         }
 
         //**************************************************
@@ -287,7 +233,7 @@ namespace ObveRio.LinkedMask.Tests
             ShowTitle();
             Data.SetForNewStage(Stage.Tower2, StageSection.Kaizo);
             Data.UpdateCurrentStageBossDefeated();
-            EnterSection(StageSection.Kaizo, StageSection.Hand, GameHost.Tower2HandScene);
+            EnterSection(Stage.Tower2, StageSection.Kaizo, StageSection.Hand, GameHost.Tower2HandScene);
             WaitForTheWalkIn();
             Assert.False(GameObject.Find("BossSparks").GetComponentInChildren<SpriteAnimator>().VisualSpriteAnimatorImplementation.IsShowingSprite);
 
@@ -370,7 +316,7 @@ namespace ObveRio.LinkedMask.Tests
         public void TheKaizoPillarFollowsTheCameraAndItsLayersScrollAgainstItWhileItMoves()
         {
             ShowTitle();
-            EnterSection(StageSection.Entrance, StageSection.Kaizo, GameHost.Tower2KaizoScene);
+            EnterSection(Stage.Tower2, StageSection.Entrance, StageSection.Kaizo, GameHost.Tower2KaizoScene);
             WaitForTheWalkIn();
             Transform pillar = Object.FindObjectOfType<TestKaizoPillar>().transform;
             BackgroundParallax layer = GameObject.Find("BackgroundMiddle").GetComponent<BackgroundParallax>();

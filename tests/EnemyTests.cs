@@ -17,11 +17,6 @@ namespace ObveRio.LinkedMask.Tests
         private const int Spin = RewiredConsts.Action.GamePlay.SPIN;
         private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
 
-        private static Vector2 Pixels(Component piece)
-        {
-            return piece.transform.position * GameHost.PixelsPerUnit;
-        }
-
         //**************************************************
         // JOBS
         //**************************************************
@@ -58,7 +53,7 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.AddToEngineList(scene.Engine, "enemies", bat);
             });
 
-            WalkRightTo(144);
+            WalkTo(144, 300);
             Assert.True(EngineLoop.RunUntil(() => Pixels(bat).y < 88, 30), "the bat woke and dropped");
             Assert.True(EngineLoop.RunUntil(() => Pixels(bat).x > 96, 60), "the bat flies off");
             Assert.True(EngineLoop.RunUntil(() => Pixels(bat) == new Vector2(128, 88), 90), "the bat hangs under the roof, two tiles on");
@@ -88,15 +83,9 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void AHoleSpawnsAMoleThatChasesThePlayer()
         {
-            TestWakaMoleHole hole = null;
-            EnterRoom(new Vector2Int(16, 0), scene =>
-            {
-                Floor(scene, -192, 576);
-                hole = GameHost.AddWakaMoleHole(scene.GameArea, new Vector2Int(112, 0));
-                GameHost.AddToEngineList(scene.Engine, "moleHoles", hole);
-            });
+            TestWakaMoleHole hole = EnterMoleHoleRoom();
 
-            WalkRightTo(56);
+            WalkTo(56, 300);
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.WakaMoleSpawn), 60), "a mole comes out");
             TestWakaMole mole = hole.GetComponentsInChildren<TestWakaMole>().Single();
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.CurrentHealth < 3, 180), "the mole ran into the player");
@@ -113,7 +102,7 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.AddToEngineList(scene.Engine, "enemies", GameHost.AddElementalistEye(scene.GameArea, new Vector2Int(176, 48)));
             });
 
-            WalkRightTo(120);
+            WalkTo(120, 300);
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.CurrentHealth < 3, 60), "a projectile hit the player");
             Assert.True(IsSoundPlaying(Sound.Explosion));
             Assert.Equal(2, Object.FindObjectsOfType<TestElementalistProjectile>().Length);
@@ -128,7 +117,7 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.AddToEngineList(scene.Engine, "enemies", GameHost.AddElementalistGuardian(scene.GameArea, new Vector2Int(224, 0)));
             });
 
-            WalkRightTo(136);
+            WalkTo(136, 300);
             var steps = new List<Vector2>();
             Assert.True(EngineLoop.RunUntil(() =>
             {
@@ -223,14 +212,8 @@ namespace ObveRio.LinkedMask.Tests
         [Fact]
         public void AStompKillsTheMoleAndItsHoleSendsNoOther()
         {
-            TestWakaMoleHole hole = null;
-            EnterRoom(new Vector2Int(16, 0), scene =>
-            {
-                Floor(scene, -192, 576);
-                hole = GameHost.AddWakaMoleHole(scene.GameArea, new Vector2Int(112, 0));
-                GameHost.AddToEngineList(scene.Engine, "moleHoles", hole);
-            });
-            WalkRightTo(56);
+            TestWakaMoleHole hole = EnterMoleHoleRoom();
+            WalkTo(56, 300);
             Assert.True(EngineLoop.RunUntil(() => hole.GetComponentInChildren<TestWakaMole>() != null, 60), "a mole comes out");
             TestWakaMole mole = hole.GetComponentInChildren<TestWakaMole>();
 
@@ -243,7 +226,7 @@ namespace ObveRio.LinkedMask.Tests
             Hold(MoveHorizontal, -1f);
             Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x < 32, 60));
             Release(MoveHorizontal);
-            WalkRightTo(56);
+            WalkTo(56, 300);
             EngineLoop.Run(90);
             Assert.Single(hole.GetComponentsInChildren<TestWakaMole>(true));
         }
@@ -256,7 +239,7 @@ namespace ObveRio.LinkedMask.Tests
                 Floor(scene, -192, 576);
                 GameHost.AddToEngineList(scene.Engine, "enemies", GameHost.AddElementalistEye(scene.GameArea, new Vector2Int(176, 48)));
             });
-            WalkRightTo(120);
+            WalkTo(120, 300);
             Assert.True(EngineLoop.RunUntil(() => !Object.FindObjectsOfType<TestElementalistProjectile>().Any(), 180), "all three were launched");
             Hold(MoveHorizontal, -1f);
             EngineLoop.Run(20);
@@ -303,7 +286,7 @@ namespace ObveRio.LinkedMask.Tests
             dummy.Initialize();
             dummy.OnEnemyHit += damages.Add;
 
-            WalkRightTo(60);
+            WalkTo(60, 300);
             Assert.Equal(new[] { 2 }, damages);
         }
 
@@ -330,7 +313,7 @@ namespace ObveRio.LinkedMask.Tests
         {
             OpenScene(GameHost.TestWakaMoleScene);
             var hole = Object.FindObjectOfType<TestWakaMoleHole>();
-            WalkRightTo(96);
+            WalkTo(96, 300);
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.WakaMoleSpawn), 60), "a mole comes out");
 
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.Dead, 600), "the mole wore the player down");
@@ -343,7 +326,7 @@ namespace ObveRio.LinkedMask.Tests
         public void InTheEyeSceneAProjectileHurtsThePlayer()
         {
             OpenScene(GameHost.TestElementalistEyeScene);
-            WalkRightTo(168);
+            WalkTo(168, 300);
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.CurrentHealth < 3, 90), "a projectile hit the player");
         }
 
@@ -351,7 +334,7 @@ namespace ObveRio.LinkedMask.Tests
         public void InTheGuardianSceneTheWaveHurtsThePlayer()
         {
             OpenScene(GameHost.TestElementalistGuardianScene);
-            WalkRightTo(136);
+            WalkTo(136, 300);
             Assert.True(EngineLoop.RunUntil(() => Player.PlayerStatus.CurrentHealth < 3, 300), "the wave reached the player");
             Assert.True(Object.FindObjectsOfType<TestElementalistAttack>().Any());
         }
@@ -387,12 +370,17 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.GirlSlimeJumpOn), 60), "the player landed on the slime");
         }
 
-        /// <summary>Walks the player right until it reaches x (pixels).</summary>
-        private static void WalkRightTo(float x)
+        /// <summary>Boots the game and enters a room with a floor at y 0 and a Waka Mole hole at x 112, the player at x 16.</summary>
+        private TestWakaMoleHole EnterMoleHoleRoom()
         {
-            Hold(MoveHorizontal);
-            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= x, 300), "the player walked to " + x);
-            Release(MoveHorizontal);
+            TestWakaMoleHole hole = null;
+            EnterRoom(new Vector2Int(16, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                hole = GameHost.AddWakaMoleHole(scene.GameArea, new Vector2Int(112, 0));
+                GameHost.AddToEngineList(scene.Engine, "moleHoles", hole);
+            });
+            return hole;
         }
 
         /// <summary>Boots the game with the Orb owned and enters a room with a floor at y 0, the player at x 16 facing right.</summary>

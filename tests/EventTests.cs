@@ -22,20 +22,6 @@ namespace ObveRio.LinkedMask.Tests
             get { return Object.FindObjectOfType<TestHealthRecoveryItem>(); }
         }
 
-        private static Vector2 Pixels(Component piece)
-        {
-            return piece.transform.position * GameHost.PixelsPerUnit;
-        }
-
-        /// <summary>Walks the player right (or left) until its x passes the given pixel.</summary>
-        private static void WalkTo(float x)
-        {
-            bool right = x > PlayerPixels.x;
-            Hold(MoveHorizontal, right ? 1f : -1f);
-            Assert.True(EngineLoop.RunUntil(() => right ? PlayerPixels.x >= x : PlayerPixels.x <= x, 180), "walked to " + x);
-            Release(MoveHorizontal);
-        }
-
         /// <summary>
         /// Boots the game with the Orb owned and enters a room with a floor from x -192 to 160 where the player stands at
         /// x 16, a rock that always drops a heart is a step ahead (x 32 to 48), and a death pit lies beyond the floor; the

@@ -13,11 +13,6 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class HazardTests : TestGame
     {
-        private static Vector2 Pixels(Component piece)
-        {
-            return piece.transform.position * GameHost.PixelsPerUnit;
-        }
-
         //**************************************************
         // ICE BLOCKS
         //**************************************************

@@ -22,34 +22,6 @@ namespace ObveRio.LinkedMask.Tests
             get { return Boss.Position * GameHost.PixelsPerUnit; }
         }
 
-        /// <summary>The attacks the host reported the boss starting, in order.</summary>
-        private List<string> BossAttacks
-        {
-            get
-            {
-                return Log.ToString().Split('\n').Where(line => line.StartsWith("== Boss ") && line.Contains(" at ("))
-                    .Select(line => line.Split(' ')[2]).ToList();
-            }
-        }
-
-        private static void TeleportPlayer(int x)
-        {
-            Player.PlayerMovement.PixelPhysics2D.TeleportTo(GameHost.PixelPosition(x, 0));
-        }
-
-        private static void FollowedBy(TestBossAttack attack, params (TestBossAttack next, float weight)[] nextAttacks)
-        {
-            EngineLoop.SetSerializedField(attack, "attacksSet", nextAttacks.Select(next => new WeightedBossAttack { Weight = next.weight, Element = next.next }).ToList());
-        }
-
-        /// <summary>Enters a Tower 3 section from the previous one, as the game's flow does.</summary>
-        private static void EnterSection(StageSection previous, StageSection section, string scene)
-        {
-            Data.SetForNewStage(Stage.Tower3, previous);
-            GameMaster.Instance.SceneScreensManager.ShowScreen(Stage.Tower3, section);
-            RunUntilScene(scene);
-        }
-
         /// <summary>
         /// Starts the game and enters the boss's section from the Hand room, as that room's way out does; the boss's attack
         /// prefabs may be changed as the scene is built. Runs until the intro ends and the first attack starts.
@@ -62,7 +34,7 @@ namespace ObveRio.LinkedMask.Tests
                 GameHost.MaskedBossAttacks attacks = GameHost.BuildTower3BossKaizoScene();
                 change(attacks, Object.FindObjectOfType<TestBossFightController>());
             });
-            EnterSection(StageSection.Hand, StageSection.BossKaizo, GameHost.Tower3BossKaizoScene);
+            EnterSection(Stage.Tower3, StageSection.Hand, StageSection.BossKaizo, GameHost.Tower3BossKaizoScene);
             Assert.True(EngineLoop.RunUntil(() => BossAttacks.Count > 0, 300), "the fight starts");
         }
 
@@ -117,21 +89,7 @@ namespace ObveRio.LinkedMask.Tests
         public void TheCinematicRockWaveKnocksTheMaskOffAndEndsInTheSilentDeathOfThePlayer()
         {
             EnterBossFight((attacks, fight) => EngineLoop.SetSerializedField(fight, "firstBossAttack", attacks.AttackCinematic));
-            Player player = Player;
-            TestKaizoBoss boss = Boss;
-            player.UnlockMask(TowerMask.Mask1);
-
-            Assert.True(EngineLoop.RunUntil(() => !player.gameObject.activeSelf, 180), "a rock wave hits the player");
-            Assert.NotNull(Object.FindObjectOfType<TestPropDebris>());
-            Assert.NotNull(GameObject.Find("PlayerDummy(Clone)"));
-            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("CinematicAttack(Clone)") != null, 180), "the cinematic shows");
-            Assert.False(boss.gameObject.activeInHierarchy);
-
-            Assert.True(EngineLoop.RunUntil(() => player.gameObject.activeSelf, 600), "the player respawns");
-            Assert.DoesNotContain("Player Dead", Log.ToString());
-            Assert.Equal(new Vector2(64, 0), PlayerPixels);
-            Assert.Null(GameObject.Find("CinematicAttack(Clone)"));
-            Assert.True(boss.gameObject.activeInHierarchy);
+            AssertTheCinematicAttackEndsInTheSilentDeathOfThePlayer("a rock wave hits the player", 180);
         }
 
         //**************************************************
@@ -169,7 +127,7 @@ namespace ObveRio.LinkedMask.Tests
         public void OnThePedestalThePlayerLosesItsMaskFloatsAwayTheTowerIsSavedFinishedAndTheCreditsRoll()
         {
             ShowTitle();
-            EnterSection(StageSection.BossKaizo, StageSection.LastCorridor, GameHost.Tower3LastCorridorScene);
+            EnterSection(Stage.Tower3, StageSection.BossKaizo, StageSection.LastCorridor, GameHost.Tower3LastCorridorScene);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null && PlayerPixels.x >= 48, 300), "the player walks in");
             Player.UnlockMask(TowerMask.Mask1);
             Hold(MoveHorizontal);

@@ -40,9 +40,7 @@ namespace ObveRio.LinkedMask.Tests
         private void EnterMusicalBoss()
         {
             ShowTitle();
-            Data.SetForNewStage(Stage.Tower2, StageSection.Hand);
-            GameMaster.Instance.SceneScreensManager.ShowScreen(Stage.Tower2, StageSection.BossMusical);
-            RunUntilScene(GameHost.Tower2BossMusicalScene);
+            EnterSection(Stage.Tower2, StageSection.Hand, StageSection.BossMusical, GameHost.Tower2BossMusicalScene);
         }
 
         //**************************************************
@@ -53,9 +51,7 @@ namespace ObveRio.LinkedMask.Tests
         public void TheSongsEventsLeadTheFightThroughItsPhasesAndBattleEndsShowsTheKaizoBoss()
         {
             ShowTitle();
-            Data.SetForNewStage(Stage.Tower2, StageSection.Kaizo);
-            GameMaster.Instance.SceneScreensManager.ShowScreen(Stage.Tower2, StageSection.Hand);
-            RunUntilScene(GameHost.Tower2HandScene);
+            EnterSection(Stage.Tower2, StageSection.Kaizo, StageSection.Hand, GameHost.Tower2HandScene);
             Hold(MoveHorizontal);
             RunUntilScene(GameHost.Tower2BossMusicalScene, 900);
             Release(MoveHorizontal);

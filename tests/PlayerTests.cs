@@ -21,16 +21,6 @@ namespace ObveRio.LinkedMask.Tests
             get { return Player.PlayerMovement.PixelPhysics2D; }
         }
 
-        private static Vector2 Pixels(Transform transform)
-        {
-            return new Vector2(transform.position.x * GameHost.PixelsPerUnit, transform.position.y * GameHost.PixelsPerUnit);
-        }
-
-        private static string PlayerClip
-        {
-            get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
-        }
-
         //**************************************************
         // JOBS
         //**************************************************

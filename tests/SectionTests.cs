@@ -15,11 +15,6 @@ namespace ObveRio.LinkedMask.Tests
             return position * GameHost.PixelsPerUnit;
         }
 
-        private static void TeleportPlayer(int x)
-        {
-            Player.PlayerMovement.PixelPhysics2D.TeleportTo(GameHost.PixelPosition(x, 0));
-        }
-
         private static bool IsShown(string name)
         {
             return GameObject.Find(name).GetComponentInChildren<SpriteAnimator>().VisualSpriteAnimatorImplementation.IsShowingSprite;
@@ -37,9 +32,7 @@ namespace ObveRio.LinkedMask.Tests
         private void EnterSection(StageSection previous, StageSection section, string scene)
         {
             ShowTitle();
-            Data.SetForNewStage(Stage.Tower1, previous);
-            GameMaster.Instance.SceneScreensManager.ShowScreen(Stage.Tower1, section);
-            RunUntilScene(scene);
+            EnterSection(Stage.Tower1, previous, section, scene);
             Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null && PlayerPixels.x >= 48, 300), "play starts");
         }
 

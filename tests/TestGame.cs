@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using ObveRio.Creator;
 using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
@@ -57,6 +59,21 @@ namespace ObveRio.LinkedMask.Tests
         protected static Vector2 PlayerPixels
         {
             get { return Player.transform.position * GameHost.PixelsPerUnit; }
+        }
+
+        protected static string PlayerClip
+        {
+            get { return Player.Animator.GetComponent<SpriteAnimator>().CurrentAnimationName; }
+        }
+
+        /// <summary>The attacks the host reported the boss starting, in order.</summary>
+        protected List<string> BossAttacks
+        {
+            get
+            {
+                return Log.ToString().Split('\n').Where(line => line.StartsWith("== Boss ") && line.Contains(" at ("))
+                    .Select(line => line.Split(' ')[2]).ToList();
+            }
         }
 
         /// <summary>Starts the game as the program does and runs until the given scene is shown.</summary>
@@ -119,6 +136,64 @@ namespace ObveRio.LinkedMask.Tests
         protected static void Floor(GameHost.StageSectionScene scene, int fromX, int toX)
         {
             GameHost.AddTerrain(scene.GameArea, "Floor", new Rect(fromX, -32, toX - fromX, 32));
+        }
+
+        /// <summary>Enters a section of the stage from the previous one, as the game's flow does.</summary>
+        protected static void EnterSection(Stage stage, StageSection previous, StageSection section, string scene)
+        {
+            Data.SetForNewStage(stage, previous);
+            GameMaster.Instance.SceneScreensManager.ShowScreen(stage, section);
+            RunUntilScene(scene);
+        }
+
+        /// <summary>The piece's position in pixels.</summary>
+        protected static Vector2 Pixels(Component piece)
+        {
+            return piece.transform.position * GameHost.PixelsPerUnit;
+        }
+
+        protected static void TeleportPlayer(int x)
+        {
+            Player.PlayerMovement.PixelPhysics2D.TeleportTo(GameHost.PixelPosition(x, 0));
+        }
+
+        /// <summary>Walks the player right (or left) until its x passes the given pixel.</summary>
+        protected static void WalkTo(float x, int maxFrames = 180)
+        {
+            bool right = x > PlayerPixels.x;
+            Hold(MoveHorizontal, right ? 1f : -1f);
+            Assert.True(EngineLoop.RunUntil(() => right ? PlayerPixels.x >= x : PlayerPixels.x <= x, maxFrames), "walked to " + x);
+            Release(MoveHorizontal);
+        }
+
+        /// <summary>Sets the attacks that may follow the attack, each with its weight.</summary>
+        protected static void FollowedBy(TestBossAttack attack, params (TestBossAttack next, float weight)[] nextAttacks)
+        {
+            EngineLoop.SetSerializedField(attack, "attacksSet", nextAttacks.Select(next => new WeightedBossAttack { Weight = next.weight, Element = next.next }).ToList());
+        }
+
+        /// <summary>
+        /// With a boss fight started on its cinematic attack: the player owning the first mask, the attack hits it (the
+        /// message), its mask falls as debris beside a dummy of the player, the cinematic shows with the boss gone, and the
+        /// player respawns at the arena's start without a death, the cinematic gone and the boss back.
+        /// </summary>
+        protected void AssertTheCinematicAttackEndsInTheSilentDeathOfThePlayer(string hit, int framesToTheCinematic)
+        {
+            Player player = Player;
+            TestKaizoBoss boss = Object.FindObjectOfType<TestKaizoBoss>();
+            player.UnlockMask(TowerMask.Mask1);
+
+            Assert.True(EngineLoop.RunUntil(() => !player.gameObject.activeSelf, 180), hit);
+            Assert.NotNull(Object.FindObjectOfType<TestPropDebris>());
+            Assert.NotNull(GameObject.Find("PlayerDummy(Clone)"));
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("CinematicAttack(Clone)") != null, framesToTheCinematic), "the cinematic shows");
+            Assert.False(boss.gameObject.activeInHierarchy);
+
+            Assert.True(EngineLoop.RunUntil(() => player.gameObject.activeSelf, 600), "the player respawns");
+            Assert.DoesNotContain("Player Dead", Log.ToString());
+            Assert.Equal(new Vector2(64, 0), PlayerPixels);
+            Assert.Null(GameObject.Find("CinematicAttack(Clone)"));
+            Assert.True(boss.gameObject.activeInHierarchy);
         }
 
         protected static void Hold(int action, float axis = 1f)

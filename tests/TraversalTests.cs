@@ -14,11 +14,6 @@ namespace ObveRio.LinkedMask.Tests
     {
         private const int Spin = RewiredConsts.Action.GamePlay.SPIN;
 
-        private static Vector2 Pixels(Component piece)
-        {
-            return piece.transform.position * GameHost.PixelsPerUnit;
-        }
-
         //**************************************************
         // LADDERS
         //**************************************************
