@@ -462,8 +462,8 @@ namespace ObveRio.LinkedMask.Host
     }
 
     /// <summary>
-    /// The host's report of the musical boss's fight (as BossActivityLog's): each phase the song starts, and each attack
-    /// the boss shows, with its position in pixels.
+    /// The host's report of the musical boss's fight (as BossActivityLog's): each phase event the song fires (with the
+    /// boss's position then), and each attack the boss shows, with its position in pixels.
     /// </summary>
     public sealed class MusicalBossActivityLog : MonoBehaviour
     {
@@ -482,6 +482,7 @@ namespace ObveRio.LinkedMask.Host
             for (int index = 0; index < PhaseEventIDs.Length; index++)
             {
                 int eventPhase = index + 1;
+                string eventID = PhaseEventIDs[index];
                 Koreographer.Instance.RegisterForEvents(PhaseEventIDs[index], _ =>
                 {
                     if (eventPhase == phase)
@@ -490,7 +491,7 @@ namespace ObveRio.LinkedMask.Host
                     }
                     phase = eventPhase;
                     Vector3 position = boss.transform.position * GameHost.PixelsPerUnit;
-                    Console.WriteLine($"== Boss phase {phase} at ({position.x:0}, {position.y:0}) px, {Time.time:0.00}s");
+                    Console.WriteLine($"== Song event {eventID}, the boss at ({position.x:0}, {position.y:0}) px, {Time.time:0.00}s");
                 });
             }
         }

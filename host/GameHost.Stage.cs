@@ -686,7 +686,7 @@ namespace ObveRio.LinkedMask.Host
         private const int FramesToStop = 10;
         private const float MaxWalkPixelsPerFrame = 8f;
 
-        private static readonly FieldInfo StateField = typeof(Player).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic);
+        internal static readonly FieldInfo StateField = typeof(Player).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic);
 
         [SerializeField] private Player player;
 

@@ -438,24 +438,48 @@ namespace ObveRio.LinkedMask.Host
     }
 
     /// <summary>
-    /// The host's report of the player's weapon and of the game's sounds (like the "== Player" lines): each change of
-    /// the equipped weapon, and each game sound started (an attack, a hit, a piece of the level at its result).
+    /// The host's report of the player's weapon, mask and status and of the game's sounds (like the "== Player" lines):
+    /// each change of the equipped weapon or mask, each change of the health, stamina (to a tenth) or coins the HUD
+    /// shows, and each game sound started (an attack, a hit, a piece of the level at its result).
     /// </summary>
     public sealed class WeaponActivityLog : MonoBehaviour
     {
         [SerializeField] private Player player;
 
         private PlayerWeapon? equippedWeapon;
+        private TowerMask? equippedMask;
+        private string status;
         private readonly Dictionary<AudioSource, float> playingSounds = new Dictionary<AudioSource, float>();
 
         private void LateUpdate()
         {
-            PlayerWeapon weapon = player.PlayerStatus.ReadOnlyPlayerStatusData.EquippedWeapon;
+            // Until the section initializes the player, its status is the prefab's, not the player's.
+            if (PlayerActivityLog.StateField.GetValue(player) == null)
+            {
+                return;
+            }
+
+            PlayerStatusData statusData = player.PlayerStatus.ReadOnlyPlayerStatusData;
+            PlayerWeapon weapon = statusData.EquippedWeapon;
             if (equippedWeapon != null && weapon != equippedWeapon)
             {
                 Console.WriteLine($"== Weapon {weapon} equipped, {Time.time:0.00}s");
             }
             equippedWeapon = weapon;
+
+            TowerMask mask = statusData.EquippedMask;
+            if (equippedMask != null && mask != equippedMask)
+            {
+                Console.WriteLine($"== Mask {mask} equipped, {Time.time:0.00}s");
+            }
+            equippedMask = mask;
+
+            string currentStatus = $"health {statusData.CurrentHealth}/{statusData.MaxHealth}, stamina {statusData.CurrentStamina:0.0}/{statusData.MaxStamina:0.0}, coins {statusData.Coins.Count}";
+            if (status != null && currentStatus != status)
+            {
+                Console.WriteLine($"== Status {currentStatus}, {Time.time:0.00}s");
+            }
+            status = currentStatus;
 
             foreach (AudioSource channel in GameMaster.Instance.AudioManager.GetComponentsInChildren<AudioSource>())
             {

@@ -28,7 +28,7 @@ namespace ObveRio.LinkedMask.Tests
 
         private int PhaseReports(int phase)
         {
-            return Log.ToString().Split('\n').Count(line => line.StartsWith("== Boss phase " + phase + " "));
+            return Log.ToString().Split('\n').Count(line => line.StartsWith("== Song event Phase" + phase + ","));
         }
 
         private void RunUntilPhase(int phase, int maxFrames = 420)

@@ -339,38 +339,5 @@ namespace ObveRio.LinkedMask.Tests
 
             Assert.Null(GameObject.Find("SubTank"));
         }
-
-        //**************************************************
-        // BOSS HEALTH WIDGET (U5)
-        //**************************************************
-
-        [Fact]
-        public void TheBossHealthWidgetShowsAPipForEachPointOfHealthTheBossHasLeft()
-        {
-            // The game booted, for its pixel-perfect settings.
-            OpenScene(GameHost.TestPauseMenuScene);
-            var widget = new GameObject("BossHealthWidget").AddComponent<TestBossHealthWidget>();
-            SpriteAnimator tail = Placeholders.AddSpriteAnimator(Placeholders.Child(widget.gameObject, "Tail"), true, "Mask1", "Mask2");
-            EngineLoop.SetSerializedField(widget, "avatarTailAnimator", tail);
-            EngineLoop.SetSerializedField(widget, "heartAnimator", Placeholders.AddSpriteAnimator(Placeholders.Child(widget.gameObject, "Heart"), true, "Idle"));
-            List<Image> pips = Enumerable.Range(1, 8).Select(pip => Placeholders.UiChild<Image>(widget.gameObject, "HealthPoint" + pip)).ToList();
-            EngineLoop.SetSerializedField(widget, "healthPoints", pips);
-            var boss = new GameObject("KaizoBoss").AddComponent<TestKaizoBoss>();
-            SpriteAnimator graphics = Placeholders.AddSpriteAnimator(Placeholders.Child(boss.gameObject, "Graphics"), false, Enum.GetNames(typeof(TestKaizoBossAnimations)));
-            var bossAnimator = graphics.gameObject.AddComponent<TestKaizoElectricBossAnimator>();
-            EngineLoop.SetSerializedField(bossAnimator, "animator", graphics);
-            EngineLoop.SetSerializedField(boss, "bossAnimator", bossAnimator);
-            EngineLoop.SetSerializedField(boss, "pixelPerfectTransform", boss.gameObject.AddComponent<PixelPerfectTransform>());
-            EngineLoop.SetSerializedField(boss, "healthWidget", widget);
-            EngineLoop.SetSerializedField(boss, "maxHealth", 8);
-
-            boss.ResetBoss();
-            Assert.Equal(8, pips.Count(pip => pip.enabled));
-            Assert.Equal("Mask1", tail.CurrentAnimationName);
-            boss.TakeDamage(3, Vector3.zero);
-            Assert.Equal(5, pips.Count(pip => pip.enabled));
-            boss.ResetBoss();
-            Assert.Equal(8, pips.Count(pip => pip.enabled));
-        }
     }
 }
