@@ -129,9 +129,9 @@ namespace ObveRio.LinkedMask.Host
 
         // Five coins along the floor after the checkpoint; a hidden block to head-butt; the on/off walls, the first switch opening
         // the "on" wall and raising the "off" one, the second (between them) switching back; a checkpoint; an electrical line
-        // its button turns off; a blinking wall; a checkpoint; then the key door in the right wall into the Sword room, and
-        // over it a ledge out through the wall into the Hand section, which the propeller's stream lifts the player standing
-        // in it up to. Coming back from the Sword room the player stands at the door with the camera on it.
+        // its button turns off; a blinking wall; a checkpoint; a sub tank; then the key door in the right wall into the Sword
+        // room, and over it a ledge out through the wall into the Hand section, which the propeller's stream lifts the player
+        // standing in it up to. Coming back from the Sword room the player stands at the door with the camera on it.
         private static void BuildTower1KaizoScene()
         {
             const int width = 1088;
@@ -149,6 +149,7 @@ namespace ObveRio.LinkedMask.Host
             AddElectricalLineButton(scene.GameArea, new Vector2Int(576, 0), line);
             AddBlinkingBlock(scene.GameArea, "BlinkingWall", new Rect(720, 0, 16, 64), true, 1f, 2f);
             AddCheckpoint(scene, "Checkpoint3", new Rect(784, 0, 48, 64), new Vector2Int(808, 0), 2, scene.StartingCameraBoundaries);
+            AddToEngineList(scene.Engine, "subTanks", AddTouchPiece<TestSubTank>(scene.GameArea, "SubTank", new Vector2Int(896, 0)));
             AddToEngineList(scene.Engine, "propellers", AddPropeller(scene.GameArea, "Propeller", new Rect(960, 0, 32, 128)));
             AddTerrain(scene.GameArea, "Ledge", new Rect(992, 80, 192, 16));
             AddScreenChange(scene.GameArea, new Rect(width - 32, 96, 16, 64), rightWall, new Vector2Int(width + 32, 96), StageSection.Hand);

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using ObveRio.Creator;
 using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.Host;
+using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using Xunit;
@@ -10,6 +12,8 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class SectionTests : TestGame
     {
+        private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
+
         private static Vector2 Pixels(Vector3 position)
         {
             return position * GameHost.PixelsPerUnit;
@@ -164,6 +168,44 @@ namespace ObveRio.LinkedMask.Tests
             Assert.False(GameObject.Find("CoinsWidget").transform.Find("Coin1").GetComponent<SpriteAnimator>().VisualSpriteAnimatorImplementation.IsShowingSprite);
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => !IsShown("Coin1Item"), 300), "the coin is picked up again");
+        }
+
+        //**************************************************
+        // L32 THE KAIZO SECTION'S SUB TANK
+        //**************************************************
+
+        [Fact]
+        public void TheKaizoSectionsSubTankIsSavedAndAHeartTakenAtFullHealthInTheSwordRoomChargesIt()
+        {
+            ShowTitle();
+            Data.UpdateSwordUnlocked(new PlayerStatusData { Weapons = new List<PlayerWeapon> { PlayerWeapon.Orb } });
+            EnterSection(Stage.Tower1, StageSection.Isolated, StageSection.Kaizo, GameHost.Tower1KaizoScene);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null && PlayerPixels.x >= 48, 300), "play starts");
+            TeleportPlayer(864);
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 0f, 60), "the pickup stops the game");
+            Release(MoveHorizontal);
+            Assert.True(IsSoundPlaying(Sound.SubTankPickUp));
+            Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 1f, 300), "the pause dialog shows the new tank and closes");
+            var save = new SteamPersistentSave("PlayerSaveData", 2);
+            save.Load(() => { });
+            Assert.True(save.GetAsBool("1HasSubTankA"), "saved for slot 1");
+            Assert.Equal("False,False,True", save.GetAsString("11CollectedSubTanksValues"));
+
+            EnterSection(Stage.Tower1, StageSection.Kaizo, StageSection.Sword, GameHost.Tower1SwordScene);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null && PlayerPixels.x >= 48, 300), "play starts");
+            TeleportPlayer(176);
+            EngineLoop.Run(10);
+            Press(Attack);
+            EngineLoop.Run(30);
+            Press(Attack);
+            Assert.True(EngineLoop.RunUntil(() => Object.FindObjectOfType<TestHealthRecoveryItem>() != null, 30), "the rock drops a heart");
+            EngineLoop.Run(60);
+            WalkTo(200);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.HealthRecoveryItemPickUp), 30), "the heart is taken");
+            PlayerStatusData status = Player.PlayerStatus.ReadOnlyPlayerStatusData;
+            Assert.Equal(status.MaxHealth, status.CurrentHealth);
+            Assert.Equal(1, status.SubTankEnergyA);
         }
     }
 }
