@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObveRio.Creator;
 using ObveRio.LinkedMask.Host;
+using ObveRio.LinkedMask.InputConfiguration;
 using ObveRio.LinkedMask.Test;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,8 @@ namespace ObveRio.LinkedMask.Tests
 {
     public class MaskedBossTests : TestGame
     {
+        private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
+
         private static TestKaizoBoss Boss
         {
             get { return Object.FindObjectOfType<TestKaizoBoss>(); }
@@ -90,6 +93,27 @@ namespace ObveRio.LinkedMask.Tests
         {
             EnterBossFight((attacks, fight) => EngineLoop.SetSerializedField(fight, "firstBossAttack", attacks.AttackCinematic));
             AssertTheCinematicAttackEndsInTheSilentDeathOfThePlayer("a rock wave hits the player", 180);
+        }
+
+        [Fact]
+        public void AfterItsFinalAttackTheBossTakesHitsAgain()
+        {
+            EnterBossFight((attacks, fight) =>
+            {
+                FollowedBy(attacks.Attack1, (attacks.Attack1, 1f));
+                FollowedBy(attacks.FinalAttack, (attacks.Attack1, 1f));
+            });
+            Player.UnlockWeapon(PlayerWeapon.Weapon1);
+            TeleportPlayer(0); // out of the final attack's reach
+            Boss.TakeDamage(6, Player.transform.position);
+            Assert.True(EngineLoop.RunUntil(() => BossAttacks.Last() == "FinalAttack", 300), "the final attack starts");
+            Assert.True(EngineLoop.RunUntil(() => BossAttacks.Last() == "Attack1", 3000), "the final attack ends");
+            Assert.Equal(2, Boss.CurrentHealth);
+
+            EngineLoop.Run(20);
+            WalkTo(BossPixels.x - 28, 300);
+            Press(Attack);
+            Assert.True(EngineLoop.RunUntil(() => Boss.CurrentHealth < 2, 60), "the sword hurts the boss");
         }
 
         //**************************************************

@@ -937,6 +937,7 @@ namespace ObveRio.LinkedMask.Test
             gearPlatform.Detach(MoveBossFromPlatformHandler, boss.GetGameObject());
             yield return new WaitForSeconds(waitBeforeAttackEnd);
             gear.SetDefaultRotationSpeed();
+            boss.StopInvulnerable();
             OnAttackFinished();
         }
 
