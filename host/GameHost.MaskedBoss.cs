@@ -233,84 +233,141 @@ namespace ObveRio.LinkedMask.Host
             var hover = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
             var fall = AnimationCurve.Linear(0f, 1f, 1f, 0f);
             var attacks = new MaskedBossAttacks();
-            (string, object)[] jumpDust = { ("jumpAnimationLocalPosition", PixelPosition(0, 0)), ("fallAnimationLocalPositionLeft", PixelPosition(-8, 0)),
-                ("fallAnimationLocalPositionRight", PixelPosition(8, 0)) };
-            (string, object)[] runDust = { ("runDustAnimationLocalPosition", PixelPosition(8, 0)), ("runDustEffectInitialTime", 0.1f), ("timeBetweenDustAnimations", 0.15f),
-                ("breakAnimationLocalPosition", PixelPosition(-16, 0)), ("dust5LocalPosition", PixelPosition(-16, 4)), ("dust5PixelRange", 2), ("dust5Time", 0.1f) };
-            (string, object)[] running = { ("minimumDistance", 2f), ("bossInitialMovementSpeed", 2f), ("bossMovementSpeed", 10f), ("movementSpeedDelta", 0.5f),
-                ("breakDistance", 1f), ("breakTime", 0.3f) };
 
             // Turn to the player and strike.
             attacks.Attack1 = AttackPrefab<TestMasked3Attack1>("Attack1");
 
             // Outside the centre band: slam the ground, dust bursting in front.
-            attacks.Attack2 = Set(AttackPrefab<TestMasked3Attack2>("Attack2"), ("leftLimit", PixelPosition(128, 0)), ("rightLimit", PixelPosition(256, 0)),
-                ("effectsAnimatorPrefab", effects), ("dust3LocalPosition", PixelPosition(-24, 0)), ("dust4LocalPosition", PixelPosition(-40, 0)),
-                ("dust3Time", 0.1f), ("effectsDamage", 1));
+            var attack2 = AttackPrefab<TestMasked3Attack2>("Attack2");
+            EngineLoop.SetSerializedField(attack2, "leftLimit", PixelPosition(128, 0));
+            EngineLoop.SetSerializedField(attack2, "rightLimit", PixelPosition(256, 0));
+            EngineLoop.SetSerializedField(attack2, "effectsAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(attack2, "dust3LocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(attack2, "dust4LocalPosition", PixelPosition(-40, 0));
+            EngineLoop.SetSerializedField(attack2, "dust3Time", 0.1f);
+            EngineLoop.SetSerializedField(attack2, "effectsDamage", 1);
+            attacks.Attack2 = attack2;
 
             // The player between the limits: jump to the nearest side, mark three targets and rain dust on them from above.
-            (string, object)[] raining = { ("jumpAnimationCurve", rise), ("jumpHeight", 3f), ("attackTime", 0.6f), ("alertEffectPrefab", alert),
-                ("attackAnimatorPrefab", effects), ("targetHeight", 0f), ("attackHeight", 8f), ("distanceBetweenShots", 2f), ("attackDamage", 1) };
-            attacks.Attack3 = Set(AttackPrefab<TestMasked3Attack3>("Attack3"), raining.Concat(jumpDust).Concat(new (string, object)[]
-            {
-                ("leftJumpPosition", PixelPosition(64, 0)), ("rightJumpPosition", PixelPosition(320, 0)), ("leftLimit", PixelPosition(32, 0)),
-                ("rightLimit", PixelPosition(352, 0)), ("firstJumpTime", 0.5f), ("attackCurve", hover), ("timeBeforFirstAttack", 0.3f),
-                ("timeBetweenAttacks", 0.2f), ("landCurve", fall), ("landTime", 0.3f), ("timeForAnimationChange", 0.2f)
-            }).ToArray());
-            attacks.Attack3OnPosition = Set(AttackPrefab<TestMasked3Attack3OnPosition>("Attack3OnPosition"), raining.Concat(jumpDust).Concat(runDust).Concat(running)
-                .Concat(new (string, object)[]
-                {
-                    ("leftPosition", PixelPosition(64, 0)), ("rightPosition", PixelPosition(320, 0)), ("maxDistance", 4f), ("fallAnimationCurve", fall),
-                    ("jumpTime", 0.5f), ("fallTime", 0.3f), ("waitAttackTime", 0.3f), ("timeBetweenShots", 0.2f), ("finalAnimationTime", 0.3f)
-                }).ToArray());
+            var attack3 = AttackPrefab<TestMasked3Attack3>("Attack3");
+            SetRaining(attack3, rise, alert, effects);
+            SetJumpDust(attack3);
+            EngineLoop.SetSerializedField(attack3, "leftJumpPosition", PixelPosition(64, 0));
+            EngineLoop.SetSerializedField(attack3, "rightJumpPosition", PixelPosition(320, 0));
+            EngineLoop.SetSerializedField(attack3, "leftLimit", PixelPosition(32, 0));
+            EngineLoop.SetSerializedField(attack3, "rightLimit", PixelPosition(352, 0));
+            EngineLoop.SetSerializedField(attack3, "firstJumpTime", 0.5f);
+            EngineLoop.SetSerializedField(attack3, "attackCurve", hover);
+            EngineLoop.SetSerializedField(attack3, "timeBeforFirstAttack", 0.3f);
+            EngineLoop.SetSerializedField(attack3, "timeBetweenAttacks", 0.2f);
+            EngineLoop.SetSerializedField(attack3, "landCurve", fall);
+            EngineLoop.SetSerializedField(attack3, "landTime", 0.3f);
+            EngineLoop.SetSerializedField(attack3, "timeForAnimationChange", 0.2f);
+            attacks.Attack3 = attack3;
+            var attack3OnPosition = AttackPrefab<TestMasked3Attack3OnPosition>("Attack3OnPosition");
+            SetRaining(attack3OnPosition, rise, alert, effects);
+            SetJumpDust(attack3OnPosition);
+            SetRunDust(attack3OnPosition);
+            SetRunning(attack3OnPosition);
+            EngineLoop.SetSerializedField(attack3OnPosition, "leftPosition", PixelPosition(64, 0));
+            EngineLoop.SetSerializedField(attack3OnPosition, "rightPosition", PixelPosition(320, 0));
+            EngineLoop.SetSerializedField(attack3OnPosition, "maxDistance", 4f);
+            EngineLoop.SetSerializedField(attack3OnPosition, "fallAnimationCurve", fall);
+            EngineLoop.SetSerializedField(attack3OnPosition, "jumpTime", 0.5f);
+            EngineLoop.SetSerializedField(attack3OnPosition, "fallTime", 0.3f);
+            EngineLoop.SetSerializedField(attack3OnPosition, "waitAttackTime", 0.3f);
+            EngineLoop.SetSerializedField(attack3OnPosition, "timeBetweenShots", 0.2f);
+            EngineLoop.SetSerializedField(attack3OnPosition, "finalAnimationTime", 0.3f);
+            attacks.Attack3OnPosition = attack3OnPosition;
 
             // Jump onto the player and slam: rock waves run out both ways to the limits.
-            attacks.Attack4 = Set(AttackPrefab<TestMasked3Attack4>("Attack4"), jumpDust.Concat(new (string, object)[]
-            {
-                ("leftAttack4Limit", PixelPosition(48, 0)), ("rightAttack4Limit", PixelPosition(336, 0)), ("jumpAnimation", rise), ("jumpTime", 0.5f),
-                ("jumpHeight", 3f), ("fallAnimation", fall), ("fallTime", 0.2f), ("attackParticlePrefab", effects), ("leftParticleLimit", PixelPosition(16, 0)),
-                ("rightParticleLimit", PixelPosition(368, 0)), ("attackDamage", 1), ("firstParticleDistance", 1f), ("particleDistance", 1f), ("particleHeight", 0f)
-            }).ToArray());
+            var attack4 = AttackPrefab<TestMasked3Attack4>("Attack4");
+            SetJumpDust(attack4);
+            EngineLoop.SetSerializedField(attack4, "leftAttack4Limit", PixelPosition(48, 0));
+            EngineLoop.SetSerializedField(attack4, "rightAttack4Limit", PixelPosition(336, 0));
+            EngineLoop.SetSerializedField(attack4, "jumpAnimation", rise);
+            EngineLoop.SetSerializedField(attack4, "jumpTime", 0.5f);
+            EngineLoop.SetSerializedField(attack4, "jumpHeight", 3f);
+            EngineLoop.SetSerializedField(attack4, "fallAnimation", fall);
+            EngineLoop.SetSerializedField(attack4, "fallTime", 0.2f);
+            EngineLoop.SetSerializedField(attack4, "attackParticlePrefab", effects);
+            EngineLoop.SetSerializedField(attack4, "leftParticleLimit", PixelPosition(16, 0));
+            EngineLoop.SetSerializedField(attack4, "rightParticleLimit", PixelPosition(368, 0));
+            EngineLoop.SetSerializedField(attack4, "attackDamage", 1);
+            EngineLoop.SetSerializedField(attack4, "firstParticleDistance", 1f);
+            EngineLoop.SetSerializedField(attack4, "particleDistance", 1f);
+            EngineLoop.SetSerializedField(attack4, "particleHeight", 0f);
+            attacks.Attack4 = attack4;
 
             // Stomp three times, faster each time, dust bursting at each.
-            attacks.Attack6 = Set(AttackPrefab<TestMasked3Attack6>("Attack6"), ("numberOfAttacks", 3f), ("attackSpeeds", new List<float> { 1f, 1.5f, 2f }),
-                ("effectAnimatorPrefab", effects), ("dustEffectLocalPosition", PixelPosition(-24, 0)), ("dustDamage", 1));
+            var attack6 = AttackPrefab<TestMasked3Attack6>("Attack6");
+            EngineLoop.SetSerializedField(attack6, "numberOfAttacks", 3f);
+            EngineLoop.SetSerializedField(attack6, "attackSpeeds", new List<float> { 1f, 1.5f, 2f });
+            EngineLoop.SetSerializedField(attack6, "effectAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(attack6, "dustEffectLocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(attack6, "dustDamage", 1);
+            attacks.Attack6 = attack6;
 
             // Seven bullets, from a run to the side (boss and player on opposite halves) or where the boss stands.
-            (string, object)[] shooting = { ("attackDamage", 1), ("attackLocalPosition", PixelPosition(-16, 16)), ("attacksPrefab", effects), ("bulletsTime", 3f),
-                ("bulletsVelocity", 8f), ("shootDustEffectLocalPosition", PixelPosition(-16, 0)), ("effectSpeed", 2f), ("shootDustTime", 0.1f),
-                ("timeBeforeAttackEnd", 0.5f), ("numberOfAttacks", 7) };
-            (string, object)[] bullets = Enumerable.Range(1, 7).SelectMany(bullet => new (string, object)[]
-            {
-                ("timeBeforeAttack" + bullet, 0.15f), ("attack" + bullet + "PositionDiference", new Vector2(0f, (bullet % 3 - 1) * 0.5f))
-            }).ToArray();
-            attacks.Attack7 = Set(AttackPrefab<TestMasked3Attack7>("Attack7"), shooting.Concat(bullets).Concat(runDust.Skip(1)).Concat(running.Skip(1)).Concat(new (string, object)[]
-            {
-                ("centerPosition", PixelPosition(192, 0)), ("leftPosition", PixelPosition(48, 0)), ("rightPosition", PixelPosition(336, 0)),
-                ("minimumDistance", 1f), ("movementDistance", 1f), ("movementTime", 0.3f), ("runDustAnimationLocalPosition", PixelPosition(8, 0))
-            }).ToArray());
-            attacks.Attack7OnPosition = Set(AttackPrefab<TestMasked3Attack7OnPosition>("Attack7OnPosition"), shooting.Concat(bullets)
-                .Append(("timeBetweenAttacks", 0.15f)).ToArray());
+            var attack7 = AttackPrefab<TestMasked3Attack7>("Attack7");
+            SetShooting(attack7, effects);
+            SetRunDust(attack7);
+            SetRunning(attack7);
+            EngineLoop.SetSerializedField(attack7, "centerPosition", PixelPosition(192, 0));
+            EngineLoop.SetSerializedField(attack7, "leftPosition", PixelPosition(48, 0));
+            EngineLoop.SetSerializedField(attack7, "rightPosition", PixelPosition(336, 0));
+            EngineLoop.SetSerializedField(attack7, "minimumDistance", 1f);
+            EngineLoop.SetSerializedField(attack7, "movementDistance", 1f);
+            EngineLoop.SetSerializedField(attack7, "movementTime", 0.3f);
+            attacks.Attack7 = attack7;
+            var attack7OnPosition = AttackPrefab<TestMasked3Attack7OnPosition>("Attack7OnPosition");
+            SetShooting(attack7OnPosition, effects);
+            EngineLoop.SetSerializedField(attack7OnPosition, "timeBetweenAttacks", 0.15f);
+            attacks.Attack7OnPosition = attack7OnPosition;
 
             // Move: jump to another point and slide, run to a distant one and skid, or spin back and forth across the arena.
             List<Vector3> positions = new[] { 64, 128, 256, 320 }.Select(x => PixelPosition(x, 0)).ToList();
-            attacks.Jump = Set(AttackPrefab<TestMasked3Jump>("Jump"), jumpDust.Concat(new (string, object)[]
-            {
-                ("positions", positions), ("minimumDistance", 2f), ("jumpAnimation", jump), ("jumpTime", 0.5f), ("jumpHeight", 3f), ("slideDistance", 1f),
-                ("slideTime", 0.2f), ("effectsAnimationPrefab", effects), ("damage", 1)
-            }).ToArray());
-            attacks.Run = Set(AttackPrefab<TestMasked3Run>("Run"), runDust.Concat(running).Concat(new (string, object)[]
-            {
-                ("positions", positions), ("minimumDistance", 6f), ("dustAnimatorPrefab", effects)
-            }).ToArray());
-            attacks.Spin = Set(AttackPrefab<TestMasked3Spin>("Spin"), ("leftSlowDownPoint", PixelPosition(80, 0)), ("leftPosition", PixelPosition(48, 0)),
-                ("rightSlowDownPoint", PixelPosition(304, 0)), ("rightPosition", PixelPosition(336, 0)), ("positions", positions),
-                ("bossInitialMovementSpeed", 2f), ("bossMovementSpeed", 10f), ("movementSpeedDelta", 0.5f), ("slowDownMovementSpeed", 2f),
-                ("slowDownDelta", 0.5f), ("startTime", 0.3f), ("endTime", 0.3f), ("effectAnimatorPrefab", effects), ("dust4LocalPosition", PixelPosition(-16, 0)),
-                ("dust3LocalPosition", PixelPosition(-24, 0)), ("dustTime", 0.2f), ("effectDamage", 1));
+            var jumpAttack = AttackPrefab<TestMasked3Jump>("Jump");
+            SetJumpDust(jumpAttack);
+            EngineLoop.SetSerializedField(jumpAttack, "positions", positions);
+            EngineLoop.SetSerializedField(jumpAttack, "minimumDistance", 2f);
+            EngineLoop.SetSerializedField(jumpAttack, "jumpAnimation", jump);
+            EngineLoop.SetSerializedField(jumpAttack, "jumpTime", 0.5f);
+            EngineLoop.SetSerializedField(jumpAttack, "jumpHeight", 3f);
+            EngineLoop.SetSerializedField(jumpAttack, "slideDistance", 1f);
+            EngineLoop.SetSerializedField(jumpAttack, "slideTime", 0.2f);
+            EngineLoop.SetSerializedField(jumpAttack, "effectsAnimationPrefab", effects);
+            EngineLoop.SetSerializedField(jumpAttack, "damage", 1);
+            attacks.Jump = jumpAttack;
+            var run = AttackPrefab<TestMasked3Run>("Run");
+            SetRunDust(run);
+            SetRunning(run);
+            EngineLoop.SetSerializedField(run, "positions", positions);
+            EngineLoop.SetSerializedField(run, "minimumDistance", 6f);
+            EngineLoop.SetSerializedField(run, "dustAnimatorPrefab", effects);
+            attacks.Run = run;
+            var spin = AttackPrefab<TestMasked3Spin>("Spin");
+            EngineLoop.SetSerializedField(spin, "leftSlowDownPoint", PixelPosition(80, 0));
+            EngineLoop.SetSerializedField(spin, "leftPosition", PixelPosition(48, 0));
+            EngineLoop.SetSerializedField(spin, "rightSlowDownPoint", PixelPosition(304, 0));
+            EngineLoop.SetSerializedField(spin, "rightPosition", PixelPosition(336, 0));
+            EngineLoop.SetSerializedField(spin, "positions", positions);
+            EngineLoop.SetSerializedField(spin, "bossInitialMovementSpeed", 2f);
+            EngineLoop.SetSerializedField(spin, "bossMovementSpeed", 10f);
+            EngineLoop.SetSerializedField(spin, "movementSpeedDelta", 0.5f);
+            EngineLoop.SetSerializedField(spin, "slowDownMovementSpeed", 2f);
+            EngineLoop.SetSerializedField(spin, "slowDownDelta", 0.5f);
+            EngineLoop.SetSerializedField(spin, "startTime", 0.3f);
+            EngineLoop.SetSerializedField(spin, "endTime", 0.3f);
+            EngineLoop.SetSerializedField(spin, "effectAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(spin, "dust4LocalPosition", PixelPosition(-16, 0));
+            EngineLoop.SetSerializedField(spin, "dust3LocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(spin, "dustTime", 0.2f);
+            EngineLoop.SetSerializedField(spin, "effectDamage", 1);
+            attacks.Spin = spin;
 
             attacks.AttackCinematic = MaskedCinematicAttackPrefab(scene, effects);
-            attacks.FinalAttack = MaskedFinalAttackPrefab(scene, effects, jump, rise, fall, jumpDust.Concat(runDust).ToArray());
+            attacks.FinalAttack = MaskedFinalAttackPrefab(scene, effects, jump, rise, fall);
 
             FollowedBy(attacks.Attack1, attacks.Attack2, attacks.Attack3, attacks.Attack7, attacks.Jump, attacks.Run);
             FollowedBy(attacks.Attack2, attacks.Attack1, attacks.Attack4, attacks.Attack6, attacks.Spin);
@@ -342,23 +399,48 @@ namespace ObveRio.LinkedMask.Host
             TestPixelPerfectCamera2DNumericBoundaries top = AddCameraZone(scene.GameArea, scene.Camera, "TopCinematicBoundaries", new Rect(96, 60, 192, 108));
             center.BoxCollider2D.Disable();
             top.BoxCollider2D.Disable();
-            return Set(attack, ("leftAttackLimit", PixelPosition(16, 0)), ("rightAttackLimit", PixelPosition(368, 0)), ("centerPosition", PixelPosition(192, 0)),
-                ("cinematicPrefabPosition", PixelPosition(192, 68)), ("chargeTime", 1f), ("attackAnimationPrefab", effects), ("attackParticleDistance", 1f),
-                ("particleHeight", 0f), ("waitForMissAttackTime", 1f), ("centerCinematicBoundery", center), ("topCinematicBoundery", top),
-                ("cinematicAttackPrefab", SpriteAnimatorPrefab("CinematicAttack", "CinematicIntro", "InMidPosition", "Loop", "FastLoop", "PlayerDeath", "AttackFinish", "EndIdle")),
-                ("playerDummy", dummy.AddComponent<PixelPerfectTransform>()), ("effectsAnimatorPrefab", effects),
-                ("specialEffectPrefab", SpriteAnimatorPrefab("SpecialEffect", "Idle")), ("dustLocalPosition", new Vector2(-1f, 0f)),
-                ("specialEffectLocalPosition", new Vector2(0f, 1f)), ("maskFallPropPrefab", mask.AddComponent<TestPropDebris>()), ("maskFallForce", 300f),
-                ("maskForceDirection", new Vector2(-1f, 2f)), ("endChargeAttackTime", 0.3f), ("movePlayerTime", 0.3f), ("movePlayerHeight", 2f),
-                ("moveBossTime", 0.5f), ("loopTime", 0.5f), ("cameraHeight", 6f), ("cameraUpTime", 0.5f), ("cameraDownTime", 0.5f),
-                ("waitForFullSpeedTime", 0.3f), ("waitForDeathTime", 0.5f), ("afterDeathTime", 0.5f), ("finalTime", 0.5f), ("beforeSlowDownTime", 0.2f),
-                ("slowDownTime", 0.3f), ("slowDownTimeScale", 0.25f));
+            EngineLoop.SetSerializedField(attack, "leftAttackLimit", PixelPosition(16, 0));
+            EngineLoop.SetSerializedField(attack, "rightAttackLimit", PixelPosition(368, 0));
+            EngineLoop.SetSerializedField(attack, "centerPosition", PixelPosition(192, 0));
+            EngineLoop.SetSerializedField(attack, "cinematicPrefabPosition", PixelPosition(192, 68));
+            EngineLoop.SetSerializedField(attack, "chargeTime", 1f);
+            EngineLoop.SetSerializedField(attack, "attackAnimationPrefab", effects);
+            EngineLoop.SetSerializedField(attack, "attackParticleDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "particleHeight", 0f);
+            EngineLoop.SetSerializedField(attack, "waitForMissAttackTime", 1f);
+            EngineLoop.SetSerializedField(attack, "centerCinematicBoundery", center);
+            EngineLoop.SetSerializedField(attack, "topCinematicBoundery", top);
+            EngineLoop.SetSerializedField(attack, "cinematicAttackPrefab", SpriteAnimatorPrefab("CinematicAttack", "CinematicIntro", "InMidPosition", "Loop", "FastLoop", "PlayerDeath", "AttackFinish", "EndIdle"));
+            EngineLoop.SetSerializedField(attack, "playerDummy", dummy.AddComponent<PixelPerfectTransform>());
+            EngineLoop.SetSerializedField(attack, "effectsAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(attack, "specialEffectPrefab", SpriteAnimatorPrefab("SpecialEffect", "Idle"));
+            EngineLoop.SetSerializedField(attack, "dustLocalPosition", new Vector2(-1f, 0f));
+            EngineLoop.SetSerializedField(attack, "specialEffectLocalPosition", new Vector2(0f, 1f));
+            EngineLoop.SetSerializedField(attack, "maskFallPropPrefab", mask.AddComponent<TestPropDebris>());
+            EngineLoop.SetSerializedField(attack, "maskFallForce", 300f);
+            EngineLoop.SetSerializedField(attack, "maskForceDirection", new Vector2(-1f, 2f));
+            EngineLoop.SetSerializedField(attack, "endChargeAttackTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "movePlayerTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "movePlayerHeight", 2f);
+            EngineLoop.SetSerializedField(attack, "moveBossTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "loopTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "cameraHeight", 6f);
+            EngineLoop.SetSerializedField(attack, "cameraUpTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "cameraDownTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "waitForFullSpeedTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "waitForDeathTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "afterDeathTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "finalTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "beforeSlowDownTime", 0.2f);
+            EngineLoop.SetSerializedField(attack, "slowDownTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "slowDownTimeScale", 0.25f);
+            return attack;
         }
 
         // At low health: run to the centre, charge while the gear platform carries the boss down and up to the top, rock
         // waves left and right along the floor below, spin, Attack4, Attack2 jumps, Attack6 stomps, then the platform back down.
         private static TestMasked3FinalAttack MaskedFinalAttackPrefab(StageSectionScene scene, TestMasked3AttacksAnimator effects, AnimationCurve jump,
-            AnimationCurve rise, AnimationCurve fall, (string, object)[] dusts)
+            AnimationCurve rise, AnimationCurve fall)
         {
             var attack = AttackPrefab<TestMasked3FinalAttack>("FinalAttack");
             GameObject rocks = Child(scene.GameArea, "FinalAttackRocks");
@@ -378,32 +460,87 @@ namespace ObveRio.LinkedMask.Host
                 return zone;
             }
 
-            return Set(attack, dusts.Concat(new (string, object)[]
-            {
-                ("attackAnimatorPrefab", effects), ("specialEffectPrefab", SpriteAnimatorPrefab("SpecialEffect", "Idle")), ("introGearSpeed", 1f),
-                ("midGearSpeed", 2f), ("finalGearSpeed", 3f), ("gearTopPosition", PixelPosition(192, 88)), ("gearMoveDownPosition", PixelPosition(192, -24)),
-                ("wholeSceneBoundary", Zone("WholeSceneBoundaries", new Rect(0, -40, 384, 352))), ("topSceneBoundary", Zone("TopSceneBoundaries", new Rect(0, 96, 384, 216))),
-                ("bottomSceneBoundary", Zone("BottomSceneBoundaries", new Rect(0, -40, 384, 216))), ("gearMovementSpeed", 6f),
-                ("centerPosition", PixelPosition(192, 0)), ("initialMovementSpeed", 2f), ("bossMovementSpeed", 10f), ("movementSpeedDelta", 0.5f),
-                ("breakTime", 0.3f), ("breakDistance", 1f), ("intialChargeTime", 0.5f), ("chageDustLocalPosition", PixelPosition(0, 0)),
-                ("chargeDustVelocity", new Vector2(4f, 0f)), ("chargeDustTime", 0.3f), ("timeBeforeAttack3", 0.3f), ("rockAttacks", new List<string> { "X.X.", ".X.X" }),
-                ("rocksFirstAttackLeft", Rocks(128, -32)), ("rocksFirstAttackRight", Rocks(256, 32)), ("timeBetweenRockSpawn", 0.15f),
-                ("timeBetweenRockAttack", 0.3f), ("rocksDamage", 1), ("timeBetweenExplosions", 0.1f), ("timeBetweenShineAndDust2", 0.2f),
-                ("specialEffectLocalPosition", PixelPosition(0, 8)), ("spinStartTime", 0.3f), ("spinDustTime", 0.2f), ("spinMaxMovementSpeed", 10f),
-                ("spinMovementSpeedDelta", 0.5f), ("spinSlowDownMovementSpeed", 2f), ("spinSlowDownDelta", 0.5f), ("spinEndTime", 0.3f),
-                ("dust4LocalPosition", PixelPosition(-16, 0)), ("dust3LocalPosition", PixelPosition(-24, 0)), ("effectDamage", 1),
-                ("leftSlowDownPoint", PixelPosition(80, 96)), ("leftPosition", PixelPosition(160, 96)), ("rightSlowDownPoint", PixelPosition(304, 96)),
-                ("rightPosition", PixelPosition(224, 96)), ("spinFinalPosition", PixelPosition(192, 96)), ("leftAttack4Limit", PixelPosition(160, 96)),
-                ("rightAttack4Limit", PixelPosition(224, 96)), ("attack4JumpAnimationCurve", rise), ("attack4JumpTime", 0.5f), ("attack4JumpHeight", 2f),
-                ("attack4FallAnimationCurve", fall), ("attack4FallTime", 0.2f), ("attack4RockAnimationDurationScale", 1f),
-                ("attack4LeftParticleLimit", PixelPosition(16, 0)), ("attack4RightParticleLimit", PixelPosition(368, 0)), ("firstParticleDistance", 1f),
-                ("particleDistance", 1f), ("particleHeight", 0f), ("attack2JumpAnimationCurve", jump), ("minJumpDistance", 1f), ("attack2JumpTime", 0.4f),
-                ("attack2JumpHeight", 2f), ("attack2SlideDistance", 0.5f), ("attack2SlideTime", 0.2f), ("attack2Position", PixelPosition(192, 96)),
-                ("attack2Dust3LocalPosition", PixelPosition(-24, 0)), ("attack2Dust4LocalPosition", PixelPosition(-40, 0)), ("attack2DustTime", 0.1f),
-                ("numberOfAttacks", 2), ("attack2RockAnimationsDurationScale", 1f), ("attack2DurationScale", 1f), ("attack6NumberOfAttacks", 2f),
-                ("attackSpeeds", new List<float> { 1f, 1.5f }), ("attack6DustEffectLocalPosition", PixelPosition(-24, 0)), ("attack6RocksDurationScale", 1f),
-                ("waitBeforeMoveDown", 0.3f), ("waitBeforeAttackEnd", 0.3f)
-            }).ToArray());
+            SetJumpDust(attack);
+            SetRunDust(attack);
+            EngineLoop.SetSerializedField(attack, "attackAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(attack, "specialEffectPrefab", SpriteAnimatorPrefab("SpecialEffect", "Idle"));
+            EngineLoop.SetSerializedField(attack, "introGearSpeed", 1f);
+            EngineLoop.SetSerializedField(attack, "midGearSpeed", 2f);
+            EngineLoop.SetSerializedField(attack, "finalGearSpeed", 3f);
+            EngineLoop.SetSerializedField(attack, "gearTopPosition", PixelPosition(192, 88));
+            EngineLoop.SetSerializedField(attack, "gearMoveDownPosition", PixelPosition(192, -24));
+            EngineLoop.SetSerializedField(attack, "wholeSceneBoundary", Zone("WholeSceneBoundaries", new Rect(0, -40, 384, 352)));
+            EngineLoop.SetSerializedField(attack, "topSceneBoundary", Zone("TopSceneBoundaries", new Rect(0, 96, 384, 216)));
+            EngineLoop.SetSerializedField(attack, "bottomSceneBoundary", Zone("BottomSceneBoundaries", new Rect(0, -40, 384, 216)));
+            EngineLoop.SetSerializedField(attack, "gearMovementSpeed", 6f);
+            EngineLoop.SetSerializedField(attack, "centerPosition", PixelPosition(192, 0));
+            EngineLoop.SetSerializedField(attack, "initialMovementSpeed", 2f);
+            EngineLoop.SetSerializedField(attack, "bossMovementSpeed", 10f);
+            EngineLoop.SetSerializedField(attack, "movementSpeedDelta", 0.5f);
+            EngineLoop.SetSerializedField(attack, "breakTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "breakDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "intialChargeTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "chageDustLocalPosition", PixelPosition(0, 0));
+            EngineLoop.SetSerializedField(attack, "chargeDustVelocity", new Vector2(4f, 0f));
+            EngineLoop.SetSerializedField(attack, "chargeDustTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "timeBeforeAttack3", 0.3f);
+            EngineLoop.SetSerializedField(attack, "rockAttacks", new List<string> { "X.X.", ".X.X" });
+            EngineLoop.SetSerializedField(attack, "rocksFirstAttackLeft", Rocks(128, -32));
+            EngineLoop.SetSerializedField(attack, "rocksFirstAttackRight", Rocks(256, 32));
+            EngineLoop.SetSerializedField(attack, "timeBetweenRockSpawn", 0.15f);
+            EngineLoop.SetSerializedField(attack, "timeBetweenRockAttack", 0.3f);
+            EngineLoop.SetSerializedField(attack, "rocksDamage", 1);
+            EngineLoop.SetSerializedField(attack, "timeBetweenExplosions", 0.1f);
+            EngineLoop.SetSerializedField(attack, "timeBetweenShineAndDust2", 0.2f);
+            EngineLoop.SetSerializedField(attack, "specialEffectLocalPosition", PixelPosition(0, 8));
+            EngineLoop.SetSerializedField(attack, "spinStartTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "spinDustTime", 0.2f);
+            EngineLoop.SetSerializedField(attack, "spinMaxMovementSpeed", 10f);
+            EngineLoop.SetSerializedField(attack, "spinMovementSpeedDelta", 0.5f);
+            EngineLoop.SetSerializedField(attack, "spinSlowDownMovementSpeed", 2f);
+            EngineLoop.SetSerializedField(attack, "spinSlowDownDelta", 0.5f);
+            EngineLoop.SetSerializedField(attack, "spinEndTime", 0.3f);
+            EngineLoop.SetSerializedField(attack, "dust4LocalPosition", PixelPosition(-16, 0));
+            EngineLoop.SetSerializedField(attack, "dust3LocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(attack, "effectDamage", 1);
+            EngineLoop.SetSerializedField(attack, "leftSlowDownPoint", PixelPosition(80, 96));
+            EngineLoop.SetSerializedField(attack, "leftPosition", PixelPosition(160, 96));
+            EngineLoop.SetSerializedField(attack, "rightSlowDownPoint", PixelPosition(304, 96));
+            EngineLoop.SetSerializedField(attack, "rightPosition", PixelPosition(224, 96));
+            EngineLoop.SetSerializedField(attack, "spinFinalPosition", PixelPosition(192, 96));
+            EngineLoop.SetSerializedField(attack, "leftAttack4Limit", PixelPosition(160, 96));
+            EngineLoop.SetSerializedField(attack, "rightAttack4Limit", PixelPosition(224, 96));
+            EngineLoop.SetSerializedField(attack, "attack4JumpAnimationCurve", rise);
+            EngineLoop.SetSerializedField(attack, "attack4JumpTime", 0.5f);
+            EngineLoop.SetSerializedField(attack, "attack4JumpHeight", 2f);
+            EngineLoop.SetSerializedField(attack, "attack4FallAnimationCurve", fall);
+            EngineLoop.SetSerializedField(attack, "attack4FallTime", 0.2f);
+            EngineLoop.SetSerializedField(attack, "attack4RockAnimationDurationScale", 1f);
+            EngineLoop.SetSerializedField(attack, "attack4LeftParticleLimit", PixelPosition(16, 0));
+            EngineLoop.SetSerializedField(attack, "attack4RightParticleLimit", PixelPosition(368, 0));
+            EngineLoop.SetSerializedField(attack, "firstParticleDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "particleDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "particleHeight", 0f);
+            EngineLoop.SetSerializedField(attack, "attack2JumpAnimationCurve", jump);
+            EngineLoop.SetSerializedField(attack, "minJumpDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "attack2JumpTime", 0.4f);
+            EngineLoop.SetSerializedField(attack, "attack2JumpHeight", 2f);
+            EngineLoop.SetSerializedField(attack, "attack2SlideDistance", 0.5f);
+            EngineLoop.SetSerializedField(attack, "attack2SlideTime", 0.2f);
+            EngineLoop.SetSerializedField(attack, "attack2Position", PixelPosition(192, 96));
+            EngineLoop.SetSerializedField(attack, "attack2Dust3LocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(attack, "attack2Dust4LocalPosition", PixelPosition(-40, 0));
+            EngineLoop.SetSerializedField(attack, "attack2DustTime", 0.1f);
+            EngineLoop.SetSerializedField(attack, "numberOfAttacks", 2);
+            EngineLoop.SetSerializedField(attack, "attack2RockAnimationsDurationScale", 1f);
+            EngineLoop.SetSerializedField(attack, "attack2DurationScale", 1f);
+            EngineLoop.SetSerializedField(attack, "attack6NumberOfAttacks", 2f);
+            EngineLoop.SetSerializedField(attack, "attackSpeeds", new List<float> { 1f, 1.5f });
+            EngineLoop.SetSerializedField(attack, "attack6DustEffectLocalPosition", PixelPosition(-24, 0));
+            EngineLoop.SetSerializedField(attack, "attack6RocksDurationScale", 1f);
+            EngineLoop.SetSerializedField(attack, "waitBeforeMoveDown", 0.3f);
+            EngineLoop.SetSerializedField(attack, "waitBeforeAttackEnd", 0.3f);
+            return attack;
         }
 
         // The boss's bullets, dust and rocks (TestMasked3AttacksAnimator): a body its velocity moves (no gravity), and a
@@ -428,14 +565,69 @@ namespace ObveRio.LinkedMask.Host
             return effects;
         }
 
-        // Sets the attack's serialized fields.
-        private static T Set<T>(T attack, params (string field, object value)[] fields) where T : TestBossAttack
+        // The dust of a jump's take-off and of its landing on either side.
+        private static void SetJumpDust(TestBossAttack attack)
         {
-            foreach ((string field, object value) in fields)
+            EngineLoop.SetSerializedField(attack, "jumpAnimationLocalPosition", PixelPosition(0, 0));
+            EngineLoop.SetSerializedField(attack, "fallAnimationLocalPositionLeft", PixelPosition(-8, 0));
+            EngineLoop.SetSerializedField(attack, "fallAnimationLocalPositionRight", PixelPosition(8, 0));
+        }
+
+        // The dust of a run: puffs behind the running boss, and the skid and its pebbles at the stop.
+        private static void SetRunDust(TestBossAttack attack)
+        {
+            EngineLoop.SetSerializedField(attack, "runDustAnimationLocalPosition", PixelPosition(8, 0));
+            EngineLoop.SetSerializedField(attack, "runDustEffectInitialTime", 0.1f);
+            EngineLoop.SetSerializedField(attack, "timeBetweenDustAnimations", 0.15f);
+            EngineLoop.SetSerializedField(attack, "breakAnimationLocalPosition", PixelPosition(-16, 0));
+            EngineLoop.SetSerializedField(attack, "dust5LocalPosition", PixelPosition(-16, 4));
+            EngineLoop.SetSerializedField(attack, "dust5PixelRange", 2);
+            EngineLoop.SetSerializedField(attack, "dust5Time", 0.1f);
+        }
+
+        // A run to another point: the boss speeds up from a slow start and brakes before the point.
+        private static void SetRunning(TestBossAttack attack)
+        {
+            EngineLoop.SetSerializedField(attack, "minimumDistance", 2f);
+            EngineLoop.SetSerializedField(attack, "bossInitialMovementSpeed", 2f);
+            EngineLoop.SetSerializedField(attack, "bossMovementSpeed", 10f);
+            EngineLoop.SetSerializedField(attack, "movementSpeedDelta", 0.5f);
+            EngineLoop.SetSerializedField(attack, "breakDistance", 1f);
+            EngineLoop.SetSerializedField(attack, "breakTime", 0.3f);
+        }
+
+        // Three targets marked on the floor around the player and dust rained on them from above.
+        private static void SetRaining(TestBossAttack attack, AnimationCurve rise, TestKaizoElectricBossAttackEffects alert, TestMasked3AttacksAnimator effects)
+        {
+            EngineLoop.SetSerializedField(attack, "jumpAnimationCurve", rise);
+            EngineLoop.SetSerializedField(attack, "jumpHeight", 3f);
+            EngineLoop.SetSerializedField(attack, "attackTime", 0.6f);
+            EngineLoop.SetSerializedField(attack, "alertEffectPrefab", alert);
+            EngineLoop.SetSerializedField(attack, "attackAnimatorPrefab", effects);
+            EngineLoop.SetSerializedField(attack, "targetHeight", 0f);
+            EngineLoop.SetSerializedField(attack, "attackHeight", 8f);
+            EngineLoop.SetSerializedField(attack, "distanceBetweenShots", 2f);
+            EngineLoop.SetSerializedField(attack, "attackDamage", 1);
+        }
+
+        // Seven bullets shot one after another, each a little higher or lower than the last.
+        private static void SetShooting(TestBossAttack attack, TestMasked3AttacksAnimator effects)
+        {
+            EngineLoop.SetSerializedField(attack, "attackDamage", 1);
+            EngineLoop.SetSerializedField(attack, "attackLocalPosition", PixelPosition(-16, 16));
+            EngineLoop.SetSerializedField(attack, "attacksPrefab", effects);
+            EngineLoop.SetSerializedField(attack, "bulletsTime", 3f);
+            EngineLoop.SetSerializedField(attack, "bulletsVelocity", 8f);
+            EngineLoop.SetSerializedField(attack, "shootDustEffectLocalPosition", PixelPosition(-16, 0));
+            EngineLoop.SetSerializedField(attack, "effectSpeed", 2f);
+            EngineLoop.SetSerializedField(attack, "shootDustTime", 0.1f);
+            EngineLoop.SetSerializedField(attack, "timeBeforeAttackEnd", 0.5f);
+            EngineLoop.SetSerializedField(attack, "numberOfAttacks", 7);
+            for (int bullet = 1; bullet <= 7; bullet++)
             {
-                EngineLoop.SetSerializedField(attack, field, value);
+                EngineLoop.SetSerializedField(attack, "timeBeforeAttack" + bullet, 0.15f);
+                EngineLoop.SetSerializedField(attack, "attack" + bullet + "PositionDiference", new Vector2(0f, (bullet % 3 - 1) * 0.5f));
             }
-            return attack;
         }
     }
 }
