@@ -15,5 +15,18 @@ namespace Gamelogic.Extensions
         {
             return collection.Count == 0;
         }
+
+        // Shuffles the list in place, drawing from UnityEngine.Random, and returns it.
+        public static IList<T> Shuffle<T>(this IList<T> list)
+        {
+            for (int index = list.Count - 1; index > 0; index--)
+            {
+                int other = UnityEngine.Random.Range(0, index + 1);
+                T item = list[index];
+                list[index] = list[other];
+                list[other] = item;
+            }
+            return list;
+        }
     }
 }
