@@ -679,7 +679,7 @@ namespace ObveRio.LinkedMask.Host
     /// <summary>
     /// The host's report of what the player does in a stage section (like the "== Scene" lines): each change of the
     /// player's state, and while grounded each start of a walk (its direction) and each stop (a sixth of a second
-    /// without moving), with the player's position in pixels.
+    /// without moving), with the player's position in pixels; and each bump of its head on a roof (the ceiling-hit effect).
     /// </summary>
     public sealed class PlayerActivityLog : MonoBehaviour
     {
@@ -694,6 +694,17 @@ namespace ObveRio.LinkedMask.Host
         private string walk = string.Empty;
         private float lastX;
         private int framesStill;
+
+        private void Start()
+        {
+            player.PlayerMovement.PixelPhysics2D.OnHitRoof += ReportHitRoof;
+        }
+
+        private void ReportHitRoof()
+        {
+            Vector3 position = player.transform.position * GameHost.PixelsPerUnit;
+            Console.WriteLine($"== Player hit the roof at ({position.x:0}, {position.y:0}) px, {Time.time:0.00}s");
+        }
 
         private void LateUpdate()
         {
