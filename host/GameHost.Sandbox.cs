@@ -41,7 +41,7 @@ namespace ObveRio.LinkedMask.Host
         {
             RegisterScene(TestSawScene, () => BuildPlayerSandbox<TestSawScreenEngine>(SandboxRoomArea));
             RegisterScene(TestSlopeScene, BuildTestSlopeScene);
-            RegisterScene(TestTempleScene, () => BuildPlayerSandbox<TestTempleScreenEngine>(SandboxRoomArea));
+            RegisterScene(TestTempleScene, BuildTestTempleScene);
             RegisterScene(TestMaskSkillsScene, () => BuildPlayerSandbox<TestMaskSkillsScreenEngine>(SandboxRoomArea));
             RegisterScene(TestLampsScene, BuildTestLampsScene);
             RegisterScene(TestRoomScene, BuildTestRoomScene);
@@ -102,6 +102,13 @@ namespace ObveRio.LinkedMask.Host
             PlayerSandbox sandbox = BuildPlayerSandbox<TestSlopeScreenEngine>(SandboxRoomArea);
             AddSlope(sandbox.GameArea, "Slope", new Rect(64, 0, 64, 16));
             AddTerrain(sandbox.GameArea, "Platform", new Rect(128, 0, 128, 16));
+        }
+
+        // A low roof to the right of the start, which a jump under it bumps into.
+        private static void BuildTestTempleScene()
+        {
+            PlayerSandbox sandbox = BuildPlayerSandbox<TestTempleScreenEngine>(SandboxRoomArea);
+            AddTerrain(sandbox.GameArea, "LowRoof", new Rect(32, 41, 64, 16));
         }
 
         /// <summary>A slope rising to the right over the area: a triangle on the terrain layer.</summary>
