@@ -350,7 +350,9 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(guardian, "topDamageCollider", top.GetComponent<PixelPerfectBoxCollider2D>());
             EngineLoop.SetSerializedField(guardian, "attackInitialPosition", Point(root, "AttackInitialPosition", new Vector2Int(position.x - 24, position.y + 24)));
             EngineLoop.SetSerializedField(guardian, "attackerPrefab", ElementalistAttackerPrefab());
-            EngineLoop.SetSerializedField(guardian, "jumpableTrigger", AddJumpableTop(root, position, size));
+            // A falling player meets what it passes within the step ahead, and stands on the block in the step it lands on it, so
+            // the top it can stomp is the half tile over the block, not the block's own top.
+            EngineLoop.SetSerializedField(guardian, "jumpableTrigger", AddJumpableTop(root, new Vector2Int(position.x, position.y + size.y), new Vector2Int(size.x, 8)));
             EngineLoop.SetSerializedField(guardian, "damage", 1);
             EngineLoop.SetSerializedField(guardian, "sleepTime", 2f);
             EngineLoop.SetSerializedField(guardian, "attacksPerSecond", 0.5f);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObveRio.Creator;
 using ObveRio.LinkedMask.AudioConfiguration;
 using ObveRio.LinkedMask.Host;
 using ObveRio.LinkedMask.InputConfiguration;
@@ -264,30 +263,22 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         [Fact]
-        public void AnInitializedDummyEnemyReportsItsDamageWhenThePlayerTouchesIt()
+        public void ASpinJumpOntoTheGuardiansTopBouncesThePlayerUnhurt()
         {
-            TestDummyEnemy dummy = null;
-            EnterRoom(new Vector2Int(16, 0), scene =>
+            EnterRoom(new Vector2Int(196, 48), scene =>
             {
                 Floor(scene, -192, 576);
-                var zone = new GameObject("Dummy");
-                zone.transform.SetParent(scene.GameArea.transform, false);
-                zone.transform.position = GameHost.PixelPosition(64, 12);
-                zone.AddComponent<BoxCollider2D>().isTrigger = true;
-                zone.GetComponent<BoxCollider2D>().size = new Vector2(1f, 1.5f);
-                var trigger = zone.AddComponent<OnTrigger2DAction>();
-                EngineLoop.SetSerializedField(trigger, "layerMask", new OptionalLayerMask { UseValue = true, Value = 1 << GameHost.PlayerLayer });
-                dummy = zone.AddComponent<TestDummyEnemy>();
-                EngineLoop.SetSerializedField(dummy, "onTrigger2DAction", trigger);
-                EngineLoop.SetSerializedField(dummy, "animator", Placeholders.AddSpriteAnimator(Placeholders.Child(zone, "Graphics"), false, "Idle"));
-                EngineLoop.SetSerializedField(dummy, "damageValue", 2);
+                GameHost.AddTerrain(scene.GameArea, "Ledge", new Rect(160, 0, 40, 48));
+                GameHost.AddToEngineList(scene.Engine, "enemies", GameHost.AddElementalistGuardian(scene.GameArea, new Vector2Int(224, 0)));
             });
-            var damages = new List<int>();
-            dummy.Initialize();
-            dummy.OnEnemyHit += damages.Add;
-
-            WalkTo(60, 300);
-            Assert.Equal(new[] { 2 }, damages);
+            Hold(MoveHorizontal);
+            Hold(Spin);
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x >= 224, 60), "the player is over the guardian");
+            Release(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => IsSoundPlaying(Sound.SpinHit), 60), "the player landed spinning on the guardian");
+            Release(Spin);
+            Assert.True(HighestDuring(30) > 56, "the player bounces off its top");
+            Assert.Equal(3, Player.PlayerStatus.CurrentHealth);
         }
 
         //**************************************************
