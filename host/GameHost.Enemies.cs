@@ -41,7 +41,7 @@ namespace ObveRio.LinkedMask.Host
         //**************************************************
 
         // After the last corridor, the room where the player tries the mask it won against the tower's creatures: a slime,
-        // a mole hole, a hopper beside a NorrisChuck, a bat under a roof, a guardian and an eye, a checkpoint half-way.
+        // a mole hole, a hopper beside a NorrisChuck, a bat under a low roof, a guardian and an eye, a checkpoint half-way.
         private static void BuildTower2LearnScene()
         {
             StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Learn, 1024, out PixelPerfectBoxCollider2D _, Stage.Tower2);
@@ -50,8 +50,8 @@ namespace ObveRio.LinkedMask.Host
             AddCheckpoint(scene, "Checkpoint2", new Rect(432, 0, 32, 64), new Vector2Int(448, 0), 1, scene.StartingCameraBoundaries);
             AddToEngineList(scene.Engine, "enemies", AddJujujump(scene.GameArea, new Vector2Int(528, 0), true));
             AddToEngineList(scene.Engine, "enemies", AddNorrisChuck(scene.GameArea, new Vector2Int(576, 0)));
-            AddTerrain(scene.GameArea, "BatRoof", new Rect(640, 104, 128, 16));
-            AddToEngineList(scene.Engine, "enemies", AddFlyFlyDude(scene.GameArea, new Vector2Int(704, 88)));
+            AddTerrain(scene.GameArea, "BatRoof", new Rect(640, 48, 128, 16));
+            AddToEngineList(scene.Engine, "enemies", AddFlyFlyDude(scene.GameArea, new Vector2Int(704, 40)));
             AddToEngineList(scene.Engine, "enemies", AddElementalistGuardian(scene.GameArea, new Vector2Int(832, 0)));
             AddToEngineList(scene.Engine, "enemies", AddElementalistEye(scene.GameArea, new Vector2Int(944, 48)));
         }
