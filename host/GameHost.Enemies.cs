@@ -41,7 +41,7 @@ namespace ObveRio.LinkedMask.Host
         //**************************************************
 
         // After the last corridor, the room where the player tries the mask it won against the tower's creatures: a slime,
-        // a mole hole, a hopper beside a NorrisChuck, a bat under a roof, a guardian and an eye, a checkpoint half-way.
+        // a mole hole, a hopper beside a NorrisChuck, a bat under a low roof, a guardian and an eye, a checkpoint half-way.
         private static void BuildTower2LearnScene()
         {
             StageSectionScene scene = BuildTower1Section<GameStageSectionScreenEngine>(StageSection.Learn, 1024, out PixelPerfectBoxCollider2D _, Stage.Tower2);
@@ -50,8 +50,8 @@ namespace ObveRio.LinkedMask.Host
             AddCheckpoint(scene, "Checkpoint2", new Rect(432, 0, 32, 64), new Vector2Int(448, 0), 1, scene.StartingCameraBoundaries);
             AddToEngineList(scene.Engine, "enemies", AddJujujump(scene.GameArea, new Vector2Int(528, 0), true));
             AddToEngineList(scene.Engine, "enemies", AddNorrisChuck(scene.GameArea, new Vector2Int(576, 0)));
-            AddTerrain(scene.GameArea, "BatRoof", new Rect(640, 104, 128, 16));
-            AddToEngineList(scene.Engine, "enemies", AddFlyFlyDude(scene.GameArea, new Vector2Int(704, 88)));
+            AddTerrain(scene.GameArea, "BatRoof", new Rect(640, 48, 128, 16));
+            AddToEngineList(scene.Engine, "enemies", AddFlyFlyDude(scene.GameArea, new Vector2Int(704, 40)));
             AddToEngineList(scene.Engine, "enemies", AddElementalistGuardian(scene.GameArea, new Vector2Int(832, 0)));
             AddToEngineList(scene.Engine, "enemies", AddElementalistEye(scene.GameArea, new Vector2Int(944, 48)));
         }
@@ -350,7 +350,9 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(guardian, "topDamageCollider", top.GetComponent<PixelPerfectBoxCollider2D>());
             EngineLoop.SetSerializedField(guardian, "attackInitialPosition", Point(root, "AttackInitialPosition", new Vector2Int(position.x - 24, position.y + 24)));
             EngineLoop.SetSerializedField(guardian, "attackerPrefab", ElementalistAttackerPrefab());
-            EngineLoop.SetSerializedField(guardian, "jumpableTrigger", AddJumpableTop(root, position, size));
+            // A falling player meets what it passes within the step ahead, and stands on the block in the step it lands on it, so
+            // the top it can stomp is the half tile over the block, not the block's own top.
+            EngineLoop.SetSerializedField(guardian, "jumpableTrigger", AddJumpableTop(root, new Vector2Int(position.x, position.y + size.y), new Vector2Int(size.x, 8)));
             EngineLoop.SetSerializedField(guardian, "damage", 1);
             EngineLoop.SetSerializedField(guardian, "sleepTime", 2f);
             EngineLoop.SetSerializedField(guardian, "attacksPerSecond", 0.5f);
