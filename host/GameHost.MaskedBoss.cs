@@ -503,9 +503,9 @@ namespace ObveRio.LinkedMask.Host
             EngineLoop.SetSerializedField(attack, "dust4LocalPosition", PixelPosition(-16, 0));
             EngineLoop.SetSerializedField(attack, "dust3LocalPosition", PixelPosition(-24, 0));
             EngineLoop.SetSerializedField(attack, "effectDamage", 1);
-            EngineLoop.SetSerializedField(attack, "leftSlowDownPoint", PixelPosition(80, 96));
+            EngineLoop.SetSerializedField(attack, "leftSlowDownPoint", PixelPosition(176, 96));
             EngineLoop.SetSerializedField(attack, "leftPosition", PixelPosition(160, 96));
-            EngineLoop.SetSerializedField(attack, "rightSlowDownPoint", PixelPosition(304, 96));
+            EngineLoop.SetSerializedField(attack, "rightSlowDownPoint", PixelPosition(208, 96));
             EngineLoop.SetSerializedField(attack, "rightPosition", PixelPosition(224, 96));
             EngineLoop.SetSerializedField(attack, "spinFinalPosition", PixelPosition(192, 96));
             EngineLoop.SetSerializedField(attack, "leftAttack4Limit", PixelPosition(160, 96));
