@@ -201,6 +201,7 @@ namespace ObveRio.Creator
         private Vector2 MoveToObjective()
         {
             var origin = transform.position;
+            if (targetPositions.Count == 0) { return Vector2.zero; }
 
             //If has already reached its objective, change objective
             if (origin == targetPositions[currentMovementPositionIndex])
