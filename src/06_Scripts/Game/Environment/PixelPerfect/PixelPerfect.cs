@@ -20,7 +20,7 @@ namespace ObveRio.Creator
 
         public Vector2 Resolution => resolution;
         public float PixelsPerUnit => pixelsPerUnit * zoom;
-        public float PixelSize => 1f / PixelsPerUnit / zoom;
+        public float PixelSize => 1f / PixelsPerUnit;
         public float HalfPixelSize => PixelSize / 2;
         public float OrthographicSize => resolution.y / PixelsPerUnit / 2;
         public float TileSize => PixelSize * PixelsPerUnit;
