@@ -139,6 +139,11 @@ namespace ObveRio.Creator
             }
             Enable();
             var firstPosition = effectData.keyPositions.First();
+            if (!effectData.keyPositions.Any(position => firstPosition.x != position.x && firstPosition.y != position.y))
+            {
+                Disable();
+                return;
+            }
             var secondPosition = effectData.keyPositions.First(position => firstPosition.x != position.x && firstPosition.y != position.y);
             
             collider2DPivot = Collider2DPivot.Center;
