@@ -89,6 +89,7 @@ namespace ObveRio.LinkedMask.Test
             IsBlinkedOut = false;
             isInvulnerable = false;
             finalAttackCalled = false;
+            bossCollider.enabled = true;
             BossAnimator.ShowSprite();
             BossAnimator.PlayIdle();
             FlipLeft();
