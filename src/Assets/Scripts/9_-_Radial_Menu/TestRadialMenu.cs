@@ -57,6 +57,7 @@ namespace ObveRio.LinkedMask.Test
 
             currentEquippedWeapon = currentWeapon;
             currentEquippedMask = currentMask;
+            currentSlot = null;
             isActive = false;
             
             menuAnimator.VisualSpriteAnimatorImplementation.Show();
