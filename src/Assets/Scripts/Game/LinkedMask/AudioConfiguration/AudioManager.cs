@@ -225,7 +225,7 @@ namespace ObveRio.LinkedMask.AudioConfiguration
                 FadeIn(
                     musicChannel2,
                     duration,
-                    onComplete,
+                    musicChannel1.isPlaying ? null : onComplete,
                     forceFromZero);
             }
 
@@ -251,7 +251,7 @@ namespace ObveRio.LinkedMask.AudioConfiguration
                 FadeOut(
                     musicChannel2,
                     duration,
-                    onComplete,
+                    musicChannel1.isPlaying ? null : onComplete,
                     forceFromOne);
             }
 
