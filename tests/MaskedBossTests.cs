@@ -14,6 +14,7 @@ namespace ObveRio.LinkedMask.Tests
     public class MaskedBossTests : TestGame
     {
         private const int Attack = RewiredConsts.Action.GamePlay.ATTACK;
+        private const int Pause = RewiredConsts.Action.GamePlay.PAUSE;
 
         private static TestKaizoBoss Boss
         {
@@ -86,6 +87,20 @@ namespace ObveRio.LinkedMask.Tests
             Assert.Equal(attackName, BossAttacks.Last());
             Assert.True(attackName == "Attack1" ? Boss.BossAnimator.Animator.CurrentAnimationName == "Attack1" : Object.FindObjectsOfType<TestMasked3AttacksAnimator>().Any(),
                 "the boss's strike or its effect is what hurts");
+        }
+
+        [Fact]
+        public void TheRunningBossStandsStillWhileTheGameIsPaused()
+        {
+            EnterBossFight((attacks, fight) => EngineLoop.SetSerializedField(fight, "firstBossAttack", attacks.Run));
+            Assert.True(EngineLoop.RunUntil(() => Boss.BossAnimator.Animator.CurrentAnimationName == "Run", 120), "the boss runs");
+            EngineLoop.Run(5);
+
+            Press(Pause);
+            Assert.True(EngineLoop.RunUntil(() => Time.timeScale == 0f, 60), "the game pauses");
+            Vector2 paused = BossPixels;
+            EngineLoop.Run(30);
+            Assert.Equal(paused, BossPixels);
         }
 
         [Fact]

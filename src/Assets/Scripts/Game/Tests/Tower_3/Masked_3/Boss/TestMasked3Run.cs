@@ -108,7 +108,7 @@ namespace ObveRio.LinkedMask.Test
 				boss.transform.position = Vector3.MoveTowards(
 					boss.transform.position,
 					finalPosition,
-					currentMovementSpeed * Time.fixedDeltaTime);
+					currentMovementSpeed * Time.deltaTime);
 
 				if (animationTimer <= Time.time)
 				{
