@@ -231,7 +231,7 @@ namespace ObveRio.LinkedMask.Test
 			boss.transform.position = Vector3.MoveTowards(
 					boss.transform.position,
 					currentObjective,
-					currentMovementSpeed * Time.fixedDeltaTime);
+					currentMovementSpeed * Time.deltaTime);
 
 			if (dustTimer <= Time.time)
 			{
@@ -251,7 +251,7 @@ namespace ObveRio.LinkedMask.Test
 			boss.transform.position = Vector3.MoveTowards(
 					boss.transform.position,
 					currentObjective,
-					currentMovementSpeed * Time.fixedDeltaTime);
+					currentMovementSpeed * Time.deltaTime);
 
 			if (currentMovementSpeed != slowDownMovementSpeed)
 			{
