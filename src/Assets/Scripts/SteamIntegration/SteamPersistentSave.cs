@@ -45,7 +45,7 @@ namespace ObveRio.LinkedMask
                 Directory.CreateDirectory(folderPath);
             }
             
-            using(var fs = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+            using(var fs = File.Open(filePath, FileMode.Create, FileAccess.Write))
             {
                 using(var bw = new BinaryWriter(fs))
                 {
