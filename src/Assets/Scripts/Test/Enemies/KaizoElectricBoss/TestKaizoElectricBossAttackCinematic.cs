@@ -86,7 +86,7 @@ namespace ObveRio.LinkedMask.Test
                 boss.BossAnimator.PlayBackJump();
                 currentTween = TweenFactory.Tween(null, boss.Position.x, objective.x, backJumpTime, TweenScaleFunctions.Linear, (progress) =>
                 {
-                    float yDelta = progress.CurrentProgress * objective.y + startingPosition.y;
+                    float yDelta = Mathf.Lerp(startingPosition.y, objective.y, progress.CurrentProgress);
                     boss.PixelPerfectTransform.Position = new Vector3(progress.CurrentValue, yDelta, 0);
                 }, (completion) =>
                 {
