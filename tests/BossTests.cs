@@ -252,6 +252,18 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         [Fact]
+        public void ComingFromTheKaizoSectionTheEmptyThroneRoomSkipsItsWalkInAndGivesThePlayerControl()
+        {
+            ShowTitle();
+            EnterSection(Stage.Tower2, StageSection.Kaizo, StageSection.EmptyThrone, GameHost.Tower2EmptyThroneScene);
+            Assert.True(EngineLoop.RunUntil(() => GameObject.Find("HUD") != null, 120), "play starts");
+            float x = PlayerPixels.x;
+            Hold(MoveHorizontal);
+            EngineLoop.Run(20);
+            Assert.True(PlayerPixels.x > x, "the player walks on input");
+        }
+
+        [Fact]
         public void TheStageIntroSandboxPlaysTheTower2PoseThenGivesThePlayerControl()
         {
             OpenScene(GameHost.TestStageIntroCinematicScene);

@@ -41,6 +41,10 @@ namespace ObveRio.LinkedMask.Test
             {
                 base.PlayIntroCinematic(onCinematicEnd);
             }
+            else
+            {
+                onCinematicEnd?.Invoke();
+            }
         }
     }
 }
