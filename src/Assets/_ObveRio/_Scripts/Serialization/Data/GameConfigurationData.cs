@@ -88,8 +88,8 @@ namespace ObveRio.LinkedMask
             gameFont = gameConfigurationData.gameFont;
 
             // Controls
-            swapAccept = false;
-            rumble = false;
+            swapAccept = gameConfigurationData.swapAccept;
+            rumble = gameConfigurationData.rumble;
 
             // Audio
             mute = gameConfigurationData.mute;
