@@ -80,13 +80,13 @@ namespace ObveRio.LinkedMask.Test
         {
             if (playerTransform.position.y > shineTransform.Position.y)
             {
-                var mainParticleY = Mathf.Min(maxHeight, shineTransform.Position.y - playerTransform.position.y);
+                var mainParticleY = Mathf.Max(minHeight, shineTransform.Position.y - playerTransform.position.y);
                 var mainParticleX = Mathf.Sign(radius) * Mathf.Sqrt(radius * radius - mainParticleY * mainParticleY);
                 return new Vector2(mainParticleX, mainParticleY);
             }
             else
             {
-                var mainParticleY = Mathf.Max(minHeight, shineTransform.Position.y - playerTransform.position.y);
+                var mainParticleY = Mathf.Min(maxHeight, shineTransform.Position.y - playerTransform.position.y);
                 var mainParticleX = Mathf.Sign(radius) * Mathf.Sqrt(radius * radius - mainParticleY * mainParticleY);
                 return new Vector2(mainParticleX, mainParticleY);
             }
