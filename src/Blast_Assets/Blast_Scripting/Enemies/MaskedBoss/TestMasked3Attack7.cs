@@ -107,7 +107,7 @@ namespace ObveRio.LinkedMask.Test
             animationTimer = Time.time + runDustEffectInitialTime;
             while (boss.transform.position != attackPosition)
             {
-                boss.transform.position = Vector3.MoveTowards(boss.transform.position, attackPosition, currentMovementSpeed * Time.fixedDeltaTime);
+                boss.transform.position = Vector3.MoveTowards(boss.transform.position, attackPosition, currentMovementSpeed * Time.deltaTime);
                 if (animationTimer <= Time.time)
                 {
                     InstantiateRunDustEffect();
