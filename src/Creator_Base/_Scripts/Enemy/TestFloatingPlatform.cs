@@ -271,6 +271,8 @@ namespace ObveRio.LinkedMask.Test
 
         private void DeactivatePlatform(bool isLeftPlatform)
         {
+            if (this.playerTransform == null) return;
+
             if ((isLeftPlatform && this.leftCollider.transform.position.x > this.playerTransform.position.x) || (!isLeftPlatform && this.rightCollider.transform.position.x < this.playerTransform.position.x))
             {
                 this.playerTransform = null;
