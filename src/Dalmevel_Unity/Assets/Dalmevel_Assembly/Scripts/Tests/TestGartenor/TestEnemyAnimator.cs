@@ -137,7 +137,7 @@ namespace ObveRio.LinkedMask.Test
         /// <param name="playForward">Play Forward</param>
         private void PlayOnce(EnemyAnimations playerAnimation, Action onAnimationComplete = null, bool playForward = true, float durationScale = 1)
         {
-            if (!CanPlayAnimation(playerAnimation))
+            if (!CanPlayAnimation(playerAnimation) && onAnimationComplete == null)
             {
                 return;
             }
