@@ -103,7 +103,7 @@ namespace ObveRio.LinkedMask.Test
 
                 currentTween = TweenFactory.Tween(null, boss.Position.x, objective.x, jumpUpTime, TweenScaleFunctions.Linear, (progress) =>
                 {
-                    float posY = progress.CurrentProgress * objective.y + startingPosition.y;
+                    float posY = progress.CurrentProgress * jumpHeight + startingPosition.y;
                     boss.PixelPerfectTransform.Position = new Vector3(progress.CurrentValue, posY, 0);
                 }, (completion) =>
                 {
