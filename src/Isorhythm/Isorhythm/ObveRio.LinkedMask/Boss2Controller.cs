@@ -273,7 +273,7 @@ namespace ObveRio.LinkedMask
                     dust.Flip();
 
                 position += direction * phase5DistanceBetweenDust4;
-                if ((direction.x > 0f && position.x > destinyMovementPoint.x) || (direction.x < 0f && position.x < destinyMovementPoint.x))
+                if ((direction.x > 0f && position.x > destinyMovementPoint.x) || (direction.x < 0f && position.x < destinyMovementPoint.x) || direction.x == 0f)
                 {
                     shouldInstantiateDusts = false;
                 }
@@ -442,7 +442,11 @@ namespace ObveRio.LinkedMask
                     var attack1 = Instantiate(attack3Prefab);
                     attack1.Initialize(phase3FirstAttack);
                     attack1.transform.Position = phase3FirstAttackPositions[phase3CurrentAttackPosition].position;
-                    attack1.OnClipChange += () => { phase3AttackCounter = 0; };
+                    attack1.OnClipChange += () =>
+                    {
+                        phase3AttackCounter = 0;
+                        FifthAttack7APhase3();
+                    };
                 };
             else
                 attack.OnAllClipsComplete += FourthAttack7APhase3;
@@ -508,9 +512,9 @@ namespace ObveRio.LinkedMask
 
         public void Phase4AttackStart()
         {
-            FirstAttack2Phase4();
             phase4AttackCounter = 0;
             phase4BackAndForthAttackCounter = 0;
+            FirstAttack2Phase4();
         }
 
         public void Phase4SetAttackPosition(int positionIndex)
