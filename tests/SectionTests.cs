@@ -170,6 +170,28 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => !IsShown("Coin1Item"), 300), "the coin is picked up again");
         }
 
+        [Fact]
+        public void ACoinPutBackByADeathIsNotSavedAsPickedUpByTheNextCheckpoint()
+        {
+            EnterRoom(new Vector2Int(112, 0), scene =>
+            {
+                Floor(scene, -192, 576);
+                GameHost.AddToEngineList(scene.Engine, "coins", GameHost.AddCoin(scene.GameArea, Coin.Coin1, new Vector2Int(160, 4)));
+                GameHost.AddCheckpoint(scene, "LeftCheckpoint", new Rect(16, 0, 32, 64), new Vector2Int(32, 0), 1, scene.StartingCameraBoundaries);
+            });
+            Hold(MoveHorizontal);
+            Assert.True(EngineLoop.RunUntil(() => !IsShown("Coin1Item"), 120), "the coin is picked up");
+            Release(MoveHorizontal);
+            Player.FullDamage();
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x == 112 && Player.CurrentState == PlayerState.Grounded, 300), "the player respawns");
+            Assert.True(IsShown("Coin1Item"));
+
+            WalkTo(32);
+            Player.FullDamage();
+            Assert.True(EngineLoop.RunUntil(() => PlayerPixels.x == 32 && Player.CurrentState == PlayerState.Grounded, 300), "the player respawns at the left checkpoint");
+            Assert.True(IsShown("Coin1Item"));
+        }
+
         //**************************************************
         // L32 THE KAIZO SECTION'S SUB TANK
         //**************************************************

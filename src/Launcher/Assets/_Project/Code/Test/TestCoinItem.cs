@@ -65,6 +65,7 @@ namespace ObveRio.LinkedMask.Test
             {
                 coinCollider.Enable();
                 coinAnimator.VisualSpriteAnimatorImplementation.Show();
+                coinPickedUp = false;
             }
         }
 
