@@ -746,6 +746,7 @@ namespace ObveRio.LinkedMask
             koreographerBossPointsPhase3123.RegisterEvent();
 
             koreographerInstances.Add(koreographerStartPhase3);
+            koreographerInstances.Add(koreographerStartPhase3_2);
             koreographerInstances.Add(koreographerBossPointsPhase31);
             koreographerInstances.Add(koreographerBossPointsPhase32);
             koreographerInstances.Add(koreographerBossPointsPhase33);
