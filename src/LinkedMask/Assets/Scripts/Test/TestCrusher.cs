@@ -258,7 +258,7 @@ namespace ObveRio.LinkedMask.Test
 
         public bool IsAlive()
         {
-            return isDying;
+            return !isDying;
         }
 
         public TestCharacterHitState TakeDamage(int damage, Vector3 attackerPosition)
