@@ -147,9 +147,9 @@ namespace ObveRio.LinkedMask
         {
             Vector3 targetPosition = IsFollowingTarget ? cameraTarget.position : transform.Position;
 
-            Vector3 targetDelta = targetPosition - lastTargetPosition;
+            Vector3 targetDelta = IsFollowingTarget ? targetPosition - lastTargetPosition : Vector3.zero;
 
-            lastTargetPosition = targetPosition;
+            lastTargetPosition = cameraTarget.position;
 
             if (targetDelta.x == 0)
             {
