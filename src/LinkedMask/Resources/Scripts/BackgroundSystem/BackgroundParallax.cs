@@ -119,6 +119,10 @@ namespace ObveRio.LinkedMask
             scrollingBackgroundPixelSize = Vector2.zero;
             scrollingBackgroundOffset = Vector3.zero;
             waitForEndOfFrame = null;
+            if (scrollingCoroutine != null)
+            {
+                StopCoroutine(scrollingCoroutine);
+            }
             scrollingCoroutine = null;
             isInitialized = false;
         }
