@@ -51,6 +51,7 @@ namespace ObveRio.LinkedMask
 
             Show();
             isMoving = false;
+            attackTrigger.OnTriggerEnter -= DamagePlayer;
             attackTrigger.OnTriggerEnter += DamagePlayer;
 
             this.eventID = eventID;
