@@ -393,7 +393,7 @@ namespace ObveRio.LinkedMask.Test
 
         public void PlayAttack4Pullback(Action onAnimationComplete = null)
         {
-            PlayOnce(TestKaizoBossAnimations.Attack3Pullback, onAnimationComplete);
+            PlayOnce(TestKaizoBossAnimations.Attack4Pullback, onAnimationComplete);
         }
 
         public void PlayAttack5PreCharging(Action onAnimationComplete = null)
