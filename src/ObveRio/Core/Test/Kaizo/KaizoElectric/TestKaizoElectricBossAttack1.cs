@@ -62,14 +62,18 @@ namespace ObveRio.LinkedMask.Test
 
                         GameMaster.Instance.AudioManager.PlayElectricKaizoBossJump(boss.AudioPoint);
 
+                        bool isFalling = false;
+
                         currentTween = TweenFactory.Tween(null, boss.Position.x, landingObjective.x, highJumpTime, TweenScaleFunctions.Linear,
                                                                         (progress) =>
                                                                         {
                                                                             // Calcular alturas
                                                                             float newYPos = jumpAnimationCurve.Evaluate(progress.CurrentProgress) * highJumpHeight + bossPosition.y;
 
-                                                                            if (newYPos < boss.Position.y)
+                                                                            if (!isFalling && newYPos < boss.Position.y)
                                                                             {
+                                                                                isFalling = true;
+
                                                                                 boss.BossAnimator.PlayFall();
 
                                                                                 GameMaster.Instance.AudioManager.PlayElectricKaizoBossFallingAttack(boss.AudioPoint);
@@ -135,8 +139,8 @@ namespace ObveRio.LinkedMask.Test
             }
             else
             {
-                if ((bossPosition.x < objective.x && boss.Forward == Vector2.left) ||
-                    (bossPosition.x > objective.x && boss.Forward == Vector2.right))
+                if ((objective == leftPoint && boss.Forward == Vector2.left) ||
+                    (objective == rightPoint && boss.Forward == Vector2.right))
                 {
                     boss.Flip();
                     DoAttack();
