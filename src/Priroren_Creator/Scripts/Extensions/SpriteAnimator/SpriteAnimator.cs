@@ -179,6 +179,7 @@ namespace ObveRio.Creator
         {
             IsPlaying = false;
             currentAnimation = spriteAnimationCollection.GetAnimationClip(clipName);
+            SpriteIndex = frameIndex;
             var spriteData = currentAnimation.GetSpriteData(frameIndex);
             ChangeSprite(spriteData);
         }
@@ -188,7 +189,8 @@ namespace ObveRio.Creator
             IsPlaying = false;
             currentAnimation = spriteAnimationCollection.GetAnimationClip(clipName);
             var totalSprites = currentAnimation.TotalSprites;
-            var spriteData = currentAnimation.GetSpriteData((totalSprites - 1) - frameIndex);
+            SpriteIndex = (totalSprites - 1) - frameIndex;
+            var spriteData = currentAnimation.GetSpriteData(SpriteIndex);
             ChangeSprite(spriteData);
         }
 
