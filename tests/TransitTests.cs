@@ -23,6 +23,10 @@ namespace ObveRio.LinkedMask.Tests
         public void APipeCarriesThePlayerRoundItsCornerFromOneMouthToTheOther()
         {
             OpenScene(GameHost.TestPipesScene);
+            TeleportPlayer(52);
+            Press(MoveHorizontal, -1f);
+            EngineLoop.Run(30);
+            Assert.Equal(PlayerState.Grounded, Player.CurrentState);
 
             Hold(MoveHorizontal);
             Assert.True(EngineLoop.RunUntil(() => Player.CurrentState == PlayerState.OnPipe, 120), "the player goes into the pipe");

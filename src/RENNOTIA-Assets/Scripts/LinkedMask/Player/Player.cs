@@ -2956,7 +2956,7 @@ namespace ObveRio.LinkedMask
 
         private void CheckToEnterHorizontalPipe()
         {
-            if (!isAtPipeEntrance || pipeDirection == Vector2.zero || pipeDirection.y != 0 || Mathf.Sign(CurrentHorizontalAxis) != Mathf.Sign(pipeDirection.x))
+            if (!isAtPipeEntrance || pipeDirection == Vector2.zero || pipeDirection.y != 0 || CurrentHorizontalAxis == 0 || Mathf.Sign(CurrentHorizontalAxis) != Mathf.Sign(pipeDirection.x))
             {
                 return;
             }
