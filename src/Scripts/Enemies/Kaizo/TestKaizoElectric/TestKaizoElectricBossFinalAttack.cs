@@ -152,7 +152,7 @@ namespace ObveRio.LinkedMask.Test
 
                 currentTween = DigitalRuby.Tween.TweenFactory.Tween(null, boss.Position.x, objective.x, backJumpTime, DigitalRuby.Tween.TweenScaleFunctions.Linear, (progress) =>
                 {
-                    float yPos = progress.CurrentProgress * objective.y + startingPosition.y;
+                    float yPos = Mathf.Lerp(startingPosition.y, objective.y, progress.CurrentProgress);
                     boss.PixelPerfectTransform.Position = new Vector3(progress.CurrentValue, yPos, 0);
                 }, (completion) =>
                 {
@@ -447,12 +447,13 @@ namespace ObveRio.LinkedMask.Test
 
         private void Attack1()
         {
+            boss.FlipRight();
+
             var attackPosition = new Vector3(-pixelRayAttackPosition.x * Creator.Settings<Creator.PixelPerfect>.Instance.PixelSize * boss.Forward.x, pixelRayAttackPosition.y * Creator.Settings<Creator.PixelPerfect>.Instance.PixelSize, 0);
 
             Vector2 attackSpeed = -boss.Forward * rayMovementSpeed;
 
             boss.PixelPerfectTransform.Position = leftSpawnPointBottom.WithY(boss.DefaultPosition.y);
-            boss.FlipRight();
 
             boss.BossAnimator.PlayBlinkDrift(() =>
             {
