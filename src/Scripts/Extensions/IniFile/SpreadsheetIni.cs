@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -38,7 +39,7 @@ namespace ObveRio.Creator
 
 			public float AsFloat
 			{
-				get { return float.Parse(Value); }
+				get { return float.Parse(Value, CultureInfo.InvariantCulture); }
 			}
 
 			private Node()
