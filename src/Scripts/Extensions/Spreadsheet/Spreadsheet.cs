@@ -53,6 +53,11 @@ namespace ObveRio.Creator
 		public void AddEmptyHeader ()
 		{
 			headers.Add(new SpreadsheetHeader(string.Empty));
+
+			records.ForEach(record =>
+			{
+				record.columns.Add(string.Empty);
+			});
 		}
 
 		public void CreateRecord ()
