@@ -153,21 +153,27 @@ namespace ObveRio.LinkedMask
 
 		public void SavePlayerData(int saveSlot, PlayerStatusData playerStatusData, List<StageStatusData> stageStatusData)
 		{
-			this.playerThreadSaveData.slot = saveSlot;
-			this.playerThreadSaveData.playerStatusData = playerStatusData;
-			this.playerThreadSaveData.stageStatusData = stageStatusData;
-			this.playerThreadSaveData.saveRequired = true;
-			this.saveDataIconWidget.Show();
+			lock (this.playerThreadSaveData)
+			{
+				this.playerThreadSaveData.slot = saveSlot;
+				this.playerThreadSaveData.playerStatusData = playerStatusData;
+				this.playerThreadSaveData.stageStatusData = stageStatusData;
+				this.playerThreadSaveData.saveRequired = true;
+				this.saveDataIconWidget.Show();
+			}
 		}
 
 		private void ApplySavePlayerData()
 		{
-			this.SetPlayerStatus(this.playerThreadSaveData.slot, this.playerThreadSaveData.playerStatusData);
-			this.SetStageStatus(this.playerThreadSaveData.slot, this.playerThreadSaveData.stageStatusData);
+			lock (this.playerThreadSaveData)
+			{
+				this.SetPlayerStatus(this.playerThreadSaveData.slot, this.playerThreadSaveData.playerStatusData);
+				this.SetStageStatus(this.playerThreadSaveData.slot, this.playerThreadSaveData.stageStatusData);
 
-			this.playerSaveData.Save();
-			this.saveDataIconWidget.QueueHide();
-			this.playerThreadSaveData.saveRequired = false;
+				this.playerSaveData.Save();
+				this.saveDataIconWidget.QueueHide();
+				this.playerThreadSaveData.saveRequired = false;
+			}
 		}
 
 		private PlayerStatusData GetPlayerStatusData(int playerSaveDataVersion, int saveSlot)
