@@ -127,7 +127,7 @@ namespace ObveRio.LinkedMask.Test
                 return;
             }
             var hittableCharacter = slimeTrigger.ObjectCollider.GetComponentInParent<IHittable>();
-            if (hittableCharacter.GetCharacterType() != CharacterTypes.Player)
+            if (hittableCharacter == null || hittableCharacter.GetCharacterType() != CharacterTypes.Player)
             {
                 return;
             }
