@@ -198,7 +198,7 @@ namespace ObveRio.LinkedMask.Test
             promptTrigger.Collider2D.enabled = false;
             promptTrigger.Collider2D.enabled = true;
 
-            player.PlayerMovement.PixelPhysics2D.OnGrounded -= player.StopAllMovement;
+            player.PlayerMovement.PixelPhysics2D.OnGrounded -= PlayerSetupHandler;
 
             GameMaster.Instance.InputController.ChangeInputGameMode(InputGameMode.GamePlay.ToString());
             GameMaster.Instance.InputController.RemoveCallbackSection();
