@@ -56,6 +56,10 @@ namespace ObveRio.LinkedMask.Test
         {
             if (projectileTimer < Time.time)
             {
+                if (OnProjectileDestroyed != null)
+                {
+                    OnProjectileDestroyed(this);
+                }
                 Destroy(gameObject);
             }
             else if (trailTimer < Time.time)
