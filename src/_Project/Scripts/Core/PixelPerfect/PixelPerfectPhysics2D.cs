@@ -190,9 +190,9 @@ namespace ObveRio.Creator
             externalForceTimer = 0;
             pixelPerfectRemainder = Vector3.zero;
             overlapDirection = OverlapDirection.None;
+            DetachFromPlatform();
             movingPlatforms = new List<IPlatformable>();
             otherPlatformables = new List<IPlatformable>();
-            DetachFromPlatform();
         }
 
         public void PixelPerfectFixedUpdate(float horizontalInputVelocity, float verticalInputVelocity = 0)
@@ -709,7 +709,7 @@ namespace ObveRio.Creator
 
                 var resultsUp = hitsUp.SelectMany(hits => hits.Where(hit => hit &&
                                                                             ignoreColliders2D
-                                                                               .Any(ignoreCollider =>
+                                                                               .All(ignoreCollider =>
                                                                                         ignoreCollider.gameObject !=
                                                                                         hit.Collider.gameObject)));
 
@@ -726,7 +726,7 @@ namespace ObveRio.Creator
 
                 var resultsDown = hitsDown.SelectMany(hits => hits.Where(hit => hit &&
                                                                                 ignoreColliders2D
-                                                                                        .Any(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
+                                                                                        .All(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
                 
                 if (resultsDown.Any())
                 {
@@ -741,7 +741,7 @@ namespace ObveRio.Creator
             if (TotalVelocity.x > 0)
             {
                 var hitsRight = raycast2DRight.RaycastAllInVelocityDirection(TotalVelocity, detectForCollisionLayerMask, rigidBody2D.IsUsingPixelPerfect, 2, true);
-                var resultsRight = hitsRight.SelectMany(hits => hits.Where(hit => hit && ignoreColliders2D.Any(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
+                var resultsRight = hitsRight.SelectMany(hits => hits.Where(hit => hit && ignoreColliders2D.All(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
                 VelocityHits.AddRange(resultsRight.Select(hit => hit.UnityRaycastHit2D));
 
                 velocityRaycastDirection = raycast2DRight.VelocityRaycastDirection;
@@ -758,7 +758,7 @@ namespace ObveRio.Creator
                 
                 var resultsLeft = hitsLeft.SelectMany(hits => hits.Where(hit => hit &&
                                                                                 ignoreColliders2D
-                                                                                    .Any(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
+                                                                                    .All(ignoreCollider => ignoreCollider.gameObject != hit.Collider.gameObject)));
                 VelocityHits.AddRange(resultsLeft.Select(hit => hit.UnityRaycastHit2D));
 
                 velocityRaycastDirection = raycast2DLeft.VelocityRaycastDirection;
@@ -878,6 +878,11 @@ namespace ObveRio.Creator
                 foreach (var physicComponent in list)
                 {
                     var overlapPhysicObjectVelocity = physicComponent.GetObjectVelocity().Normalized(4);
+
+                    if ((overlapPhysicObjectVelocity.x == 0) == (overlapPhysicObjectVelocity.y == 0))
+                    {
+                        continue;
+                    }
 
                     if (!IsDirectionBlocked(overlapPhysicObjectVelocity))
                     {
@@ -1133,7 +1138,7 @@ namespace ObveRio.Creator
 
                 var hits = raycast2DRight.RaycastInVelocityDirection(direction, detectForCollisionLayerMask, false, true);
 
-                return hits.Any(hit => hit && hit.normal.Round(4).y != 0);
+                return hits.Any(hit => hit && hit.normal.Round(4).y == 0);
             }
 
             if (HorizontalInputVelocity < 0)
@@ -1142,7 +1147,7 @@ namespace ObveRio.Creator
 
                 var hits = raycast2DLeft.RaycastInVelocityDirection(direction, detectForCollisionLayerMask, false, true);
 
-                return hits.Any(hit => hit && hit.normal.Round(4).y != 0);
+                return hits.Any(hit => hit && hit.normal.Round(4).y == 0);
             }
 
             return false;
