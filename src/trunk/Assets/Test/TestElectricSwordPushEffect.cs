@@ -33,6 +33,8 @@ namespace ObveRio.LinkedMask.Test {
 
         public void PushEnemies() {
             IHittable character = trigger.ObjectCollider.GetComponentInParent<IHittable>();
+            if(character == null)
+                return;
             character.Push(forceDirection, pushForceMagnitude, pushForceTime);
             character.TakeDamage(damage, transform.position);
         }
