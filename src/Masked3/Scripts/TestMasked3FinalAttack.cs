@@ -210,7 +210,7 @@ namespace ObveRio.LinkedMask.Test
             while (boss.transform.position != finalPosition)
             {
                 boss.transform.position = Vector3.MoveTowards(boss.transform.position, finalPosition,
-                    currentMovementSpeed * Time.fixedDeltaTime);
+                    currentMovementSpeed * Time.deltaTime);
                 if (animationTimer <= Time.time)
                 {
                     InstantiateRunDustEffect();
@@ -562,7 +562,7 @@ namespace ObveRio.LinkedMask.Test
         void AcelerateToPosition()
         {
             boss.transform.position = Vector3.MoveTowards(boss.transform.position, currentObjective,
-                currentMovementSpeed * Time.fixedDeltaTime);
+                currentMovementSpeed * Time.deltaTime);
             if (spinDustTimer <= Time.time)
             {
                 InstantiateDust4();
@@ -577,7 +577,7 @@ namespace ObveRio.LinkedMask.Test
         void DeacelerateToPosition()
         {
             boss.transform.position = Vector3.MoveTowards(boss.transform.position, currentObjective,
-                currentMovementSpeed * Time.fixedDeltaTime);
+                currentMovementSpeed * Time.deltaTime);
             if (currentMovementSpeed != spinSlowDownMovementSpeed)
                 currentMovementSpeed =
                     Mathf.MoveTowards(currentMovementSpeed, spinSlowDownMovementSpeed, spinSlowDownDelta);
@@ -723,7 +723,7 @@ namespace ObveRio.LinkedMask.Test
             while (boss.transform.position != finalPosition)
             {
                 boss.transform.position = Vector3.MoveTowards(boss.transform.position, finalPosition,
-                    currentMovementSpeed * Time.fixedDeltaTime);
+                    currentMovementSpeed * Time.deltaTime);
                 if (animationTimer <= Time.time)
                 {
                     InstantiateRunDustEffect();

@@ -171,7 +171,7 @@ namespace ObveRio.LinkedMask.Test
             while (boss.transform.position != jumpPosition)
             {
                 boss.transform.position = Vector3.MoveTowards(boss.transform.position, jumpPosition,
-                    currentMovementSpeed * Time.fixedDeltaTime);
+                    currentMovementSpeed * Time.deltaTime);
 
                 if (animationTimer <= Time.time)
                 {

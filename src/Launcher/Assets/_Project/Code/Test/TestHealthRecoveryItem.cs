@@ -154,7 +154,7 @@ namespace ObveRio.LinkedMask.Test
             // move the health pickup until reaching the target height
             while (currentMovement < distanceToFall)
             {
-                currentMovement = Mathf.MoveTowards(currentMovement + pixelRemainder, distanceToFall, fallSpeed * Time.fixedDeltaTime);
+                currentMovement = Mathf.MoveTowards(currentMovement + pixelRemainder, distanceToFall, fallSpeed * Time.deltaTime);
                 pixelRemainder = SGMathf.Mod(currentMovement, Settings<PixelPerfect>.Instance.PixelSize);
 
                 var nextHeight = initialHeight - (currentMovement - pixelRemainder);
