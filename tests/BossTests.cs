@@ -60,7 +60,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // B1 FIGHT FRAMEWORK
+        // FIGHT FRAMEWORK
         //**************************************************
 
         [Fact]
@@ -150,7 +150,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // B2 BOSS INTRO
+        // BOSS INTRO
         //**************************************************
 
         [Fact]
@@ -177,7 +177,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // U5 BOSS HEALTH WIDGET
+        // BOSS HEALTH WIDGET
         //**************************************************
 
         [Fact]
@@ -198,7 +198,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // B3 THE KAIZO ELECTRIC BOSS'S ATTACKS
+        // THE KAIZO ELECTRIC BOSS'S ATTACKS
         //**************************************************
 
         [Fact]
@@ -224,7 +224,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M13 ZONE AND STAGE INTROS, V6 SPARKS ON BOSS DEATH
+        // ZONE AND STAGE INTROS, SPARKS ON BOSS DEATH
         //**************************************************
 
         [Fact]
@@ -283,7 +283,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M14 HARD-CHECKPOINT RESPAWN
+        // HARD-CHECKPOINT RESPAWN
         //**************************************************
 
         [Fact]
@@ -321,7 +321,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // V10 KAIZO PILLAR
+        // KAIZO PILLAR
         //**************************************************
 
         [Fact]

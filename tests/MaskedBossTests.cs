@@ -43,7 +43,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // B4 THE MASKED BOSS
+        // THE MASKED BOSS
         //**************************************************
 
         [Fact]
@@ -132,7 +132,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // L11 GEAR PLATFORM
+        // GEAR PLATFORM
         //**************************************************
 
         [Fact]
@@ -159,7 +159,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M15 TOWER COMPLETION
+        // TOWER COMPLETION
         //**************************************************
 
         [Fact]

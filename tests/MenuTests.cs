@@ -97,7 +97,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // TITLE SCREEN (M6)
+        // TITLE SCREEN
         //**************************************************
 
         [Fact]
@@ -137,7 +137,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // MUSIC (A1)
+        // MUSIC
         //**************************************************
 
         [Fact]
@@ -168,7 +168,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // OPTIONS DIALOG (S6) AND YES/NO DIALOG (U11)
+        // OPTIONS DIALOG AND YES/NO DIALOG
         //**************************************************
 
         [Fact]
@@ -278,7 +278,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // TEXT BOX (U14) AND DIALOG INPUT (U10)
+        // TEXT BOX AND DIALOG INPUT
         //**************************************************
 
         [Fact]
@@ -348,7 +348,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // TRANSITIONS (U12)
+        // TRANSITIONS
         //**************************************************
 
         [Fact]

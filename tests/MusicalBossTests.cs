@@ -44,7 +44,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // B6 TOWER 2 MUSICAL BOSS
+        // TOWER 2 MUSICAL BOSS
         //**************************************************
 
         [Fact]
@@ -113,7 +113,7 @@ namespace ObveRio.LinkedMask.Tests
             Assert.True(EngineLoop.RunUntil(() => PlayerPixels == new Vector2(64, 64), 240), "the player rises again");
         }
         //**************************************************
-        // M16 INTRO LEVEL END
+        // INTRO LEVEL END
         //**************************************************
 
         [Fact]

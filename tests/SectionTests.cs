@@ -41,7 +41,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M12 LEAVING A SECTION
+        // LEAVING A SECTION
         //**************************************************
 
         [Fact]
@@ -71,7 +71,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // U4 COINS WIDGET, L18 COINS, KEY AND KEY DOOR
+        // COINS WIDGET, COINS, KEY AND KEY DOOR
         //**************************************************
 
         [Fact]
@@ -193,7 +193,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // L32 THE KAIZO SECTION'S SUB TANK
+        // THE KAIZO SECTION'S SUB TANK
         //**************************************************
 
         [Fact]

@@ -58,7 +58,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M8 STAGE SELECT
+        // STAGE SELECT
         //**************************************************
 
         [Fact]
@@ -115,7 +115,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M9 CHECKPOINT SELECT
+        // CHECKPOINT SELECT
         //**************************************************
 
         [Fact]
@@ -163,7 +163,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M10 BOSS PRESENTATION
+        // BOSS PRESENTATION
         //**************************************************
 
         [Fact]
@@ -190,7 +190,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M17 CREDITS, M18 THANKS FOR PLAYING
+        // CREDITS, THANKS FOR PLAYING
         //**************************************************
 
         [Fact]
@@ -210,7 +210,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // A5 VISUALS SYNCED TO MUSIC
+        // VISUALS SYNCED TO MUSIC
         //**************************************************
 
         [Fact]
@@ -232,7 +232,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M7 DATA SELECT
+        // DATA SELECT
         //**************************************************
 
         [Fact]
@@ -264,7 +264,7 @@ namespace ObveRio.LinkedMask.Tests
         }
 
         //**************************************************
-        // M2 ROUTING
+        // ROUTING
         //**************************************************
 
         [Fact]
