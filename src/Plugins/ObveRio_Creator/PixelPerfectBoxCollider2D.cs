@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Gamelogic.Extensions;
 using ObveRio.Creator.Extensions;
@@ -139,12 +140,13 @@ namespace ObveRio.Creator
             }
             Enable();
             var firstPosition = effectData.keyPositions.First();
-            if (!effectData.keyPositions.Any(position => firstPosition.x != position.x && firstPosition.y != position.y))
+            Func<Vector2, bool> isOppositeCorner = position => firstPosition.x != position.x && firstPosition.y != position.y;
+            if (!effectData.keyPositions.Any(isOppositeCorner))
             {
                 Disable();
                 return;
             }
-            var secondPosition = effectData.keyPositions.First(position => firstPosition.x != position.x && firstPosition.y != position.y);
+            var secondPosition = effectData.keyPositions.First(isOppositeCorner);
             
             collider2DPivot = Collider2DPivot.Center;
 
