@@ -251,7 +251,7 @@ namespace ObveRio.LinkedMask.Test
 
         public void PlayAttack5ThrowPullback(Action onAnimationComplete = null)
         {
-            PlayOnce(TestKaizoBossAnimations.Attack5Throw, onAnimationComplete);
+            PlayOnce(TestKaizoBossAnimations.Attack5ThrowPullback, onAnimationComplete);
         }
 
         public void PlayAttack5Fail(Action onAnimationComplete = null)
